@@ -1,0 +1,17 @@
+using Android.Graphics;
+using Android.Content;
+using Android.Widget;
+
+namespace Quavotix.Android
+{
+	/// <summary>
+	/// Holds no members.
+	/// </summary>
+	public class Style
+	{
+		public Style ()
+		{
+
+		}
+	}
+}

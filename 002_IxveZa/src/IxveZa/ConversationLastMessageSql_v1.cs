@@ -1,0 +1,92 @@
+using System;
+
+using SQLite;
+
+using ServiceStack.Text;
+
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+using Quavotix.Auth;
+
+namespace IxveZa
+{
+	/// <summary>
+	/// One row per conversation, keyed by conversation id, so storing a newer last message replaces
+	/// the older one instead of adding a row.
+	/// </summary>
+	[Table("last_messages")]
+	public class ConversationLastMessageSql_v1
+	{
+		#region constructors
+		
+		/// <summary>
+		/// SQLite-net needs a public parameterless constructor to build rows it reads back.
+		/// </summary>
+		public ConversationLastMessageSql_v1() {}
+		
+		#endregion
+		
+		[Column("_cid")][PrimaryKey]
+		public string ConversationId { get; internal set; }
+		[Column("id")]
+		public string Id { get; internal set; }
+		[Column("f")]
+		public ConversationMessageOta_v1.Type MessageType { get; internal set; }
+		[Column("ds")]
+		public DateTime DateSent { get; internal set; }
+		[Column("aid")]
+		public string AuthorId { get; internal set; }
+		[Column("ae")]
+		public string AuthorEmail { get; internal set; }
+		[Column("v")]
+		public int Version { get; internal set; }
+		/// <summary>
+		/// A JObject has no native SQLite column type, so it relies on whatever conversion the
+		/// storage layer applies to this column.
+		/// </summary>
+		[Column("p")]
+		public JObject Payload { get; internal set; }
+		[Column("r")]
+		public string Transport { get; internal set; }
+		
+		/// <summary>
+		/// Copies every field one to one; a field added to the message type must be added here and
+		/// in ToOta or it is lost on a round trip.
+		/// </summary>
+		internal static ConversationLastMessageSql_v1 FromOta(ConversationMessageOta_v1 ota)
+		{
+			return new ConversationLastMessageSql_v1()
+			{
+				ConversationId = ota.ConversationId,
+				Id = ota.Id,
+				MessageType = ota.MessageType,
+				DateSent = ota.DateSent,
+				AuthorId = ota.AuthorId,
+				AuthorEmail = ota.AuthorEmail,
+				Version = ota.Version,
+				Payload = ota.Payload,
+				Transport = ota.Transport
+			};
+		}
+		
+		/// <summary>
+		/// Mirror of FromOta; keep both field lists in step.
+		/// </summary>
+		internal static ConversationMessageOta_v1 ToOta(ConversationLastMessageSql_v1 sql)
+		{
+			return new ConversationMessageOta_v1()
+			{
+				ConversationId = sql.ConversationId,
+				Id = sql.Id,
+				MessageType = sql.MessageType,
+				DateSent = sql.DateSent,
+				AuthorId = sql.AuthorId,
+				AuthorEmail = sql.AuthorEmail,
+				Version = sql.Version,
+				Payload = sql.Payload,
+				Transport = sql.Transport
+			};
+		}
+	}
+}

@@ -1,0 +1,5 @@
+namespace IxveZa {
+	public interface IOAuthRequest {
+		string Authority { get; set; }
+	}
+}

@@ -1,0 +1,14 @@
+using System;
+using Quavotix.Common;
+
+namespace IxveZa
+{
+	public interface ITelephonyStuff
+	{
+		TelephonyState CurrentState { get; }
+		/// <summary>
+		/// Lets calls react to phone state changes, such as a cellular call arriving.
+		/// </summary>
+		event EventHandler<TelephonyStateChangeEventArgs> StateChange;
+	} //interface ITelephonyStuff
+}
