@@ -1,0 +1,235 @@
+// Stand-in for the Android host: contexts, intents, receivers, content, resources and shared preferences.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Android.Content.Res;
+using Android.Database;
+using Android.OS;
+using Android.Runtime;
+
+namespace Android.Content
+{
+	public abstract class Context : Java.Lang.Object
+	{
+		public const string AlarmService = "alarm", AudioService = "audio", ConnectivityService = "connectivity", PowerService = "power",
+			TelephonyService = "phone", VibratorService = "vibrator", WifiService = "wifi";
+
+		static readonly Resources resources = new Resources ();
+		static readonly PM.PackageManager packages = new PM.PackageManager ();
+		static readonly List<BroadcastReceiver> receivers = new List<BroadcastReceiver> ();
+
+		public Resources Resources => resources;
+		public Context ApplicationContext => Host.App;
+		public string PackageName => Host.Package;
+		public PM.PackageManager PackageManager => packages;
+		public Java.IO.File FilesDir => new Java.IO.File (Directory.CreateDirectory (Path.Combine (Host.DataDir, "files")).FullName);
+
+		public Java.Lang.Object GetSystemService (string name) => Host.Manager (name);
+		public ISharedPreferences GetSharedPreferences (string name, FileCreationMode mode) => SharedPreferences.Get (name);
+
+		public void StartActivity (Intent intent) => Host.Post (() => Host.Start (intent));
+		public void StartActivity (Type type) => StartActivity (new Intent (this, type));
+		public void StartService (Intent service) => Host.Post (() => Host.StartService (service));
+
+		/// <summary>Kept, never called back: no broadcasts are sent yet.</summary>
+		public Intent RegisterReceiver (BroadcastReceiver receiver, IntentFilter filter)
+		{
+			lock (receivers)
+				receivers.Add (receiver);
+			return null;
+		}
+
+		public void UnregisterReceiver (BroadcastReceiver receiver)
+		{
+			lock (receivers)
+				receivers.Remove (receiver);
+		}
+	}
+
+	public class ContextWrapper : Context
+	{
+		/// <summary>The context itself: the stand-in has no separate base context.</summary>
+		public Context BaseContext => this;
+	}
+
+	public class Intent : Java.Lang.Object
+	{
+		public const string ActionMain = "android.intent.action.MAIN", ActionView = "android.intent.action.VIEW",
+			ActionHeadsetPlug = "android.intent.action.HEADSET_PLUG",
+			CategoryDefault = "android.intent.category.DEFAULT", CategoryBrowsable = "android.intent.category.BROWSABLE";
+
+		internal Type Component;
+		readonly Dictionary<string, object> extras = new Dictionary<string, object> ();
+
+		public Intent (string action) { Action = action; }
+		public Intent (string action, Android.Net.Uri uri) { Action = action; Data = uri; }
+		public Intent (Context packageContext, Type type) { Component = type; }
+
+		public string Action { get; }
+		public Android.Net.Uri Data { get; }
+
+		public Intent PutExtra (string name, int value) => Put (name, value);
+		public Intent PutExtra (string name, bool value) => Put (name, value);
+		public Intent PutExtra (string name, string value) => Put (name, value);
+		public Intent PutExtra (string name, IParcelable value) => Put (name, value);
+		public int GetIntExtra (string name, int defaultValue) => extras.TryGetValue (name, out var v) && v is int i ? i : defaultValue;
+		public string GetStringExtra (string name) => extras.TryGetValue (name, out var v) ? v as string : null;
+
+		Intent Put (string name, object value)
+		{
+			extras [name] = value;
+			return this;
+		}
+	}
+
+	public class IntentFilter : Java.Lang.Object
+	{
+		public IntentFilter (string action) { }
+	}
+
+	public abstract class BroadcastReceiver : Java.Lang.Object
+	{
+		public bool IsInitialStickyBroadcast => false;
+		public abstract void OnReceive (Context context, Intent intent);
+	}
+
+	public class DialogClickEventArgs : EventArgs
+	{
+		internal DialogClickEventArgs (int which) { Which = which; }
+		public int Which { get; }
+	}
+
+	/// <summary>The device holds no contacts: every query gives an empty cursor.</summary>
+	public class ContentResolver : Java.Lang.Object
+	{
+		internal ContentResolver () { }
+
+		public ICursor Query (Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder) => new EmptyCursor ();
+
+		sealed class EmptyCursor : Java.Lang.Object, ICursor
+		{
+			public bool IsAfterLast => true;
+			public bool MoveToFirst () => false;
+			public bool MoveToNext () => false;
+			public string GetString (int columnIndex) => throw new InvalidOperationException ("empty cursor");
+			public void Close () { }
+			public void Dispose () { }
+		}
+	}
+
+	public static class ContentUris
+	{
+		public static Android.Net.Uri WithAppendedId (Android.Net.Uri contentUri, long id) => Android.Net.Uri.WithAppendedPath (contentUri, id.ToString ());
+	}
+
+	public enum FileCreationMode { Private = 0 }
+
+	public interface ISharedPreferences
+	{
+		string GetString (string key, string defValue);
+		ISharedPreferencesEditor Edit ();
+	}
+
+	public interface ISharedPreferencesEditor
+	{
+		ISharedPreferencesEditor PutString (string key, string value);
+		ISharedPreferencesEditor Remove (string key);
+		void Apply ();
+		bool Commit ();
+	}
+
+	/// <summary>Preferences kept as shared_prefs/NAME.xml in the device's data folder, as Android does.</summary>
+	sealed class SharedPreferences : Java.Lang.Object, ISharedPreferences
+	{
+		static readonly Dictionary<string, SharedPreferences> all = new Dictionary<string, SharedPreferences> ();
+		readonly string file;
+		readonly Dictionary<string, string> map;
+
+		SharedPreferences (string name)
+		{
+			file = Path.Combine (Host.DataDir, "shared_prefs", name + ".xml");
+			map = File.Exists (file) ? XElement.Load (file).Elements ("string").ToDictionary (e => (string)e.Attribute ("name"), e => e.Value) : new Dictionary<string, string> ();
+		}
+
+		internal static SharedPreferences Get (string name)
+		{
+			lock (all)
+				return all.TryGetValue (name, out var p) ? p : all [name] = new SharedPreferences (name);
+		}
+
+		public string GetString (string key, string defValue)
+		{
+			lock (map)
+				return map.TryGetValue (key, out var v) ? v : defValue;
+		}
+
+		public ISharedPreferencesEditor Edit () => new Editor (this);
+
+		sealed class Editor : Java.Lang.Object, ISharedPreferencesEditor
+		{
+			readonly SharedPreferences p;
+			readonly Dictionary<string, string> changes = new Dictionary<string, string> ();
+
+			public Editor (SharedPreferences p) { this.p = p; }
+
+			public ISharedPreferencesEditor PutString (string key, string value) { changes [key] = value; return this; }
+			public ISharedPreferencesEditor Remove (string key) { changes [key] = null; return this; }
+			public void Apply () => Commit ();
+
+			public bool Commit ()
+			{
+				lock (p.map) {
+					foreach (var c in changes)
+						if (c.Value == null)
+							p.map.Remove (c.Key);
+						else
+							p.map [c.Key] = c.Value;
+					Directory.CreateDirectory (Path.GetDirectoryName (p.file));
+					new XElement ("map", p.map.Select (e => new XElement ("string", new XAttribute ("name", e.Key), e.Value))).Save (p.file);
+				}
+				return true;
+			}
+		}
+	}
+}
+
+namespace Android.Content.Res
+{
+	public class Resources : Java.Lang.Object
+	{
+		internal Resources () { }
+
+		/// <summary>From Resources/values/*.xml.</summary>
+		public string GetString (int id) => Host.Value ("string", id);
+
+		/// <summary>A "#RRGGBB" or "#AARRGGBB" color of Resources/values/*.xml.</summary>
+		public Android.Graphics.Color GetColor (int id)
+		{
+			var v = Host.Value ("color", id).TrimStart ('#');
+			return new Android.Graphics.Color (unchecked((int)Convert.ToUInt32 (v.Length == 6 ? "ff" + v : v, 16)));
+		}
+
+		/// <summary>Raw resources have no content here: an empty descriptor.</summary>
+		public AssetFileDescriptor OpenRawResourceFd (int id) => new AssetFileDescriptor ();
+	}
+
+	public class AssetFileDescriptor : Java.Lang.Object
+	{
+		internal AssetFileDescriptor () { }
+		public Java.IO.FileDescriptor FileDescriptor { get; } = new Java.IO.FileDescriptor ();
+		public long StartOffset => 0;
+		public long Length => 0;
+		public void Close () { }
+	}
+}
+
+namespace Android.Preferences
+{
+	public static class PreferenceManager
+	{
+		/// <summary>Android's default file: PACKAGE_preferences.</summary>
+		public static Android.Content.ISharedPreferences GetDefaultSharedPreferences (Android.Content.Context context) => Android.Content.SharedPreferences.Get (Host.Package + "_preferences");
+	}
+}

@@ -1,0 +1,7 @@
+// Replacement of the MqttLib client library over MQTTnet: store of unacknowledged messages (none is kept).
+namespace MqttLib
+{
+	public interface IPersistence
+	{
+	}
+}
