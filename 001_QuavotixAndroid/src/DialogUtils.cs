@@ -20,7 +20,7 @@ namespace Quavotix.Android
 		/// <summary>
 		/// The OK button runs the optional action before dismissing; a null action only dismisses.
 		/// </summary>
-		public static AlertDialog ShowDialog(Activity activity, int titleId, int msgId, Action action)
+		public static AlertDialog ShowDialog(Activity activity, int titleId, int msgId, Action action = null)
 		{
 			AlertDialog.Builder builder = new AlertDialog.Builder(activity);
 			builder.SetTitle (titleId);

@@ -75,11 +75,11 @@ namespace Quavotix.Android
 
 					if (exType == typeof(SignupException)) {
 						var se = (SignupException)ex;
-						if (se.Reason == SignupExceptionReason.WHITELIST || se.Reason == SignupExceptionReason.BLACKLIST) {
-							if (se.Reason == SignupExceptionReason.BLACKLIST) {
+						if (se.Reason == SignupExceptionReason.WhitelistMiss || se.Reason == SignupExceptionReason.Blacklisted) {
+							if (se.Reason == SignupExceptionReason.Blacklisted) {
 								AppServices.TrackingService.Event ("signup_error_blacklist");
 							} 
-							if (se.Reason == SignupExceptionReason.WHITELIST) {
+							if (se.Reason == SignupExceptionReason.WhitelistMiss) {
 								AppServices.TrackingService.Event ("signup_error_not_whitelist");
 							}
 
@@ -97,7 +97,7 @@ namespace Quavotix.Android
 					AppServices.TrackingService.Event ("signup_email_sent");
 					Toast.MakeText (Activity, "Sent!", ToastLength.Short).Show ();
 					var activity = (LoginActivity)Activity;
-					activity.NavMgr.GoToPinFragment ();
+					activity.NavMgr.GoToPinFragment (null);
 					progress.Dismiss ();
 				}
 			}, System.Threading.CancellationToken.None, TaskContinuationOptions.None, AppServices.MainThreadScheduler);

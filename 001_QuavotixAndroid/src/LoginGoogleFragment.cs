@@ -102,7 +102,7 @@ namespace Quavotix.Android
 					
 					if (exType == typeof(SignupException)) {
 						var se = ex as SignupException;
-						if (se.Reason == SignupExceptionReason.WHITELIST || se.Reason == SignupExceptionReason.BLACKLIST) {
+						if (se.Reason == SignupExceptionReason.WhitelistMiss || se.Reason == SignupExceptionReason.Blacklisted) {
 							DialogUtils.ShowDialog (Activity, Resource.String.not_whitelisted_title, Resource.String.not_whitelisted_msg);
 							return;
 						} 

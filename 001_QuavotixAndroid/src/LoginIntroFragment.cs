@@ -34,7 +34,7 @@ namespace Quavotix.Android
 
 			v.FindViewById (Resource.Id.login_intro_connect_button).Click += HandleGoogleButtonClick;
 			// Shows the app version and release next to each other on the intro screen.
-			v.FindViewById<TextView> (Resource.Id.login_version_text).Text = Platform.AppVersion + " | " + ClEnvironment.Release.ToString();
+			v.FindViewById<TextView> (Resource.Id.login_version_text).Text = Platform.AppVersion + " | " + ClEnvironment.Prod.ToString();
 			return v;
 		}
 

@@ -38,7 +38,7 @@ namespace Quavotix.Android
 			AppServices.MainThreadInit();
 			PlatformStuff.Init(BaseContext);
 
-			AppServices.AppStateService.SetRunMode(AppRunMode.AndroidAppRun);
+			AppServices.AppStateService.SetRunMode(AppRunMode.Background);
 
 			StartService(new Intent(this, typeof(QuavotixVOIPService)));
 

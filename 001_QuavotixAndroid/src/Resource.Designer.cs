@@ -818,6 +818,9 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f020095
 			public const int iosarrow = 2130837653;
 			
+			// aapt resource value: 0x7f0200cf
+			public const int login_bg = 2130837711;
+			
 			// aapt resource value: 0x7f020096
 			public const int logo = 2130837654;
 			
@@ -1557,11 +1560,20 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f08005d
 			public const int editProfileThumbStatusContainer = 2131230813;
 			
+			// aapt resource value: 0x7f080124
+			public const int emailEditText = 2131231012;
+			
+			// aapt resource value: 0x7f080125
+			public const int emailLbl = 2131231013;
+			
 			// aapt resource value: 0x7f0800a5
 			public const int employeeImageGrid = 2131230885;
 			
 			// aapt resource value: 0x7f080003
 			public const int fullscreen = 2131230723;
+			
+			// aapt resource value: 0x7f080126
+			public const int googleAccountsList = 2131231014;
 			
 			// aapt resource value: 0x7f080067
 			public const int groupActionButtonMain = 2131230823;
@@ -1626,8 +1638,17 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f080084
 			public const int loginScreenBuildInfo = 2131230852;
 			
+			// aapt resource value: 0x7f080127
+			public const int login_container = 2131231015;
+			
 			// aapt resource value: 0x7f080083
 			public const int login_content = 2131230851;
+			
+			// aapt resource value: 0x7f080128
+			public const int login_intro_connect_button = 2131231016;
+			
+			// aapt resource value: 0x7f080129
+			public const int login_version_text = 2131231017;
 			
 			// aapt resource value: 0x7f08009d
 			public const int mainActionButtonCall = 2131230877;
@@ -1704,6 +1725,9 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f080004
 			public const int margin = 2131230724;
 			
+			// aapt resource value: 0x7f08012a
+			public const int name = 2131231018;
+			
 			// aapt resource value: 0x7f0800be
 			public const int newConfGroupChooseMemberBtn = 2131230910;
 			
@@ -1719,8 +1743,17 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f0800bd
 			public const int newConfGroupNameInput = 2131230909;
 			
+			// aapt resource value: 0x7f08012b
+			public const int notListedButton = 2131231019;
+			
 			// aapt resource value: 0x7f0800c1
 			public const int nux_content = 2131230913;
+			
+			// aapt resource value: 0x7f08012c
+			public const int okButton = 2131231020;
+			
+			// aapt resource value: 0x7f08012d
+			public const int pinEditText = 2131231021;
 			
 			// aapt resource value: 0x7f0800e9
 			public const int profileEmailInfoContainer = 2131230953;
@@ -1784,6 +1817,9 @@ namespace Quavotix.Android {
 			
 			// aapt resource value: 0x7f0800ee
 			public const int pstn_button_number = 2131230958;
+			
+			// aapt resource value: 0x7f08012e
+			public const int resendCodeBtn = 2131231022;
 			
 			// aapt resource value: 0x7f080002
 			public const int right = 2131230722;
@@ -1871,6 +1907,9 @@ namespace Quavotix.Android {
 			
 			// aapt resource value: 0x7f0800fe
 			public const int tokenizerTextView = 2131230974;
+			
+			// aapt resource value: 0x7f08012f
+			public const int version = 2131231023;
 			
 			// aapt resource value: 0x7f080021
 			public const int voipChatIcon = 2131230753;
@@ -1976,6 +2015,12 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f030016
 			public const int EmployeeImageGridRow = 2130903062;
 			
+			// aapt resource value: 0x7f030042
+			public const int GoogleSignIn = 2130903106;
+			
+			// aapt resource value: 0x7f030043
+			public const int GoogleSignInRow = 2130903107;
+			
 			// aapt resource value: 0x7f030017
 			public const int group = 2130903063;
 			
@@ -1996,6 +2041,12 @@ namespace Quavotix.Android {
 			
 			// aapt resource value: 0x7f03001d
 			public const int label = 2130903069;
+			
+			// aapt resource value: 0x7f030044
+			public const int login_intro = 2130903108;
+			
+			// aapt resource value: 0x7f030045
+			public const int login_master = 2130903109;
 			
 			// aapt resource value: 0x7f03001e
 			public const int LoginActivity = 2130903070;
@@ -2287,8 +2338,35 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f070013
 			public const int WhitelistErrorTitle = 2131165203;
 			
+			// aapt resource value: 0x7f07002f
+			public const int dialog_button_okay = 2131165231;
+			
 			// aapt resource value: 0x7f070000
 			public const int library_name = 2131165184;
+			
+			// aapt resource value: 0x7f070030
+			public const int not_whitelisted_msg = 2131165232;
+			
+			// aapt resource value: 0x7f070031
+			public const int not_whitelisted_title = 2131165233;
+			
+			// aapt resource value: 0x7f070032
+			public const int sending = 2131165234;
+			
+			// aapt resource value: 0x7f070033
+			public const int signup_failed = 2131165235;
+			
+			// aapt resource value: 0x7f070034
+			public const int signup_failed_message = 2131165236;
+			
+			// aapt resource value: 0x7f070035
+			public const int signup_failed_try_again = 2131165237;
+			
+			// aapt resource value: 0x7f070036
+			public const int signup_verification_code_invalid = 2131165238;
+			
+			// aapt resource value: 0x7f070037
+			public const int signup_verification_code_invalid_message = 2131165239;
 			
 			static String()
 			{

@@ -128,5 +128,34 @@ namespace IxveZa
             // Reads the current local day; the extended date never affects the result.
             return (int) DateTime.Now.DayOfWeek;
         }
+        /// <summary>
+        /// A UTC time relative to now: "now" within a minute; within the hour "5 min ago" (or the
+        /// clock time when shortFormat); the clock time today; "Yesterday"; the weekday within a
+        /// week; else the date.
+        /// </summary>
+        public static string DateTimeToString(this DateTime date, bool shortFormat)
+        {
+            var local = date.ToLocalTime();
+            var age = DateTime.Now - local;
+            if (age < TimeSpan.FromMinutes(1))
+                return "now";
+            if (age < TimeSpan.FromHours(1) && !shortFormat)
+                return string.Format("{0} min ago", (int)age.TotalMinutes);
+            if (local.Date == DateTime.Today)
+                return local.ToString("h:mm tt");
+            if (local.Date == DateTime.Today.AddDays(-1))
+                return "Yesterday";
+            if (age < TimeSpan.FromDays(7))
+                return local.ToString(shortFormat ? "ddd" : "dddd");
+            return local.ToString(shortFormat ? "M/d/yy" : "MMMM d, yyyy");
+        }
+
+        /// <summary>
+        /// "m:ss", or "h:mm:ss" from an hour on.
+        /// </summary>
+        public static string TimeSpanToPrettyDurationString(this TimeSpan duration)
+        {
+            return duration.ToString(duration.TotalHours >= 1 ? @"h\:mm\:ss" : @"m\:ss");
+        }
     }
 }

@@ -101,7 +101,6 @@ namespace IxveZa {
 							if (mCached.Contains(uri)) {
 								mWaiting.Remove(node);
 								var task = ClTask.Run(delegate { NotifyCompleted(uri); });
-								return;
 							}
 							node = tmp;
 						}

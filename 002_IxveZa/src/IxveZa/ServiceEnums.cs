@@ -121,4 +121,23 @@ namespace IxveZa
 		/// </summary>
 		MaskVerified = Registered | UsedChat2Mail | DirectImport
 	} //enum EmployeeFlags
+	public enum SignupExceptionReason
+	{
+		Undefined = 0,
+		WhitelistMiss = 1,
+		Blacklisted = 2,
+		UserAlreadyExists = 3
+	} //enum SignupExceptionReason
+
+	public enum NetworkState
+	{
+		NotAvailable = 0,
+		Available = 1
+	} //enum NetworkState
+
+	public enum TelephonyState
+	{
+		Idle = 0,
+		InCall = 1
+	} //enum TelephonyState
 } //namespace IxveZa

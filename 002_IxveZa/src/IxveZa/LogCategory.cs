@@ -1,0 +1,15 @@
+namespace IxveZa
+{
+	public enum LogCategory
+	{
+		Auth,
+		Connection,
+		Conv,
+		InboxService,
+		InboxSvc,
+		MsgCache,
+		Ui,
+		UI,
+		VoipService
+	}
+}
