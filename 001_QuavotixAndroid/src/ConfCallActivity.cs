@@ -207,13 +207,13 @@ namespace Quavotix.Android
 			{
 				// The audio path is a single platform setting that flips between speakerphone and
 				// earpiece. It is not stored per call.
-				if(PlatformStuff.Audio.Path == AudioPath.Speakerphone)
+				if(PlatformStuff.Audio.Path == AudioPath.Speaker)
 				{
-					PlatformStuff.Audio.Path = AudioPath.Earpiece;
+					PlatformStuff.Audio.Path = AudioPath.Receiver;
 				}
 				else
 				{
-					PlatformStuff.Audio.Path = AudioPath.Speakerphone;
+					PlatformStuff.Audio.Path = AudioPath.Speaker;
 				}
 				UpdateCallControls(mViewModel.ActiveCall);
 			};
@@ -706,24 +706,24 @@ namespace Quavotix.Android
 			// The button states come from the current mute flag and audio path, so they stay
 			// correct after changes made outside this screen.
 			mMuteButton.Selected = mViewModel.ActiveCall.IsMuted;
-			mSpeakerButton.Selected = PlatformStuff.Audio.Path == AudioPath.Speakerphone;
+			mSpeakerButton.Selected = PlatformStuff.Audio.Path == AudioPath.Speaker;
 
 			mStartButton.Enabled = true;
 
 			var callState = activeCall.CurrentState;
-			if(callState == VoipCallState.IncomingCall)
+			if(callState == VoipCallState.Incoming)
 			{
 				mStateText.Text = "Incoming call";
 				ShowCallControls(false);
 				mStartButton.Text = "Answer";
 			}
 			else if(callState == VoipCallState.Routing
-				|| callState == VoipCallState.EarlyMedia
+				|| callState == VoipCallState.Connecting
 				|| callState == VoipCallState.Ringing
-				|| callState == VoipCallState.Connected)
+				|| callState == VoipCallState.Incall)
 			{
 				ShowCallControls(true);
-				if(callState == VoipCallState.EarlyMedia)
+				if(callState == VoipCallState.Connecting)
 				{
 					mStateText.Text = "Connecting...";
 				}
@@ -731,7 +731,7 @@ namespace Quavotix.Android
 				{
 					mStateText.Text = "Ringing...";
 				}
-				else if(callState == VoipCallState.Connected)
+				else if(callState == VoipCallState.Incall)
 				{
 					mStateText.Text = "Conference call joined";
 				}

@@ -19,9 +19,9 @@ namespace Quavotix.Android
         {
             Log.Debug("QUAVOTIX", "LockReleaseCheck::onReceive()");
             var voip = IxveZa.AppServices.VoipService.GetCurrent();
-            // When the call has ended, it schedules another shutdown check; otherwise it releases
-            // the call wake lock.
-            if (voip.CurrentState == IxveZa.VoipCallState.Ended) {
+            // While a call is live, it schedules another shutdown check; otherwise it releases the
+            // call wake lock.
+            if (voip != null && voip.CurrentState.IsActive ()) {
                     QuavotixApplication.getInstance().scheduleShutdownSanityCheck();
             } else {
                 QuavotixApplication.releaseCallWakeLock();

@@ -202,7 +202,7 @@ namespace Quavotix.Android
 			// Any path other than Speaker switches to Speaker, so the button toggles between
 			// speaker and earpiece only.
 			if (PlatformStuff.Audio.Path == AudioPath.Speaker) {
-				PlatformStuff.Audio.Path = AudioPath.Earpiece;
+				PlatformStuff.Audio.Path = AudioPath.Receiver;
 			} else {
 				PlatformStuff.Audio.Path = AudioPath.Speaker;
 			}
@@ -543,10 +543,10 @@ namespace Quavotix.Android
 					// run once for each state change reported after the end.
 					CallEnded ();
 				} 
-				else if (mViewModel.Voip.CurrentState == VoipCallState.Offered) {
+				else if (mViewModel.Voip.CurrentState == VoipCallState.Incoming) {
 					SetupAnsweringModeForUI ();
 				}
-        else if (mViewModel.Voip.CurrentState == VoipCallState.Accepted) 
+        else if (mViewModel.Voip.CurrentState == VoipCallState.Incall) 
         {
           // Records that the call was answered at least once, so the result reports WasInCall even
           // after the call ends.
@@ -646,7 +646,7 @@ namespace Quavotix.Android
 			public bool Rejected; // user rejected incoming call.
 			public bool GotoChat; // while rejecting, user wants to go to the chat window
 			/// <summary>
-			/// Set once the call reached Accepted, which tells an answered call from one that was
+			/// Set once the call reached Incall, which tells an answered call from one that was
 			/// never picked up.
 			/// </summary>
 			public bool WasInCall; // was user in call when we hanged out

@@ -1,14 +1,12 @@
 using System;
 using Newtonsoft.Json;
 using System.Collections.Generic;
-using WebSocket4Net;
-using SuperSocket.ClientEngine;
 using System.Threading;
 using System.Collections.Concurrent;
 using System.Threading.Tasks;
 using System.Timers;
 using Voip.Core;
-using ClWebRTC = ClWrap.WebRTC;
+using ClWebRTC;
 using Settings = Voip.Core.Settings;
 using Timer = System.Timers.Timer;
 
@@ -393,7 +391,7 @@ namespace IxveZa
 
 		protected override void Disconnect(string reason)
 		{
-			TerminateInfo = new CallTerminateInfo(local: true, reason: reason);
+			TerminateInfo = new CallTerminateInfo(isFromLocal: true, reason: reason);
 			mStateMachine.MoveNext(Command.Terminate);
 		}
 
@@ -464,7 +462,7 @@ namespace IxveZa
 		{
 			// The first answer's id is kept; later answers do not replace it.
 			if (AnswerId == null) AnswerId = msg.AnswerId;
-			mAnswer = new SessionDescription(typ: msg.Type.ToString(), descr: Settings.FilterInboundSdp(msg.Sdp));
+			mAnswer = new SessionDescription(typ: msg.Type.ToString(), description: Settings.FilterInboundSdp(msg.Sdp));
 			// Continue is tied to AwaitAnswer, so an answer arriving in any other state does not
 			// move the machine.
 			mStateMachine.MoveNext(Command.Continue, State.AwaitAnswer);
@@ -476,7 +474,7 @@ namespace IxveZa
 
 		protected override void HandleByeSignal(SignalMessage msg)
 		{
-			TerminateInfo = new CallTerminateInfo(local: false, reason: msg.Reason);
+			TerminateInfo = new CallTerminateInfo(isFromLocal: false, reason: msg.Reason);
 			mStateMachine.MoveNext(Command.Terminate);
 		}
 
@@ -491,7 +489,7 @@ namespace IxveZa
 				{
 					case State.CreateOffer:
 						mOffer = new SessionDescription(typ: typ,
-							descr: Settings.FilterOutboundSdp(sdp));
+							description: Settings.FilterOutboundSdp(sdp));
 						mStateMachine.MoveNext(Command.Continue, State.CreateOffer);
 						break;
 				}

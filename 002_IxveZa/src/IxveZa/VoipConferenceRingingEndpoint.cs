@@ -1,4 +1,3 @@
-using FenleRel;
 using System;
 
 namespace IxveZa

@@ -15,7 +15,7 @@ namespace IxveZa
                 DestinationConferenceUniqueId = confUid
             };
         }
-        [JsonProperty("reponse_data")]
+        [JsonProperty("response_data")]
         public VoipConferenceRingingTransferData ReponseData { get; set; }
     }
     public class VoipConferenceRingingTransferData

@@ -147,7 +147,7 @@ namespace IxveZa
 		{
 			// Runs once, only after the directory has left initializing and messaging is online,
 			// since the own id and subscription need both.
-			if (!mIsInitialized && mDirService.CurrentState != DirectoryServiceState.Initializing && mImService.CurrentState == InstantMessagingServiceState.Online)
+			if (!mIsInitialized && mDirService.CurrentState != DirectoryServiceState.Uninitialized && mImService.CurrentState == InstantMessagingServiceState.Online)
 			{
 				mMyId = new SignalId("e", mDirService.GetSelf().Id.ToString());
 				mEndpoint = new SignalEndpoint(new SignalId("+", "+"), mMyId);
@@ -182,7 +182,7 @@ namespace IxveZa
 			if (
 				mIsInitialized && 
 				mImService.CurrentState == InstantMessagingServiceState.Online &&
-				PlatformStuff.Telephony.CurrentState == TelephonyState.Inactive)
+				PlatformStuff.Telephony.CurrentState == TelephonyState.Idle)
 			{
 				SetNewState(VoipServiceState.Active);
 			}
@@ -414,7 +414,7 @@ namespace IxveZa
 		}
 		#endregion
 
-		event EventHandler<ClServiceStateChangeEventArgs<VoipServiceState>> IVoipService.StateChange
+		event EventHandler<ClServiceStateChangeEventArgs<VoipServiceState>> IServiceBase<VoipServiceState>.StateChange
 		{
 			add { StateChange += value; }
 			remove { StateChange -= value; }
