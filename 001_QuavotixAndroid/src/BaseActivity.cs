@@ -136,8 +136,8 @@ namespace Quavotix.Android
 		{
 			// The banner appears only when the user is authenticated but both the directory and
 			// messaging services are down. Any other combination hides it.
-			if (AppServices.AuthService.CurrentState == AuthenticationServiceState.Running 
-				&& AppServices.DirectoryService.CurrentState == DirectoryServiceState.Error
+			if (AppServices.AuthService.CurrentState == AuthenticationServiceState.LoggedIn 
+				&& AppServices.DirectoryService.CurrentState == DirectoryServiceState.Uninitialized
 				&& AppServices.InstantMessagingService.CurrentState == InstantMessagingServiceState.Stopped)
 			{
 				ShowNetworkErrorMessage();
@@ -780,7 +780,7 @@ namespace Quavotix.Android
 			// Builds an ad hoc group owned by the current user and containing the participants.
 			// The conference screen opens in the completion callback only after the group is
 			// saved.
-			var groupManager = new GroupManager(new ClGroup(ClGroupType.Adhoc), null);
+			var groupManager = new GroupManager(new ClGroup(ClGroupType.AdHoc), null);
 			groupManager.Owners.Add(AppServices.DirectoryService.GetSelf());
 			groupManager.Members.AddRange(participants);
 

@@ -227,19 +227,19 @@ namespace Quavotix.Android
 
                 // The Suggestions tab is added only when that section exists and has entries, so
                 // the tab count is two or three.
-                if (ViewModel.AllSections.ContainsKey (GroupPickerSectionType.SUGGESTED_CONTACTS) && ViewModel.AllSections [GroupPickerSectionType.SUGGESTED_CONTACTS].Entries.Count > 0) {
+                if (ViewModel.AllSections.ContainsKey (GroupPickerSectionType.Suggested) && ViewModel.AllSections [GroupPickerSectionType.Suggested].Entries.Count > 0) {
                     mTabHost.AddTab (inviteTabSpec);
-                    typeList.Add (GroupPickerSectionType.SUGGESTED_CONTACTS);
+                    typeList.Add (GroupPickerSectionType.Suggested);
                 }
 				
                 mTabHost.AddTab (companyTabSpec);
                 // typeList follows the same order as the added tabs, so a tab index and a pager
                 // page index refer to the same section.
-                typeList.Add (GroupPickerSectionType.EMPLOYEES_ONLY);
+                typeList.Add (GroupPickerSectionType.AllCompany);
 
 
                 mTabHost.AddTab (contactsTabSpec);
-                typeList.Add (GroupPickerSectionType.CONTACTS_ALL);
+                typeList.Add (GroupPickerSectionType.DeviceContacts);
 
 
                 mInvitePickerPageAdapter = new InvitePickerPageAdapter (this.SupportFragmentManager, this.ViewModel, typeList.ToArray (), mArgs.PickOnlyOneContact);

@@ -82,7 +82,7 @@ namespace Quavotix.Android
 				StartActivityForResult(intent, 9);
 			};
 
-			SetupHeader ("Create Conference Call", showBackButton: false, showSettings:true);
+			SetupHeader ("Create Conference Call");
 		}
 
 		/// <summary>
@@ -105,7 +105,7 @@ namespace Quavotix.Android
 		/// </summary>
 		async void CreateGroup()
 		{
-                        var groupManager = new GroupManager(new ClGroup(ClGroupType.ConferenceCallActive, false), null);
+                        var groupManager = new GroupManager(new ClGroup(ClGroupType.AdHoc, false), null);
 			
                         string title = FindViewById<EditText> (Resource.Id.Create_New_Conf_Group_EditText).Text;
 

@@ -96,7 +96,7 @@ namespace Quavotix.Android
 
 		async void CreateGroup ()
 		{
-			var groupManager = new GroupManager (new ClGroup (ClGroupType.Public, false), null);
+			var groupManager = new GroupManager (new ClGroup (ClGroupType.Global, false), null);
 			groupManager.Group.Name = GroupName;
 
 			// Add the Self as an owner of the group in local

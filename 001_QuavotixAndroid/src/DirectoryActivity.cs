@@ -1,6 +1,5 @@
 using Android.App;
 using Android.OS;
-using Xamarin.Analytics;
 using Android.Widget;
 using Android.Graphics;
 using Android.Views;
@@ -126,8 +125,7 @@ namespace Quavotix.Android
 				mSearchList.Visibility = ViewStates.Visible;
 
 				// Results are applied on the main thread because they update the adapter. A
-				// faulted search leaves the previous results on screen, and a slower earlier
-				// search can overwrite newer results.
+				// faulted search leaves the previous results on screen.
 				mSearchViewModel.StartSearch (mSearchCurrentQuery, false).ContinueWith (t => 
 				{
 					if (!t.IsFaulted)

@@ -64,7 +64,7 @@ namespace Quavotix.Android
 			if(Employee == null) {
 				var vm = new DirectoryViewModel (
 					AppServices.DirectoryService, AppServices.PresenceService,
-					activeUsersOnly:true, showOnlyFullyRegisteredUsers: true, includeMyself:true, includeUnknown:false);
+					includeEmployees: true, includeGroups: true, includeFavorites: true, includeZeroState: false);
 				Employee = vm.GetSelf ();
 			}
 
@@ -74,9 +74,9 @@ namespace Quavotix.Android
 
 			var profileImgView = FindViewById<ProfileImageView>(Resource.Id.profile_img);
 			profileImgView.ShowPresence = false;
-			profileImgView.UpdateEmployee(Employee);
+			profileImgView.UpdateEmployee(Employee, true);
 
-			FindViewById<TextView>(Resource.Id.profile_txt_app_version).Text = Platform.AppVersion + " | " + ClEnvironment.Production.ToString();
+			FindViewById<TextView>(Resource.Id.profile_txt_app_version).Text = Platform.AppVersion + " | " + ClEnvironment.Prod.ToString();
 
 			var profileImgUpdateLogo = FindViewById<View> (Resource.Id.profile_img_take_photo);
 			profileImgUpdateLogo.Click += (a, e) => {
@@ -138,7 +138,7 @@ namespace Quavotix.Android
 					}, AppServices.MainThreadScheduler);
 			};
 
-			SetupHeader ("Edit Profile", hasRefresh: false, hasBackBtn: true);
+			SetupHeader ("Edit Profile");
 
 			AppServices.TrackingService.View ("self_profile");
 			var profile = AppServices.DirectoryService.GetSelf();

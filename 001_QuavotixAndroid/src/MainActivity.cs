@@ -4,7 +4,6 @@ namespace Quavotix.Android
     using System.Collections.Generic;
     using System.Linq;
     using global::Android.App;
-    using global::Android.Appwidget;
     using global::Android.Content;
     using global::Android.Content.PM;
     using global::Android.Content.Res;
@@ -15,18 +14,12 @@ namespace Quavotix.Android
     using global::Android.Views;
     using global::Android.Widget;
     using IxveZa;
-    using IxveZa.Services;
-    using IxveZa.Utility;
-    using Quavotix.ServiceTools;
     using Quavotix.ViewModels;
     using CrittercismAndroid;
     using SlidingMenuSharp;
-    using WebRTC;
     using Quavotix.Android.Presence;
     using Java.Lang;
     using global::Android.Preferences;
-    using IxveZa.NuxBase;
-    using Java.Net;
     using global::Android.Locations;
 
     /// <summary>

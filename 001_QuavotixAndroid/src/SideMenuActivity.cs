@@ -11,7 +11,6 @@ using Quavotix.ViewModels;
 using System.Linq;
 using Android.Support.V4.App;
 using Android.Support.V4.Widget;
-using Xamarin.Analytics;
 
 namespace Quavotix.Android
 {

@@ -66,7 +66,7 @@ namespace Quavotix.Android
 
 			var profileImageView = FindViewById<ProfileImageView> (Resource.Id.employee_profileImage);
 			profileImageView.ShowPresence = false;
-			profileImageView.UpdateEmployee (mEmployee);
+			profileImageView.UpdateEmployee (mEmployee, true);
 
 			var titleTextView = FindViewById<TextView> (Resource.Id.employee_titleTextView);
 			titleTextView.Text = mEmployee.Title;

@@ -185,10 +185,10 @@ namespace Quavotix.Android
 		    ImageView directoryImageView = view.FindViewById<ImageView>(Resource.Id.DirectoryEmptyImageView);
 			TextView directoryTextView = view.FindViewById<TextView>(Resource.Id.DirectoryEmptyTextView);
 
-			if (entry.EntryType == DirectoryEntryType.EmptyCoworker) {
+			if (entry.EntryType == DirectoryEntryType.EmptyCoworker || entry.EntryType == DirectoryEntryType.EmployeeEmpty) {
 			    directoryImageView.SetImageResource(Resource.Drawable.globe);
 				directoryTextView.Text = "Invite your Coworkers";
-			} else if (entry.EntryType == DirectoryEntryType.EmptyContacts || entry.EntryType == DirectoryEntryType.EmptyFavorites) {
+			} else if (entry.EntryType != DirectoryEntryType.EmptyCoworker) {
                 directoryImageView.SetImageResource(Resource.Drawable.book);
 				directoryTextView.Text = "Organize Contacts into Rooms";
 			}

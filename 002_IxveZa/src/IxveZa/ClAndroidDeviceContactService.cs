@@ -83,10 +83,10 @@ namespace IxveZa
 		{
 			ClTask.Run(() => {
 				var domain = selfEmployee.EmailAddress.GetEmailDomain();
-				// Runs on a background task and reads the cached list, so GetDeviceContacts must
-				// have filled it first. Only contacts in the user's own e-mail domain are kept,
-				// and the domain match ignores case.
-				var filteredContacts = mDeviceContacts.Where(c => c.EmailAddress.GetEmailDomain().Equals(domain, StringComparison.OrdinalIgnoreCase)).ToList();
+				// Runs on a background task and reads the contacts itself if they are not cached
+				// yet. Only contacts in the user's own e-mail domain are kept, and the domain match
+				// ignores case; phone-only contacts have no domain.
+				var filteredContacts = (GetDeviceContacts() ?? new List<ClDeviceContact>()).Where(c => c.EmailAddress != null && c.EmailAddress.GetEmailDomain().Equals(domain, StringComparison.OrdinalIgnoreCase)).ToList();
 				if (filteredContacts.Count == 0) {
 					return;
 				}
@@ -248,7 +248,7 @@ namespace IxveZa
 			ClDeviceContact contact;
 			// Only fields the directory left empty are filled from the device contact; directory
 			// values are never overwritten.
-			if (mDeviceContactsByEmail != null && mDeviceContactsByEmail.TryGetValue(employee.EmailAddress, out contact)) {
+			if (mDeviceContactsByEmail != null && employee.EmailAddress != null && mDeviceContactsByEmail.TryGetValue(employee.EmailAddress, out contact)) {
 				if (string.IsNullOrEmpty(employee.FirstName)) { employee.FirstName = contact.FirstName; }
 				if (string.IsNullOrEmpty(employee.LastName)) { employee.LastName = contact.LastName; }
 				if (string.IsNullOrEmpty(employee.PhoneNumber)) { employee.PhoneNumber = contact.PhoneNumber; }

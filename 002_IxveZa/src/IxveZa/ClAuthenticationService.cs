@@ -849,7 +849,7 @@ namespace IxveZa
 		/// This is an explicit interface event that forwards to the base class's StateChange, so
 		/// interface subscribers receive the same SetNewState notifications.
 		/// </summary>
-		event EventHandler<ClServiceStateChangeEventArgs<AuthenticationServiceState>> IAuthenticationService.StateChange
+		event EventHandler<ClServiceStateChangeEventArgs<AuthenticationServiceState>> IServiceBase<AuthenticationServiceState>.StateChange
 		{
 			add
 			{

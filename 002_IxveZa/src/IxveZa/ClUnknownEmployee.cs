@@ -1,6 +1,4 @@
-using libphonenumber.Portable;
 using ClWebRTC;
-using suitebox.parts.xmpp;
 
 namespace IxveZa {
     /// <summary>

@@ -42,11 +42,12 @@ namespace IxveZa
 		}
 
 		/// <summary>
-		/// The scope list is looked up but not used further here.
+		/// One directory refresh brings every directory scope up to date.
 		/// </summary>
 		public void SyncScope (ISyncScope scope)
 		{
 			var scopes = service.GetScopes (SyncScopeDirectory.ScopeNames.Directory);
+			PerformRefresh (scopes);
 		}
 	}
 }

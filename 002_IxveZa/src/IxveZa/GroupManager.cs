@@ -152,8 +152,8 @@ namespace IxveZa
 													.Select(mr => new { mr, e = dirService.GetEmployeeById(mr.EmployeeId) })
 													.Where(a => a.e != null)
 													.Select(a => a.e).ToList(), this);
-			// Unlike Members, unknown owners are not filtered out here, so Owners can hold null
-			// entries.
+			// Unknown owners give null here; the collection skips them, as Members holds only
+			// known employees.
 			Owners = new GroupOwnerEmployeeCollection(list.
 													  Where(m => m.MemberType == ClGroupMemberType.Owner).
 													  Select(m => dirService.GetEmployeeById(m.EmployeeId)).ToList(), this);
@@ -215,7 +215,7 @@ namespace IxveZa
 							GroupId = this.Group.Id,
 							EmployeeId = e.Id,
 							Employee = e.IsNew() ? e : null, // if it's a new employee then push it here, otherwise it should be in the directory
-							MemberType = Owners.ContainsKey(e.UniqueHash()) ? ClGroupMemberType.Owner : ClGroupMemberType.Member,
+							MemberType = Owners.ContainsKey(e.UniqueHash()) ? ClGroupMemberType.Owner : ClGroupMemberType.Regular,
 						};
 					}
 					return gm;

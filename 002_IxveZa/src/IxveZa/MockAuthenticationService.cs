@@ -197,7 +197,7 @@ namespace IxveZa
         /// The interface event forwards to the base class StateChange event, so handlers added
         /// through either one are raised the same way.
         /// </summary>
-        event EventHandler<ClServiceStateChangeEventArgs<AuthenticationServiceState>> IAuthenticationService.StateChange
+        event EventHandler<ClServiceStateChangeEventArgs<AuthenticationServiceState>> IServiceBase<AuthenticationServiceState>.StateChange
         {
             add { this.StateChange += value; }
             remove { this.StateChange -= value; }

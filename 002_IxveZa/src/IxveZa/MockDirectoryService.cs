@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using IxveZa.Utilities;
 using System.Threading.Tasks;
 using System.IO;
 using System.Reflection;
 using System.Threading;
-using IxveZa.Extensions;
 
 namespace IxveZa {
 	/// <summary>
@@ -244,7 +242,7 @@ namespace IxveZa {
 		/// Always reports Loaded, unlike the base CurrentState which stays LoadedFromCache after
 		/// construction.
 		/// </summary>
-		DirectoryServiceState IDirectoryService.CurrentState {
+		DirectoryServiceState IServiceBase<DirectoryServiceState>.CurrentState {
 			get {
 				return DirectoryServiceState.Loaded;
 			}
@@ -254,7 +252,7 @@ namespace IxveZa {
 		/// Forwards to the base weak-handler event so subscribers through the interface get the
 		/// same semantics.
 		/// </summary>
-		event EventHandler<ClServiceStateChangeEventArgs<DirectoryServiceState>> IDirectoryService.StateChange {
+		event EventHandler<ClServiceStateChangeEventArgs<DirectoryServiceState>> IServiceBase<DirectoryServiceState>.StateChange {
 			add { StateChange += value; }
 			remove { StateChange -= value; }
 		}  

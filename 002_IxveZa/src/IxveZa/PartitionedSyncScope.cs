@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Quavotix.Common;
-using ServiceStack.Text;
 
 namespace IxveZa
 {

@@ -20,6 +20,12 @@ namespace IxveZa
 
 		DirectorySynchronizer dirSynchronizer;
 
+		/// <summary>
+		/// Held here, since scopes are registered weakly. Its zero delay makes every directory
+		/// change refresh the directory at once.
+		/// </summary>
+		SyncScopeDirectory dirScope = new SyncScopeDirectory ();
+
 
 		public SyncService(IAuthenticationService authService, IDirectoryService dirService, IInstantMessagingService imService)
 		{
@@ -32,6 +38,7 @@ namespace IxveZa
 			this.imService.StateChange += HandleImServiceStateChange;
 
 			dirSynchronizer = new DirectorySynchronizer (this);
+			RegisterScope (dirScope);
 
 			Init ();
 			ManageServiceState ();

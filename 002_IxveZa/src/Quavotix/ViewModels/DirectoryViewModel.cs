@@ -311,7 +311,7 @@ namespace Quavotix.ViewModels
             // The manager's list is copied back onto the fresh self record before saving;
             // otherwise the change is not persisted. The save is started without being awaited.
             self.FavoriteEmployeeIds = this.favoriteManager.Employee.FavoriteEmployeeIds;
-            AppServices.DirectoryService.SaveAsync(self);
+            AppServices.DirectoryService.SaveAsync(new List<ClEmployee> { self });
         }
 
 		public void ApplyFilter(bool includeEmployees = true, bool includeGroups = true, bool includeFavorites = true)

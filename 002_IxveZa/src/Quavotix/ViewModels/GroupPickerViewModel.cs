@@ -176,7 +176,7 @@ namespace Quavotix.ViewModels
 						dirEntry.Editable = editable;
 					} else {
 						var entryMatch = entryEmps.Where ((e) => e.Employee.Id == employee.Id).FirstOrDefault ();
-						if (entryMatch != null && (entryMatch.EntryType == DirectoryEntryType.Employee || entryMatch.EntryType == DirectoryEntryType.Invitee)) {
+						if (entryMatch != null && (entryMatch.EntryType == DirectoryEntryType.Employee || entryMatch.EntryType == DirectoryEntryType.Invite)) {
 							AddSelected (entryMatch);
 							entryMatch.Editable = editable;
 						}

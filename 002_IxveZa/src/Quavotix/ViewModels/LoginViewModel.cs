@@ -77,7 +77,7 @@ namespace Quavotix.ViewModels
 			ValidateProperty(() => !string.IsNullOrWhiteSpace(Username), "Email cannot be empty");
 			// Skipped when the user name is blank, so a blank field reports only "Email cannot be
 			// empty" and not a second message.
-			ValidateProperty(() => string.IsNullOrWhiteSpace(Username) || Core.Validation.IsValidEmail(Username), "Invalid email");
+			ValidateProperty(() => string.IsNullOrWhiteSpace(Username) || IxveZa.Validation.IsValidEmail(Username), "Invalid email");
 			// Passwords are not trimmed, so an all-space password passes this check.
 			ValidateProperty(() => !string.IsNullOrEmpty(Password), "Password cannot be empty");
 

@@ -1,0 +1,10 @@
+namespace Quavotix.ViewModels
+{
+	public enum DirectoryTabType
+	{
+		kDirectoryTabTypeCompany,
+		kDirectoryTabTypeFrequent,
+		kDirectoryTabTypeQuavotixUser,
+		kDirectoryTabTypeOther
+	}
+}

@@ -1,0 +1,8 @@
+namespace Quavotix.ViewModels
+{
+	public enum EditMode
+	{
+		Readonly,
+		Edit
+	}
+}

@@ -1,0 +1,13 @@
+namespace Quavotix.ViewModels
+{
+	public enum ProfilePageSectionType
+	{
+		Name,
+		Work,
+		Status,
+		Phone,
+		Email,
+		Address,
+		Logout
+	}
+}
