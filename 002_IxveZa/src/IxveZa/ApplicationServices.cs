@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Quavotix.Common;
 using System.Threading;
 namespace IxveZa 
 {

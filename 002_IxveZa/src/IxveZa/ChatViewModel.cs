@@ -157,7 +157,7 @@ namespace IxveZa
             AppServices.InboxService.UnsubscribeToReadReceipt(Conversation);
         }
 
-        void HandleInstantMessagingServiceStateChanged(object sender, Core.ClServiceStateChangeEventArgs<Core.InstantMessagingServiceState> e)
+        void HandleInstantMessagingServiceStateChanged(object sender, ClServiceStateChangeEventArgs<InstantMessagingServiceState> e)
         {
             if (e.NewState == InstantMessagingServiceState.Online)
             {
@@ -239,7 +239,7 @@ namespace IxveZa
 
         public Task<IList<ConversationMessageBase>> LoadMessagesAsyncFromServerMostRecentFromGivenDate(int numMessages, DateTime beforeDate)
         {
-            return AppServices.InboxService.GetMessagesAsync(Conversation, numMessages,beforeDate).ContinueWith(
+            return AppServices.InboxService.GetMessagesAsync(Conversation, numMessages,beforeDate, null).ContinueWith(
                 t => {
                     // On a fault t.Result rethrows, so the MarkMessagesAsDelivered call after this
                     // block throws as well.
@@ -446,7 +446,7 @@ namespace IxveZa
             var mostRecentMessageSent = AppServices.InboxService.GetDateSeen(Conversation);
             if (mostRecentMessage.DateSent > mostRecentMessageSent)
             {
-                AppServices.InboxService.SetDateSeen(Conversation, mostRecentMessage);
+                AppServices.InboxService.SetDateSeen(Conversation, mostRecentMessage, true);
             }
         }
         #endregion

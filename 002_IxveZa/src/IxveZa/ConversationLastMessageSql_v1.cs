@@ -2,12 +2,10 @@ using System;
 
 using SQLite;
 
-using ServiceStack.Text;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-using Quavotix.Auth;
 
 namespace IxveZa
 {
@@ -28,27 +26,31 @@ namespace IxveZa
 		#endregion
 		
 		[Column("_cid")][PrimaryKey]
-		public string ConversationId { get; internal set; }
+		public string ConversationId { get; set; }
 		[Column("id")]
-		public string Id { get; internal set; }
+		public string Id { get; set; }
 		[Column("f")]
-		public ConversationMessageOta_v1.Type MessageType { get; internal set; }
+		public ConversationMessageOta_v1.Type MessageType { get; set; }
 		[Column("ds")]
-		public DateTime DateSent { get; internal set; }
+		public DateTime DateSent { get; set; }
 		[Column("aid")]
-		public string AuthorId { get; internal set; }
+		public string AuthorId { get; set; }
 		[Column("ae")]
-		public string AuthorEmail { get; internal set; }
+		public string AuthorEmail { get; set; }
 		[Column("v")]
-		public int Version { get; internal set; }
+		public int Version { get; set; }
 		/// <summary>
-		/// A JObject has no native SQLite column type, so it relies on whatever conversion the
-		/// storage layer applies to this column.
+		/// A JObject has no native SQLite column type, so the column holds its text (PayloadJson).
 		/// </summary>
+		[Ignore]
+		public JObject Payload { get; set; }
 		[Column("p")]
-		public JObject Payload { get; internal set; }
+		public string PayloadJson {
+			get { return Payload == null ? null : Payload.ToString(Formatting.None); }
+			set { Payload = string.IsNullOrEmpty(value) ? null : JObject.Parse(value); }
+		}
 		[Column("r")]
-		public string Transport { get; internal set; }
+		public string Transport { get; set; }
 		
 		/// <summary>
 		/// Copies every field one to one; a field added to the message type must be added here and

@@ -3,10 +3,6 @@ using System.Threading.Tasks;
 using Android.OS;
 using System.Collections.Generic;
 
-using Quavotix.Utils;
-using Quavotix.Auth;
-using Quavotix.Common;
-using ServiceStack.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

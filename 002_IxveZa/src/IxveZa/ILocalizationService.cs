@@ -1,4 +1,3 @@
-using Quavotix.Utils;
 
 namespace IxveZa
 {

@@ -1,6 +1,4 @@
 using System;
-using Quavotix.Common;
-using Quavotix.Auth;
 
 namespace IxveZa 
 {

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-using PlatformStuff;
 
 namespace IxveZa {
 	public class InboxService : ClServiceBase<InboxServiceState>, IInboxService {
@@ -962,7 +961,10 @@ namespace IxveZa {
 			if (e.Conversation != null) {
 				lock (sync) {
 					var data = GetData(false);
-					data.AddConversation(e.Conversation);
+					// Before the first load there is no snapshot; the refresh below brings the conversation.
+					if (data != null) {
+						data.AddConversation(e.Conversation);
+					}
 				}
 			}
 
@@ -1397,7 +1399,7 @@ namespace IxveZa {
 			return GetVoipCallLogImpl(conv, convLog => convLog.ToList());
 		}
 
-		event EventHandler<ClServiceStateChangeEventArgs<InboxServiceState>> IInboxService.StateChange {
+		event EventHandler<ClServiceStateChangeEventArgs<InboxServiceState>> IServiceBase<InboxServiceState>.StateChange {
 			add { base.StateChange += value; }
 			remove { base.StateChange -= value; }
 		}

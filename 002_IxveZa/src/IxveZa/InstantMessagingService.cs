@@ -1,4 +1,3 @@
-using IxveZa.Logging;
 using MqttLib;
 using MqttLib.Core;
 using Newtonsoft.Json;
@@ -402,7 +401,7 @@ namespace IxveZa
 
 		#region IIMService implementation
 
-		event EventHandler<ClServiceStateChangeEventArgs<InstantMessagingServiceState>> IInstantMessagingService.StateChange 
+		event EventHandler<ClServiceStateChangeEventArgs<InstantMessagingServiceState>> IServiceBase<InstantMessagingServiceState>.StateChange 
 		{
 			add { StateChange += value; }
 			remove { StateChange -= value; }

@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using Cirrious.MvvmCross.Interfaces.ViewModels;
 
 namespace IxveZa
 {

@@ -3,8 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Cirrious.MvvmCross.Interfaces.ViewModels;
-using Cirrious.MvvmCross.ViewModels;
 using Newtonsoft.Json;
 
 #endregion
@@ -64,6 +62,7 @@ namespace IxveZa
             this.dirService = dirService;
             this.imService = imService;
 
+            AppServices.AppStateService.StateChange += HandleAppServiceStateChange;
             this.authService.StateChange += AuthService_HandleStateChange;
             this.imService.StateChange += HandleImServiceStateChange;
 
@@ -302,10 +301,10 @@ namespace IxveZa
             if (location == null) {
                 location = MainUILocation.Instance;
             }
-            // The state is stored even when the directory is unbound, so ResendPresence can
+            // The state is stored even before the directory is loaded, so ResendPresence can
             // broadcast it later.
             currentState = presenceState;
-            if (dirService.CurrentState == DirectoryServiceState.Unbound) {
+            if (dirService.CurrentState == DirectoryServiceState.Uninitialized) {
                 return;
             }
             var presenceDescriptor = new PresenceDescriptor {

@@ -1,5 +1,4 @@
 using System;
-using Quavotix.Common;
 
 namespace IxveZa
 {

@@ -1,0 +1,12 @@
+namespace IxveZa
+{
+	public class ConversationParticipant : IConversationParticipant
+	{
+		public ConversationParticipant(int employeeId)
+		{
+			EmployeeId = employeeId;
+		}
+
+		public int EmployeeId { get; private set; }
+	}
+}

@@ -1,0 +1,10 @@
+namespace IxveZa
+{
+	public enum InboxServiceState
+	{
+		Uninitialized,
+		Initialized,
+		LoadedFromCache,
+		Loaded
+	}
+}

@@ -1,0 +1,9 @@
+namespace IxveZa
+{
+	public enum TypeOfConferenceCall
+	{
+		OutboundCall,
+		InboundCall,
+		GroupCall
+	}
+}
