@@ -15,7 +15,7 @@ using MQTTnet.Server;
 
 namespace Quavotix.Backend
 {
-	public sealed class BackendServer : IDisposable
+	public sealed partial class BackendServer : IDisposable
 	{
 		static readonly JsonSerializerOptions Json = new () { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
@@ -157,7 +157,13 @@ namespace Quavotix.Backend
 
 			web.MapPost ("/v1/oauth_signup", (Delegate) OAuth);
 			web.MapPost ("/v1/oauth_login", (Delegate) OAuth);
+			MapDirectory ();
+			MapMessaging ();
 		}
+
+		// The endpoints of each area, in files of their own.
+		partial void MapDirectory ();
+		partial void MapMessaging ();
 
 		public void Stop ()
 		{

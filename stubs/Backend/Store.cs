@@ -59,9 +59,9 @@ namespace Quavotix.Backend
 		};
 	}
 
-	public class Store
+	public partial class Store
 	{
-		class Seed
+		partial class Seed
 		{
 			[JsonPropertyName ("blacklist")] public List<string> Blacklist { get; set; } = new ();
 			[JsonPropertyName ("companies")] public List<Company> Companies { get; set; } = new ();

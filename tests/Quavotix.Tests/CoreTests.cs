@@ -3,41 +3,28 @@ using System.Net;
 using System.Net.Http;
 using System.Text;
 using IxveZa;
-using Quavotix.Backend;
 using Xunit;
 
 [assembly: CollectionBehavior (DisableTestParallelization = true)]
 
 namespace Quavotix.Tests
 {
-	/// <summary>
-	/// The app booted in this process (one per process) against a backend of its own, for jobs
-	/// that have no screen yet and for the rules under them.
-	/// </summary>
 	public class CoreTests
 	{
-		static readonly BackendServer Backend = BackendServer.Start (System.IO.Path.Combine (AppContext.BaseDirectory, "seed.json"), 0, 0);
-
-		static CoreTests ()
-		{
-			Environment.SetEnvironmentVariable ("QUAVOTIX_HTTP", $"http://127.0.0.1:{Backend.HttpPort}/");
-			Environment.SetEnvironmentVariable ("QUAVOTIX_MQTT", $"tcp://127.0.0.1:{Backend.MqttPort}");
-			new Device.Phone ().Start (new[] { "--data", Phones.NewDataFolder (), "--activity", "LoginActivity" });
-		}
-
 		[Fact]
 		public void ABuildExpiredReplyMovesTheAppToBuildExpiredForGood ()
 		{
+			App.SignIn ("frank@acme.example");
 			var auth = AppServices.AuthService;
-			var receipt = auth.RequestLoginCode ("frank@acme.example");
-			auth.LoginWithCode ("frank@acme.example", receipt.ReceiptToken, Backend.LastLoginCode ("frank@acme.example"));
 			Assert.Equal (AuthenticationServiceState.LoggedIn, auth.CurrentState);
 
-			Backend.BuildExpired = true;
-			Assert.Throws<BuildExpiredException> (() => auth.Probe ("frank@acme.example"));
-			Assert.Equal (AuthenticationServiceState.BuildExpired, auth.CurrentState);
-
-			Backend.BuildExpired = false;
+			App.Backend.BuildExpired = true;
+			try {
+				Assert.Throws<BuildExpiredException> (() => auth.Probe ("frank@acme.example"));
+				Assert.Equal (AuthenticationServiceState.BuildExpired, auth.CurrentState);
+			} finally {
+				App.Backend.BuildExpired = false;
+			}
 			auth.Probe ("frank@acme.example");
 			Assert.Equal (AuthenticationServiceState.BuildExpired, auth.CurrentState);
 		}
@@ -45,6 +32,7 @@ namespace Quavotix.Tests
 		[Fact]
 		public void BackendErrorsAreMappedAndOtherFailuresAreNetworkFailures ()
 		{
+			App.SignIn ("frank@acme.example");
 			var auth = AppServices.AuthService;
 			Assert.Equal (SignupExceptionReason.WhitelistMiss, Assert.Throws<SignupException> (() => auth.RequestLoginCode ("eve@unknown.example")).Reason);
 			Assert.Equal (SignupExceptionReason.Blacklisted, Assert.Throws<SignupException> (() => auth.RequestLoginCode ("eve@spam.example")).Reason);
@@ -57,6 +45,7 @@ namespace Quavotix.Tests
 		[Fact]
 		public void SettingsEncryptionRoundTripsAndAResetMakesOldBlobsUnreadable ()
 		{
+			App.SignIn ("frank@acme.example");
 			var json = "{\"email\":\"bob@acme.example\"}";
 			var blob = SettingsEncryptionHelper.AesEncrypt (Encoding.UTF8.GetBytes (json));
 			Assert.DoesNotContain ("bob", blob);
