@@ -210,7 +210,7 @@ namespace Quavotix.Android
 			if( AppWentBackground && WindowHasFocus )
 			{
 				AppWentBackground = false;
-				AppServices.AppStateService.SetRunMode(AppRunMode.Active);
+				AppServices.AppStateService.SetRunMode(AppRunMode.Foreground);
 				AppServices.PresenceService.SetPresence(PresenceState.Available);
 			}
 			// Any focus change cancels a pending timer. This is what stops a screen switch from

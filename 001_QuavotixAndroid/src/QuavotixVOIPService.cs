@@ -17,6 +17,8 @@ namespace Quavotix.Android
 
 		public override StartCommandResult OnStartCommand (Intent intent, StartCommandFlags flags, int startId)
 		{
+			// Directory changes come in on the broker's sync topic from now on.
+			_ = IxveZa.AppServices.SyncService;
 			return StartCommandResult.Sticky;
 		}
 	}

@@ -24,6 +24,7 @@ namespace Android.Content
 		public Context ApplicationContext => Host.App;
 		public string PackageName => Host.Package;
 		public PM.PackageManager PackageManager => packages;
+		public ContentResolver ContentResolver { get; } = new ContentResolver ();
 		public Java.IO.File FilesDir => new Java.IO.File (Directory.CreateDirectory (Path.Combine (Host.DataDir, "files")).FullName);
 
 		public Java.Lang.Object GetSystemService (string name) => Host.Manager (name);
@@ -101,19 +102,34 @@ namespace Android.Content
 		public int Which { get; }
 	}
 
-	/// <summary>The device holds no contacts: every query gives an empty cursor.</summary>
+	/// <summary>The address book the device was given: names from the data table, e-mail addresses and phone numbers from theirs.</summary>
 	public class ContentResolver : Java.Lang.Object
 	{
 		internal ContentResolver () { }
 
-		public ICursor Query (Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder) => new EmptyCursor ();
-
-		sealed class EmptyCursor : Java.Lang.Object, ICursor
+		public ICursor Query (Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder)
 		{
-			public bool IsAfterLast => true;
-			public bool MoveToFirst () => false;
-			public bool MoveToNext () => false;
-			public string GetString (int columnIndex) => throw new InvalidOperationException ("empty cursor");
+			var rows = new List<string[]> ();
+			for (int i = 0; i < Host.Contacts.Count; i++) {
+				var c = (Host.Contacts [i] + "||").Split ('|');
+				var name = c [0].Split (' ', 2);
+				var id = (i + 1).ToString ();
+				var row = uri.ToString ().EndsWith ("/emails") ? new[] { id, c [1] } : uri.ToString ().EndsWith ("/phones") ? new[] { id, c [2] }
+					: new[] { id, name [0], name.Length > 1 ? name [1] : null, null };
+				if (row [1] != "")
+					rows.Add (row);
+			}
+			return new ListCursor { rows = rows };
+		}
+
+		sealed class ListCursor : Java.Lang.Object, ICursor
+		{
+			internal List<string[]> rows;
+			int at;
+			public bool IsAfterLast => at >= rows.Count;
+			public bool MoveToFirst () => (at = 0) < rows.Count;
+			public bool MoveToNext () => ++at < rows.Count;
+			public string GetString (int columnIndex) => rows [at] [columnIndex];
 			public void Close () { }
 			public void Dispose () { }
 		}

@@ -118,6 +118,8 @@ namespace Android.Runtime
 		internal static Type R;
 		internal static Application App;
 		internal static readonly List<string> Accounts = new List<string> ();
+		/// <summary>The address book: "First Last|email|phone" each.</summary>
+		internal static readonly List<string> Contacts = new List<string> ();
 		internal static readonly List<Activity> Stack = new List<Activity> ();
 		internal static readonly List<AlertDialog> Dialogs = new List<AlertDialog> ();
 		internal static readonly List<string> Notes = new List<string> ();

@@ -78,6 +78,9 @@ namespace Quavotix.Backend
 
 		public int NewId () => ++lastId;
 
+		// What each area makes of the seed, once the employees have their ids.
+		partial void Seeded (Seed seed);
+
 		public static string Token () => Convert.ToHexString (RandomNumberGenerator.GetBytes (16)).ToLowerInvariant ();
 
 		public static string Domain (string email)
@@ -106,6 +109,7 @@ namespace Quavotix.Backend
 				e.CompanyId = s.Companies.First (c => c.Domain == Domain (e.Email)).Id;
 				s.Employees.Add (e);
 			}
+			s.Seeded (seed);
 			return s;
 		}
 

@@ -20,7 +20,7 @@ namespace Device
 		const string AppAssemblyName = "QuavotixAndroid";
 		static int booted;
 
-		/// <summary>args: --data DIR [--account NAME@DOMAIN]... [--activity NAME]. Returns the first screen.</summary>
+		/// <summary>args: --data DIR [--account NAME@DOMAIN]... [--contact "First Last|email|phone"]... [--activity NAME]. Returns the first screen.</summary>
 		public string Start (string[] args)
 		{
 			if (Interlocked.Exchange (ref booted, 1) == 1)
@@ -30,10 +30,13 @@ namespace Device
 				switch (args [i]) {
 				case "--data": Host.DataDir = args [i + 1]; break;
 				case "--account": Host.Accounts.Add (args [i + 1]); break;
+				case "--contact": Host.Contacts.Add (args [i + 1]); break;
 				case "--activity": activity = args [i + 1]; break;
 				default: throw new ArgumentException ("unknown option " + args [i]);
 				}
 			System.IO.Directory.CreateDirectory (Host.DataDir);
+			// The app's isolated storage (its caches) lives in the device's data folder.
+			Environment.SetEnvironmentVariable ("XDG_DATA_HOME", System.IO.Path.GetFullPath (Host.DataDir));
 			var app = Host.AppAssembly = Assembly.Load (AppAssemblyName);
 			var types = app.GetTypes ();
 			var appType = types.Single (t => t.GetCustomAttribute<ApplicationAttribute> () != null);

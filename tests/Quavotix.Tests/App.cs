@@ -17,7 +17,8 @@ namespace Quavotix.Tests
 		{
 			Environment.SetEnvironmentVariable ("QUAVOTIX_HTTP", $"http://127.0.0.1:{Backend.HttpPort}/");
 			Environment.SetEnvironmentVariable ("QUAVOTIX_MQTT", $"tcp://127.0.0.1:{Backend.MqttPort}");
-			new Device.Phone ().Start (new[] { "--data", Phones.NewDataFolder (), "--activity", "LoginActivity" });
+			new Device.Phone ().Start (new[] { "--data", Phones.NewDataFolder (), "--activity", "LoginActivity",
+				"--contact", "Sam Stone|sam@initech.example|", "--contact", "Tess||+15550300001" });
 		}
 
 		/// <summary>

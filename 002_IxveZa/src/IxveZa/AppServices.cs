@@ -73,8 +73,8 @@ namespace IxveZa
 		public static Logger Log { get { return Logger.Default; } }
 
 		/// <summary>
-		/// Signs out, then drops the services that tore themselves down on leaving LoggedIn (they
-		/// never subscribe again), so the next sign-in builds them anew.
+		/// Signs out, then builds anew the services that tore themselves down on leaving LoggedIn
+		/// (they never subscribe again), so they hear the next sign-in.
 		/// </summary>
 		public static void Logout ()
 		{
@@ -86,6 +86,7 @@ namespace IxveZa
 				voipService = null;
 				voipConferenceService = null;
 				syncService = null;
+				_ = new object[] { InstantMessagingService, InboxService, PresenceService, VoipService, VoipConferenceService, SyncService };
 			}
 		}
 	}

@@ -675,12 +675,9 @@ namespace Quavotix.ViewModels
 
 				var results = new List<DirectoryEntry> ();
 
-				// When groups are enabled, they are searched too, because they are not part of
-				// Entries. Entries that are already selected are skipped.
+				// When groups are enabled, Entries hold them too, so they are searched once.
+				// Entries that are already selected are skipped.
 				var entries = Entries.ToList();
-				if(mIncludeGroups) {
-					entries.AddRange(AllSections[GroupPickerSectionType.Groups].Entries);
-				}
 				for (var x = 0; x < entries.Count; x++) {
 				    var item = (PickerDirectoryEntry)entries [x];
 					if (IsSelected(item)) {

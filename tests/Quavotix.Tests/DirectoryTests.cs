@@ -1,0 +1,251 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Threading;
+using IxveZa;
+using Quavotix.ViewModels;
+using Xunit;
+
+namespace Quavotix.Tests
+{
+	/// <summary>
+	/// The directory's jobs through the services AppServices builds, against the app's backend.
+	/// </summary>
+	public class DirectoryTests
+	{
+		static IDirectoryService SignIn (string email)
+		{
+			App.SignIn (email);
+			var dir = AppServices.DirectoryService;
+			Assert.True (SpinWait.SpinUntil (() => dir.CurrentState == DirectoryServiceState.Loaded, 10000));
+			return dir;
+		}
+
+		static T Populated<T> (T model) where T : DirectoryViewModelBase
+		{
+			var done = new ManualResetEventSlim ();
+			model.ModelPopulated += (s, e) => done.Set ();
+			model.StartPopulateModel ();
+			Assert.True (done.Wait (10000));
+			return model;
+		}
+
+		static ClEmployee Person (IDirectoryService dir, string email) => dir.GetEmployeeByEmail (email);
+
+		// Runs a save that is not awaited and waits for its reply.
+		static void Saved (IDirectoryService dir, Action save)
+		{
+			var done = new ManualResetEventSlim ();
+			EventHandler<EmployeeUpdateEventArgs> onSaved = (s, e) => done.Set ();
+			dir.AfterEmployeeUpdate += onSaved;
+			save ();
+			Assert.True (done.Wait (10000));
+			dir.AfterEmployeeUpdate -= onSaved;
+		}
+
+		static GroupPickerViewModel Picker (IDirectoryService dir) =>
+			Populated (new GroupPickerViewModel (dir, AppServices.DeviceContactService, AppServices.InboxService, includeGroups: true));
+
+		static T Inner<T> (Exception e) where T : Exception
+		{
+			while (e != null && !(e is T))
+				e = e.InnerException;
+			return (T) e;
+		}
+
+		[Fact]
+		public void AfterSignInTheDirectoryLoadsPeopleAndRoomsAndASecondLoadComesFromTheCacheFirst ()
+		{
+			var dir = SignIn ("henry@acme.example");
+			var model = Populated (new DirectoryViewModel (dir, AppServices.PresenceService));
+			var bob = model.Entries.OfType<EmployeeDirectoryEntry> ().Single (e => e.Employee.EmailAddress == "bob@acme.example").Employee;
+			Assert.Equal (("Bob Baker", "Sales Manager"), (bob.GetDisplayName (), bob.Title));
+			Assert.Contains ("15550100001", bob.GetPhoneNumbers ().Select (p => p.PhoneNumber));
+			Assert.Contains (model.Entries.OfType<GroupDirectoryEntry> (), e => e.Group.Name == "Sales");
+			Assert.DoesNotContain (dir.GetAllEmployees (), e => e.EmailAddress == "gina@globex.example");
+			Assert.Equal ("henry@acme.example", dir.GetSelf ().EmailAddress);
+
+			var states = new List<DirectoryServiceState> ();
+			EventHandler<ClServiceStateChangeEventArgs<DirectoryServiceState>> record = (s, e) => { lock (states) states.Add (e.NewState); };
+			dir.StateChange += record;
+			AppServices.Logout ();
+			SignIn ("henry@acme.example");
+			dir.StateChange -= record;
+			Assert.Equal (new[] { DirectoryServiceState.Uninitialized, DirectoryServiceState.LoadedFromCache, DirectoryServiceState.Loaded }, states);
+		}
+	
+		[Fact]
+		public void PeopleAndRoomsAreFoundByPartOfTheirNameAndAnEmptyQueryGivesTheFullList ()
+		{
+			var dir = SignIn ("bob@acme.example");
+			var picker = Picker (dir);
+			var full = picker.Sections;
+
+			picker.FilterBy ("cla").Wait ();
+			Assert.Equal (new[] { "Carol Clark" }, picker.Sections.Single ().Entries.Select (e => ((ClEntity) e.Object).GetDisplayName ()));
+			picker.FilterBy ("ale").Wait ();
+			Assert.Equal ("Sales", ((GroupDirectoryEntry) picker.Sections.Single ().Entries.Single ()).Group.Name);
+
+			picker.FilterBy ("").Wait ();
+			Assert.Same (full, picker.Sections);
+			Assert.Contains (picker.Entries, e => e.Object is ClEmployee p && p.EmailAddress == "dave@acme.example");
+		}
+
+		[Fact]
+		public void SectionsComeRoomsFirstWithPeopleByNameAndSearchMatchesNameStartsAndRoomNameParts ()
+		{
+			var dir = SignIn ("dave@acme.example");
+			var titles = Populated (new DirectoryViewModel (dir, AppServices.PresenceService)).Sections.Select (x => x.Title).ToList ();
+			Assert.Equal (new[] { "My Rooms", "Other Rooms", "Contacts" }, titles.Where (t => t != "Suggestions"));
+			var people = Populated (new DirectoryViewModel (dir, AppServices.PresenceService)).Sections.Last ().Entries.Select (e => ((ClEmployee) e.Object).GetDisplayName ()).ToList ();
+			Assert.Equal (people.OrderBy (n => n, StringComparer.CurrentCultureIgnoreCase), people);
+
+			var search = new SearchViewModel (dir, true, true);
+			Func<string, IEnumerable<string>> find = term => search.StartSearch (term).Result.Select (e => ((ClEntity) e.Object).GetDisplayName ());
+			Assert.Contains ("Carol Clark", find ("cl"));
+			Assert.DoesNotContain ("Carol Clark", find ("lark"));
+			Assert.Contains ("Lunch", find ("unc"));
+		}
+
+		[Fact]
+		public void AFavouriteLeadsTheDirectoryUntilItIsUnmarked ()
+		{
+			var dir = SignIn ("nina@acme.example");
+			var model = Populated (new DirectoryViewModel (dir, AppServices.PresenceService));
+			var dave = Person (dir, "dave@acme.example");
+
+			Saved (dir, () => model.SetFavorite (dave, true));
+			var first = Populated (model).Sections[0];
+			Assert.IsType<FavoritesSection> (first);
+			Assert.Equal (dave.Id, ((EmployeeDirectoryEntry) first.Entries.Single ()).Employee.Id);
+
+			Saved (dir, () => model.SetFavorite (dave, false));
+			Assert.DoesNotContain (Populated (model).Sections, x => x is FavoritesSection);
+		}
+
+		[Fact]
+		public void AProfileEditIsSavedAndReadBackAndAStaleSaveGetsTheConflict ()
+		{
+			var dir = SignIn ("olga@acme.example");
+			var profile = new ProfilePageViewModel (dir.GetSelf (), ProfilePageViewModel.CreateViewMyProfileSections ());
+			profile.Sections.SelectMany (x => x.DataEntries).Single (e => e.Type == "title").Value = "Buyer";
+			var phones = profile.Sections.Single (x => x.Type == ProfilePageSectionType.Phone);
+			var phone = phones.CreateDefaultEntry ();
+			(phone.Name, phone.Value) = ("Desk", "+15550100177");
+			phones.AddEntry (phone);
+			var edited = profile.GetEmployeeFromSectionEntries ();
+			dir.SaveAsync (new List<ClEmployee> { edited }).Wait ();
+
+			dir.RefreshDataAsync ().Wait ();
+			var self = dir.GetSelf ();
+			Assert.Equal ("Buyer", self.Title);
+			Assert.Equal (("Desk", "+15550100177"), (self.PhoneNumberList.Single ()["label"], self.PhoneNumberList.Single ()["value"]));
+
+			using (var other = new Peer ("olga@acme.example"))
+				Assert.Equal ("Head Buyer", other.Do ("settitle Head Buyer"));
+			edited.Title = "Chief Buyer";
+			Assert.NotNull (Inner<UpdateConflict> (Assert.ThrowsAny<Exception> (() => dir.SaveAsync (new List<ClEmployee> { edited }).Wait ())));
+			dir.RefreshDataAsync ().Wait ();
+			Assert.Equal ("Head Buyer", dir.GetSelf ().Title);
+		}
+
+		[Fact]
+		public void AnUploadedPhotosUrlServesItsBytes ()
+		{
+			var dir = SignIn ("paul@acme.example");
+			var photo = new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3, 4 };
+			dir.UploadPhotoAsync (dir.GetSelf (), photo).Wait ();
+
+			Assert.True (dir.GetSelf ().HasImage ());
+			using (var http = new HttpClient ())
+				Assert.Equal (photo, http.GetByteArrayAsync (dir.GetSelf ().ImageUrl).Result);
+		}
+
+		[Fact]
+		public void ARoomIsCreatedRenamedItsMembersAndOwnersChangedAndAPublicRoomJoinedAndLeft ()
+		{
+			var dir = SignIn ("quinn@acme.example");
+			var self = dir.GetSelf ();
+			var (alice, bob, carol, dave) = (Person (dir, "alice@acme.example"), Person (dir, "bob@acme.example"), Person (dir, "carol@acme.example"), Person (dir, "dave@acme.example"));
+			var room = new GroupManager (new ClGroup (ClGroupType.Private, false));
+			room.Group.Name = "Deals";
+			room.Owners.Add (self);
+			room.Members.AddRange (new[] { carol, dave });
+			room.CreateGroupAsync ().Wait ();
+			Assert.Equal (new[] { self.Id, carol.Id, dave.Id }, room.Members.Select (e => e.Id));
+			Assert.True (room.IsOwner (self) && room.IsMember (self));
+
+			room.Group.Name = "Big Deals";
+			room.SaveGroupAttributesAsync ().Wait ();
+			room.Owners.Add (alice);
+			room.Members.Add (bob);
+			room.Members.Remove (dave);
+			room.SaveGroupMembersAsync ().Wait ();
+			Assert.Equal ("Big Deals", dir.GetGroup (room.Group.Id).Name);
+			Assert.Equal (new[] { self.Id, carol.Id, alice.Id, bob.Id }, room.Members.Select (e => e.Id));
+			Assert.True (room.IsOwner (alice) && !room.IsOwner (bob));
+			room.Members.Remove (alice);
+			room.SaveGroupMembersAsync ().Wait ();
+			Assert.Equal (new[] { self.Id, carol.Id, bob.Id }, room.Members.Select (e => e.Id));
+			Assert.False (room.IsOwner (alice));
+
+			var lunch = new GroupManager (dir.GetAllGroups ().Single (g => g.Name == "Lunch"));
+			lunch.JoinAsync ().Wait ();
+			Assert.Contains (dir.GetGroups (self.Id), g => g.Name == "Lunch");
+			lunch.Refresh ();
+			lunch.LeaveAsync ().Wait ();
+			Assert.DoesNotContain (dir.GetGroups (self.Id), g => g.Name == "Lunch");
+
+			var copy = new GroupManager (new ClGroup (ClGroupType.Private, false));
+			copy.Group.Name = "big deals";
+			copy.Owners.Add (self);
+			Assert.Equal (GroupExceptionReason.DuplicateName, Inner<GroupException> (Assert.ThrowsAny<Exception> (() => copy.CreateGroupAsync ().Wait ())).Reason);
+			var sales = dir.GetAllGroups ().Single (g => g.Name == "Sales").Copy ();
+			sales.Name = "Sails";
+			Assert.Equal (GroupExceptionReason.MustBeOwner, Inner<GroupException> (Assert.ThrowsAny<Exception> (() => dir.SaveGroupAttributesAsync (sales).Wait ())).Reason);
+		}
+
+		[Fact]
+		public void ACoworkerAndDeviceContactsAreInvited ()
+		{
+			var dir = SignIn ("rita@acme.example");
+			var typed = Picker (dir).StartSearch ("zoe", true).Result.OfType<InviteDirectoryEntry> ().Single ().Employee;
+			Assert.Equal ("zoe@acme.example", typed.EmailAddress);
+			// As MainActivity starts the device's address book (App gave it Sam and Tess).
+			AppServices.DeviceContactService.Init (global::Android.App.Application.Context.ContentResolver);
+			var contacts = AppServices.DeviceContactService.GetDeviceContacts ().ToList ();
+			var contact = contacts.Single (c => c.FirstName == "Sam");
+			var phoneOnly = contacts.Single (c => c.FirstName == "Tess");
+			dir.InviteAsync (new List<ClEmployee> { typed, contact, phoneOnly }, "Join us").Wait ();
+
+			lock (App.Backend.Store)
+				Assert.Equal (new[] { "zoe@acme.example", "sam@initech.example", "+15550300001" },
+					App.Backend.Store.Invites.Where (i => i.From == dir.GetSelf ().Id).Select (i => i.To));
+			dir.RefreshDataAsync ().Wait ();
+			Assert.False (Person (dir, "zoe@acme.example").IsConfirmed);
+			Assert.Equal ("Sam", Person (dir, "sam@initech.example").FirstName);
+		}
+
+		[Fact]
+		public void AChangeByOneUserReachesAnotherUsersDirectoryThroughTheSyncTopic ()
+		{
+			using (var peer = new Peer ("sara@acme.example")) {
+				Assert.Equal ("Online", peer.Do ("foreground"));
+				var dir = SignIn ("tom@acme.example");
+				var room = new GroupManager (new ClGroup (ClGroupType.Global, false));
+				room.Group.Name = "Ops";
+				room.Owners.Add (dir.GetSelf ());
+				room.CreateGroupAsync ().Wait ();
+				room.Group.Name = "Ops Desk";
+				room.SaveGroupAttributesAsync ().Wait ();
+				var self = dir.GetSelf ().Copy ();
+				self.Title = "Operator";
+				dir.SaveAsync (new List<ClEmployee> { self }).Wait ();
+
+				Assert.Equal ("Ops Desk", peer.Do ($"room {room.Group.Id} Ops Desk"));
+				Assert.Equal ("Operator", peer.Do ("title tom@acme.example Operator"));
+			}
+		}
+	}
+}
