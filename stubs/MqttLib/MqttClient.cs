@@ -114,7 +114,11 @@ namespace MqttLib
 				};
 
 				try {
-					client.ConnectAsync(builder.Build()).GetAwaiter().GetResult();
+					// MQTTnet 5 answers a refusal with its result code rather than an exception.
+					var result = client.ConnectAsync(builder.Build()).GetAwaiter().GetResult();
+					if (result.ResultCode != MqttClientConnectResultCode.Success) {
+						throw new InvalidOperationException("MQTT connect refused: " + result.ResultCode);
+					}
 				} catch {
 					client.Dispose();
 					throw;

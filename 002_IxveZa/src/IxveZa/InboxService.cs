@@ -724,7 +724,7 @@ namespace IxveZa {
 				// We may have triggered a refresh if we're already subscribed,
 				// but want to force an out-of-band refresh to rule out a race
 				// condition with catchup messages on subscribe.
-				RefreshAsync();
+				RefreshAsync(true);
 			} else {
 				ProcessMessage(
 					conversation,

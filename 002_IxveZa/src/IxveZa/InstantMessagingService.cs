@@ -204,8 +204,9 @@ namespace IxveZa
 		{
 			lock (mMqttSync) {
 				mMqttClient.Disconnect();
+				// Offline before the lock is let go, so no subscribe or unsubscribe takes the dropped link for online.
+				HandleConnectionLost();								// Calling 'Disconnect' won't generate a fake connection-lost event to us
 			}
-			HandleConnectionLost();								// Calling 'Disconnect' won't generate a fake connection-lost event to us
 		}
 
 		private void DisconnectAsync()

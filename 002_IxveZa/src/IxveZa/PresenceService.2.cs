@@ -118,9 +118,9 @@ namespace IxveZa
 
         private List<IInstantMessagingEndpoint> DeriveEndpoints ()
         {
-            var endpoints = new List<IInstantMessagingEndpoint> ();
-            // The main UI location has no conversation endpoint, so on the main screen the
-            // endpoint list is empty.
+            // The company's presence topics carry the last wills (Offline); the main UI location
+            // has no conversation endpoint, so on the main screen only they are listened to.
+            var endpoints = new List<IInstantMessagingEndpoint> { new PresenceEndpoint (dirService.GetSelf ().CompanyId) };
             if (!(currentLocation is MainUILocation)) {
                 endpoints.Add (new PresenceEndpoint (currentLocation));
             }
@@ -299,7 +299,7 @@ namespace IxveZa
         private void SetPresenceInternal (PresenceState presenceState, IAppLocation location = null)
         {
             if (location == null) {
-                location = MainUILocation.Instance;
+                location = currentLocation;
             }
             // The state is stored even before the directory is loaded, so ResendPresence can
             // broadcast it later.

@@ -13,7 +13,7 @@ namespace IxveZa
 		event EventHandler<EmployeeUpdateEventArgs> EmployeeUpdate;
 
 		/// <summary>
-		/// With no location given, presence is set without a location.
+		/// With no location given, presence is sent to the current location.
 		/// </summary>
 		System.Threading.Tasks.Task SetPresence(PresenceState presenceState, IAppLocation location = default(IAppLocation));
 		System.Threading.Tasks.Task SignalTyping(IAppLocation location, bool isTyping);

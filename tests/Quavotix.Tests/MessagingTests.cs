@@ -1,0 +1,294 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using IxveZa;
+using MQTTnet.Protocol;
+using MQTTnet.Server;
+using Quavotix.ViewModels;
+using Xunit;
+
+namespace Quavotix.Tests
+{
+	/// <summary>
+	/// Chat, inbox and presence: the app here as Alice, other users' apps as peers.
+	/// </summary>
+	public class MessagingTests
+	{
+		static void Until (Func<bool> done, Func<string> what, int ms = 10000)
+		{
+			for (int i = 0; i < ms / 50 && !done (); i++)
+				Thread.Sleep (50);
+			Assert.True (done (), what ());
+		}
+
+		static IInboxService Inbox (string email = "alice@acme.example")
+		{
+			App.SignIn (email);
+			// The app on screen (BaseActivity does this once a window has the focus).
+			AppServices.AppStateService.SetRunMode (AppRunMode.Foreground);
+			var inbox = AppServices.InboxService;
+			Until (() => inbox.CurrentState == InboxServiceState.Loaded && AppServices.InstantMessagingService.CurrentState == InstantMessagingServiceState.Online, () => "inbox " + inbox.CurrentState);
+			return inbox;
+		}
+
+		static ClEmployee Person (string email) =>
+			AppServices.DirectoryService.GetEmployees ().First (e => e.EmailAddress == email);
+
+		static List<InboxEntry> Populate (InboxViewModel model, bool fromServer)
+		{
+			var done = new ManualResetEventSlim ();
+			EventHandler<EventArgs> handler = (s, e) => done.Set ();
+			model.ModelPopulated += handler;
+			model.StartPopulateModel (fromServer);
+			Assert.True (done.Wait (10000), "populated");
+			model.ModelPopulated -= handler;
+			return model.AllEntries;
+		}
+
+		[Fact]
+		public void TheInboxListsConversationsWithLastMessageUnreadCountAndTime ()
+		{
+			var inbox = Inbox ();
+			var model = new InboxViewModel (AppServices.DirectoryService, inbox, false, 0);
+			using (var carol = new Peer ("carol@acme.example")) {
+				// A conversation Alice does not know yet: its first message brings it in.
+				var cid = carol.Do ("chatwith alice@acme.example");
+				carol.Do ($"send {cid} Lunch?");
+				carol.Do ($"send {cid} At noon");
+				Until (() => inbox.GetConversation (cid)?.LastMessage?.GetText () == "At noon", () => "live in the inbox");
+
+				foreach (var fromServer in new[] { false, true }) {
+					var entry = Populate (model, fromServer).First ();
+					Assert.Equal (cid, entry.Conversation.Id);
+					Assert.Equal ("Carol Clark", entry.GetTitle ());
+					Assert.Equal ("At noon", entry.GetConversationLastMessage ().GetText ());
+					Assert.Equal (2, entry.Conversation.NumUnreadMessages ());
+					Assert.True (entry.IsUnread ());
+					Assert.Equal (entry.GetConversationLastMessage ().DateSent, entry.RecentTime);
+					Assert.InRange (entry.RecentTime, DateTime.UtcNow.AddMinutes (-1), DateTime.UtcNow);
+				}
+			}
+		}
+
+		[Fact]
+		public void APrivateMessageIsDeliveredStoredAndReadByThePeer ()
+		{
+			var inbox = Inbox ();
+			var conv = inbox.CreatePrivateConversation (Person ("bob@acme.example"));
+			var chat = new ChatViewModel (conv);
+			var got = new List<ConversationMessageBase> ();
+			var reads = new List<ReadReceipt> ();
+			chat.NewMessage += (s, e) => { lock (got) got.AddRange (e.NewMessages); };
+			chat.NewMessageRead += (s, e) => { lock (reads) reads.Add (e.NewReadReceipt); };
+			chat.Init ();
+			using (var bob = new Peer ("bob@acme.example")) {
+				Assert.Equal (conv.Id, bob.Do ("chatwith alice@acme.example"));
+				var sent = inbox.SendMessage (conv, "Hi Bob");
+				Until (() => { lock (got) return got.Any (m => m.Id == sent.Id && m.ReceptionState == ConversationMessageReceptionState.Delivered); }, () => "delivered");
+				Assert.Equal ("live alice@acme.example stored", bob.Do ($"received {conv.Id} Hi Bob"));
+
+				Assert.Equal ("unread 0", bob.Do ("read " + conv.Id));
+				Until (() => { lock (reads) return reads.Any (r => r.MessageId == sent.Id && r.EmployeeId == Person ("bob@acme.example").Id); }, () => "read receipt");
+			}
+			chat.DeInit ();
+			Assert.DoesNotContain ("Hi Bob", App.Backend.Store.Conversations.First (c => c.Id == conv.Id).Messages.Last ().ToJsonString ());
+		}
+
+		[Fact]
+		public void AMessageInARoomReachesAllItsMembers ()
+		{
+			var inbox = Inbox ();
+			var dir = AppServices.DirectoryService;
+			var sales = dir.GetGroups (dir.GetSelf ().Id).First (g => g.Name == "Sales");
+			Assert.Equal (3, dir.GetGroupMembers (sales).Count ());
+			using (var bob = new Peer ("bob@acme.example"))
+			using (var carol = new Peer ("carol@acme.example")) {
+				bob.Do ("chatwith alice@acme.example");
+				var conv = inbox.CreateGroupConversation (sales);
+				Assert.Equal (conv.Id, carol.Do ("chatinroom Sales"));
+				var sent = inbox.SendMessage (conv, "Team call at 3");
+				Assert.Equal ("live alice@acme.example stored", bob.Do ($"received {conv.Id} Team call at 3"));
+				Assert.Equal ("live alice@acme.example stored", carol.Do ($"received {conv.Id} Team call at 3"));
+				Until (() => inbox.GetCachedMessage (conv, sent.Id) != null, () => "the author's copy");
+			}
+		}
+
+		[Fact]
+		public void OlderMessagesPageInAndARestartShowsTheStoredInboxAndHistoryBeforeTheServers ()
+		{
+			var texts = Enumerable.Range (1, 25).Select (i => "m" + i).ToList ();
+			using (var carol = new Peer ("carol@acme.example")) {
+				var cid = carol.Do ("chatwith dave@acme.example");
+				foreach (var t in texts)
+					carol.Do ($"send {cid} {t}");
+				// Dave was not signed in here: his app has none of them stored.
+				var chat = new ChatViewModel (Inbox ("dave@acme.example").GetConversation (cid));
+				chat.Init ();
+				chat.GetMessagesAsync (20).Wait ();
+				Assert.Equal (texts.Skip (5), chat.ImmutableMessages.Select (m => m.GetText ()));
+				Assert.False (chat.WeHaveAllMessagesLocally ());
+				chat.LoadMoreMessages ().Wait ();
+				Assert.Equal (texts, chat.ImmutableMessages.Select (m => m.GetText ()));
+				Assert.True (chat.WeHaveAllMessagesLocally ());
+				chat.DeInit ();
+
+				// The restart, with a message sent meanwhile: what the new services show from the
+				// cache before the server has answered, then the server's inbox.
+				AppServices.Logout ();
+				carol.Do ($"send {cid} m26");
+				var inbox = AppServices.InboxService;
+				List<string> stored = null;
+				inbox.StateChange += (s, e) => {
+					if (e.NewState == InboxServiceState.LoadedFromCache)
+						stored = new ChatViewModel (inbox.GetConversation (cid)).LoadAllCachedMessages ().Select (m => m.GetText ())
+							.Append ("last " + inbox.GetConversation (cid).LastMessage.GetText ()).ToList ();
+				};
+				Inbox ("dave@acme.example");
+				Assert.Equal (texts.Append ("last m25"), stored);
+				Assert.Equal ("m26", inbox.GetConversation (cid).LastMessage.GetText ());
+				// Reading the chat above sent a receipt, which the server counts from.
+				Assert.Equal (1, inbox.GetConversation (cid).NumUnreadMessages ());
+			}
+		}
+
+		[Fact]
+		public void TypingAndPresenceReachThePeerAndTheLastWillTellsOffline ()
+		{
+			var conv = Inbox ().CreatePrivateConversation (Person ("bob@acme.example"));
+			var presence = AppServices.PresenceService;
+			presence.SetLocation (new ConversationLocation (conv)).Wait ();
+			Func<PresenceState> bobs = () => presence.GetPresence (Person ("bob@acme.example").Id).State;
+			using (var bob = new Peer ("bob@acme.example")) {
+				bob.Do ($"presence {conv.Id} Available");
+				Until (() => bobs () == PresenceState.Available, () => "available: " + bobs ());
+				bob.Do ("typing " + conv.Id);
+				Until (() => bobs () == (PresenceState.Available | PresenceState.Typing), () => "typing: " + bobs ());
+				bob.Do ($"presence {conv.Id} Away");
+				Until (() => bobs () == PresenceState.Away, () => "away: " + bobs ());
+			}
+			Until (() => bobs () == PresenceState.Offline, () => "offline: " + bobs ());
+		}
+
+		[Fact]
+		public void AHiddenConversationStaysOutUntilANewMessageAndTheBadgeIsReset ()
+		{
+			var inbox = Inbox ();
+			var model = new InboxViewModel (AppServices.DirectoryService, inbox, false, 0);
+			var badges = App.Backend.Store.Badges;
+			int self = AppServices.DirectoryService.GetSelf ().Id;
+			using (var dave = new Peer ("dave@acme.example")) {
+				var cid = dave.Do ("chatwith alice@acme.example");
+				dave.Do ($"send {cid} Old news");
+				Until (() => inbox.GetConversation (cid)?.LastMessage?.GetText () == "Old news", () => "old news");
+				inbox.SetDateHiddenAsync (inbox.GetConversation (cid), DateTime.UtcNow).Wait ();
+				foreach (var fromServer in new[] { false, true })
+					Assert.DoesNotContain (Populate (model, fromServer), e => e.Conversation.Id == cid);
+
+				dave.Do ($"send {cid} Fresh news");
+				Until (() => inbox.GetConversation (cid)?.LastMessage?.GetText () == "Fresh news", () => "fresh news");
+				Assert.Contains (Populate (model, false), e => e.Conversation.Id == cid);
+			}
+
+			int unread = inbox.GetConversations ().Sum (c => c.NumUnreadMessages ());
+			Assert.InRange (unread, 2, badges [self]);
+			inbox.ResetBadgeCounterAsync (unread).Wait ();
+			Assert.Equal (unread, badges [self]);
+			inbox.ResetBadgeCounterAsync (0).Wait ();
+			Assert.Equal (0, badges [self]);
+		}
+
+		[Fact]
+		public void MessagesKeepTheServersOrderAndARepeatIsDropped ()
+		{
+			var inbox = Inbox ();
+			var conv = inbox.CreatePrivateConversation (Person ("dave@acme.example"));
+			var sent = new[] { "one", "two", "three" }.Select (t => inbox.SendMessage (conv, t)).ToList ();
+			Until (() => sent.All (m => inbox.GetCachedMessage (conv, m.Id) != null), () => "echoes");
+			var cached = inbox.GetCachedMessages (conv).TakeLast (3).ToList ();
+			Assert.Equal (sent.Select (m => m.Id), cached.Select (m => m.Id));
+			Assert.True (cached [0].DateSent < cached [1].DateSent && cached [1].DateSent < cached [2].DateSent);
+
+			// The last one once more, as a resend would bring it, and the server's page again.
+			var stored = App.Backend.Store.Conversations.First (c => c.Id == conv.Id).Messages;
+			int count = stored.Count, messageCount = inbox.GetConversation (conv.Id).MessageCount;
+			AppServices.InstantMessagingService.Send (conv.GetEndPoint (), new InstantMessage { Payload = stored.Last ().ToJsonString () });
+			inbox.SendMessage (conv, "four");
+			Until (() => stored.Count == count + 1, () => "four");
+			Assert.Equal ("four", inbox.GetMessagesAsync (conv, 10).Result.Last ().GetText ());
+			Assert.Equal (count + 1, inbox.GetCachedMessages (conv).Count);
+			Assert.Equal (messageCount + 1, inbox.GetConversation (conv.Id).MessageCount);
+		}
+
+		[Fact]
+		public void AReceiptIsReportedOnceAndTheNextKnowsThePreviousOne ()
+		{
+			var inbox = Inbox ();
+			var bobId = Person ("bob@acme.example").Id;
+			var conv = inbox.CreatePrivateConversation (Person ("bob@acme.example"));
+			var reads = new List<ConversationMessageReadEventArgs> ();
+			// Bob's receipts (opening the chat sends one of Alice's own).
+			Func<ChatViewModel> open = () => {
+				var chat = new ChatViewModel (conv);
+				chat.NewMessageRead += (s, e) => { lock (reads) if (e.NewReadReceipt.EmployeeId == bobId) reads.Add (e); };
+				chat.Init ();
+				return chat;
+			};
+			var first = open ();
+			using (var bob = new Peer ("bob@acme.example")) {
+				bob.Do ("chatwith alice@acme.example");
+				var one = inbox.SendMessage (conv, "one");
+				bob.Do ($"received {conv.Id} one");
+				bob.Do ("read " + conv.Id);
+				Until (() => { lock (reads) return reads.Count == 1; }, () => "receipt one");
+				Assert.Equal (one.Id, reads [0].NewReadReceipt.MessageId);
+
+				// Opened again: the server hands the same receipt back, which is no news.
+				first.DeInit ();
+				open ().LoadMostRecentMessagesFromServerAndStoreInLocalCache ().Wait ();
+				var two = inbox.SendMessage (conv, "two");
+				bob.Do ($"received {conv.Id} two");
+				bob.Do ("read " + conv.Id);
+				Until (() => { lock (reads) return reads.Count == 2; }, () => "receipt two");
+				Assert.Equal (two.Id, reads [1].NewReadReceipt.MessageId);
+				Assert.Equal (one.Id, reads [1].PreviousReadReceipt.MessageId);
+			}
+		}
+
+		[Fact]
+		public void ALostLinkIsRetriedAtOnceThenAfterOneTwoAndFourSeconds ()
+		{
+			Inbox ();
+			var self = AppServices.DirectoryService.GetSelf ();
+			var prefix = $"{self.CompanyId}-{self.Id}-";
+			var broker = App.Backend.Mqtt;
+			var attempts = new List<DateTime> ();
+			bool refuse = true;
+			Func<ValidatingConnectionEventArgs, Task> gate = e => {
+				if (e.ClientId.StartsWith (prefix)) {
+					lock (attempts)
+						attempts.Add (DateTime.UtcNow);
+					if (refuse)
+						e.ReasonCode = MqttConnectReasonCode.ServerUnavailable;
+				}
+				return Task.CompletedTask;
+			};
+			broker.ValidatingConnectionAsync += gate;
+			try {
+				foreach (var client in broker.GetClientsAsync ().Result.Where (c => c.Id.StartsWith (prefix)))
+					client.DisconnectAsync (new MqttServerClientDisconnectOptions ()).Wait ();
+				Until (() => { lock (attempts) return attempts.Count == 3; }, () => "three refused", 6000);
+				refuse = false;
+				Until (() => AppServices.InstantMessagingService.CurrentState == InstantMessagingServiceState.Online, () => "back", 8000);
+			} finally {
+				broker.ValidatingConnectionAsync -= gate;
+			}
+			var gaps = attempts.Zip (attempts.Skip (1), (a, b) => (b - a).TotalSeconds).ToList ();
+			Assert.Equal (3, gaps.Count);
+			Assert.InRange (gaps [0], 0.9, 1.6);
+			Assert.InRange (gaps [1], 1.9, 2.6);
+			Assert.InRange (gaps [2], 3.9, 4.6);
+		}
+	}
+}
