@@ -159,11 +159,13 @@ namespace Quavotix.Backend
 			web.MapPost ("/v1/oauth_login", (Delegate) OAuth);
 			MapDirectory ();
 			MapMessaging ();
+			MapVoip ();
 		}
 
 		// The endpoints of each area, in files of their own.
 		partial void MapDirectory ();
 		partial void MapMessaging ();
+		partial void MapVoip ();
 
 		public void Stop ()
 		{

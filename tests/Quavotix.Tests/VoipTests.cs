@@ -1,0 +1,170 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using IxveZa;
+using MQTTnet;
+using MQTTnet.Server;
+using Quavotix.ViewModels;
+using Xunit;
+
+namespace Quavotix.Tests
+{
+	/// <summary>
+	/// Voice calls and conferences: the app here as Bob, other users' apps as peers.
+	/// </summary>
+	public class VoipTests
+	{
+		static void Until (Func<bool> done, Func<string> what, int ms = 10000)
+		{
+			for (int i = 0; i < ms / 50 && !done (); i++)
+				Thread.Sleep (50);
+			Assert.True (done (), what ());
+		}
+
+		static IVoipService Voip ()
+		{
+			App.SignIn ("bob@acme.example");
+			AppServices.AppStateService.SetRunMode (AppRunMode.Foreground);
+			var voip = AppServices.VoipService;
+			Until (() => voip.CurrentState == VoipServiceState.Active && AppServices.InboxService.CurrentState == InboxServiceState.Loaded,
+				() => $"voip active: {voip.CurrentState} {AppServices.InstantMessagingService.CurrentState}");
+			return voip;
+		}
+
+		static ClEmployee Person (string email) => AppServices.DirectoryService.GetEmployeeByEmail (email);
+
+		static Peer Callee (string email)
+		{
+			var p = new Peer (email);
+			Assert.Equal ("Active", p.Do ("voipready"));
+			return p;
+		}
+
+		// Places a call as the call screen does, and waits until the peer's side rings.
+		static IVoipCall Call (IVoipService voip, Peer peer, string email)
+		{
+			var call = voip.StartCall (Person (email).Id);
+			call.Ring ();
+			Assert.Equal ("Incoming", peer.Do ("state Incoming"));
+			return call;
+		}
+
+		[Fact]
+		public void ACallIsAnsweredMutedOnSpeakerHungUpAndLoggedForBoth ()
+		{
+			var voip = Voip ();
+			using var alice = Callee ("alice@acme.example");
+			var call = Call (voip, alice, "alice@acme.example");
+			Until (() => call.CurrentState == VoipCallState.Ringing, () => "ringing: " + call.CurrentState);
+			Assert.Equal ("Incall", alice.Do ("answer"));
+			Until (() => call.CurrentState == VoipCallState.Incall, () => "in call: " + call.CurrentState);
+			Assert.Equal ("muted", alice.Do ("mute on"));
+			Assert.Equal ("Speaker", alice.Do ("speaker on"));
+			call.MuteSound (true);
+			Assert.True (call.IsMuted);
+			call.Hangup ();
+			Until (() => call.CurrentState == VoipCallState.EndedLocal, () => "ended: " + call.CurrentState);
+			Assert.Equal ("EndedRemote", alice.Do ("state EndedRemote"));
+			Assert.Null (voip.GetCurrent ());
+			Assert.StartsWith ("Incoming call, 0:", alice.Do ("calllog bob@acme.example").Split ('\n').Last ());
+			AppServices.InboxService.RefreshAsync (true).Wait ();
+			var log = AppServices.InboxService.GetVoipCallLog (AppServices.InboxService.CreatePrivateConversation (Person ("alice@acme.example")));
+			Assert.Equal ("Outgoing call", log.Last ().ToString ());
+		}
+
+		[Fact]
+		public void ARejectedCallEndsRejected ()
+		{
+			var voip = Voip ();
+			using var alice = Callee ("alice@acme.example");
+			var call = Call (voip, alice, "alice@acme.example");
+			Assert.Equal ("EndedLocal", alice.Do ("reject"));
+			Until (() => call.CurrentState == VoipCallState.EndedRejected, () => "rejected: " + call.CurrentState);
+		}
+
+		[Fact]
+		public void ASecondCallWhileInACallGetsBusy ()
+		{
+			var voip = Voip ();
+			using var alice = Callee ("alice@acme.example");
+			using var carol = Callee ("carol@acme.example");
+			var call = Call (voip, alice, "alice@acme.example");
+			Assert.Equal ("Incall", alice.Do ("answer"));
+			Assert.Equal ("EndedBusy", carol.Do ("call bob@acme.example"));
+			Assert.Equal (VoipCallState.Incall, call.CurrentState);
+			Assert.Same (call, voip.GetCurrent ());
+			call.Hangup ();
+			Assert.Equal ("EndedRemote", alice.Do ("state EndedRemote"));
+		}
+
+		[Fact]
+		public void AConferenceRingsTheRoomTakesBTurnsDownCAndEndsInTheInbox ()
+		{
+			Voip ();
+			using var alice = Callee ("alice@acme.example");
+			using var carol = Callee ("carol@acme.example");
+			var group = AppServices.DirectoryService.GetGroups (Person ("bob@acme.example").Id).First (g => g.Name == "Sales");
+			var model = new VoipConferenceViewModel (group, false);
+			model.Init ();
+			model.JoinConferenceOutgoing (false);
+			Until (() => model.ActiveCall.CurrentState == VoipCallState.Incall, () => "in call: " + model.ActiveCall.CurrentState);
+			Assert.Equal ("IncomingCall", alice.Do ("confring " + group.Id));
+			Assert.Equal ("IncomingCall", carol.Do ("confring " + group.Id));
+			Assert.Equal ("Incall", alice.Do ("confanswer"));
+			Assert.Equal ("EndedLocal", carol.Do ("confleave"));
+			Func<string> names = () => string.Join (",", model.ActiveCall.Conference?.CurrentParticipants?.Select (p => p.EmployeeId) ?? new int[0]);
+			var both = $"{Person ("bob@acme.example").Id},{Person ("alice@acme.example").Id}";
+			Until (() => names () == both, () => "participants: " + names ());
+			Assert.Equal ("EndedLocal", alice.Do ("confleave"));
+			Until (() => names () == $"{Person ("bob@acme.example").Id}", () => "after B left: " + names ());
+			var uid = model.ActiveCall.Conference.UniqueId;
+			model.LeaveConference ();
+			Until (() => model.ActiveCall.CurrentState == VoipCallState.EndedLocal, () => "ended: " + model.ActiveCall.CurrentState);
+			var conv = AppServices.InboxService.CreateGroupConversation (group);
+			Until (() => AppServices.InboxService.GetLastConference (conv)?.State == VoipConferenceState.Finished, () => "finished in the inbox");
+			AppServices.InboxService.RefreshAsync (true).Wait ();
+			Assert.Equal (uid, AppServices.InboxService.GetLastConference (conv).UniqueId);
+		}
+
+		[Fact]
+		public void SignalsAreResentUntilAckedWithTheirNumberAndAByeStopsTheResending ()
+		{
+			var voip = Voip ();
+			var seen = new List<string> ();
+			Func<InterceptingPublishEventArgs, Task> watch = e => {
+				if (e.ApplicationMessage.Topic.StartsWith ("/clem/voip/e/" + Person ("bob@acme.example").Id + "/"))
+					lock (seen)
+						seen.Add (e.ApplicationMessage.ConvertPayloadToString ());
+				return Task.CompletedTask;
+			};
+			Func<string, int> count = type => { lock (seen) return seen.Count (m => m.Contains ($"\"type\":\"{type}\"")); };
+			App.Backend.Mqtt.InterceptingPublishAsync += watch;
+			try {
+				// Nobody is signed in as Dave, so nothing acks: the offer goes again every 2 s, as seq 0.
+				var call = voip.StartCall (Person ("dave@acme.example").Id);
+				Until (() => count ("offer") >= 3, () => "offers: " + count ("offer"));
+				lock (seen)
+					Assert.All (seen.Where (m => m.Contains ("\"offer\"")), m => Assert.Contains ("\"seq\":0,", m));
+				Assert.Equal (VoipCallState.Routing, call.CurrentState);
+				call.Hangup ();
+				Until (() => count ("bye") == 1, () => "bye");
+				int offers = count ("offer");
+				Thread.Sleep (2500);
+				Assert.Equal (offers, count ("offer"));
+
+				// Alice's app acks the offer, so it goes once.
+				using var alice = Callee ("alice@acme.example");
+				lock (seen)
+					seen.Clear ();
+				call = Call (voip, alice, "alice@acme.example");
+				Thread.Sleep (2500);
+				Assert.Equal (1, count ("offer"));
+				call.Hangup ();
+			} finally {
+				App.Backend.Mqtt.InterceptingPublishAsync -= watch;
+			}
+		}
+	}
+}
