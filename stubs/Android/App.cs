@@ -1,6 +1,7 @@
-// Stand-in for the Android host: activities, the application, services, dialogs and alarms.
+// Stand-in for the Android host: activities (results, context menus), the application, services, dialogs, notifications and alarms.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Android.Content;
 using Android.Content.PM;
@@ -15,14 +16,24 @@ namespace Android.App
 	{
 		internal bool started, resumed, finishing, destroyed;
 		internal readonly FrameLayout decor;
+		internal Activity resultTo;
+		internal int requestCode;
+		internal Result resultCode = Result.Canceled;
+		internal Intent resultData;
+		internal readonly Dictionary<View, object> menuOwners = new Dictionary<View, object> ();
 		LayoutInflater inflater;
 
-		public Activity () { decor = new FrameLayout (this, null); }
+		public Activity ()
+		{
+			decor = new FrameLayout (this, null);
+			Window = new Window (decor);
+		}
 
 		/// <summary>Set by the host before OnCreate; never null.</summary>
 		public Intent Intent { get; set; }
-		public Window Window { get; } = new Window ();
+		public Window Window { get; }
 		public LayoutInflater LayoutInflater => inflater ??= new LayoutInflater (this);
+		public MenuInflater MenuInflater => new MenuInflater (this);
 
 		public void SetContentView (int layoutResID)
 		{
@@ -48,6 +59,40 @@ namespace Android.App
 			Host.Post (() => Host.Remove (this));
 		}
 
+		/// <summary>The started activity's SetResult comes back to OnActivityResult when it finishes.</summary>
+		public void StartActivityForResult (Intent intent, int requestCode) => Host.Post (() => Host.Start (intent, this, requestCode));
+
+		public void SetResult (Result resultCode, Intent data)
+		{
+			this.resultCode = resultCode;
+			resultData = data;
+		}
+
+		/// <summary>The activity (or a fragment that calls it) gets OnCreateContextMenu when the view's menu opens.</summary>
+		public void RegisterForContextMenu (View view) => menuOwners [view] = this;
+		public void UnregisterForContextMenu (View view) => menuOwners.Remove (view);
+
+		/// <summary>Inflated by its owner's OnCreateContextMenu and shown as a dialog of its visible items; a pick goes to OnContextItemSelected.</summary>
+		public void OpenContextMenu (View view)
+		{
+			if (!menuOwners.TryGetValue (view, out var owner))
+				return;
+			var menu = new ContextMenu ();
+			if (owner is Support.V4.App.Fragment f)
+				f.OnCreateContextMenu (menu, view, null);
+			else
+				OnCreateContextMenu (menu, view, null);
+			var shown = menu.items.Where (i => i.visible).ToList ();
+			if (shown.Count == 0)
+				return;
+			var d = new AlertDialog (this) { title = menu.header, items = shown.Select (i => i.title).ToArray () };
+			d.itemClick = (s, e) => ContextItemSelected (shown [e.Which]);
+			d.dismissed = () => OnContextMenuClosed (menu);
+			d.Show ();
+		}
+
+		internal virtual bool ContextItemSelected (IMenuItem item) => OnContextItemSelected (item);
+
 		internal void HostStart () { OnStart (); started = true; }
 		internal void HostStop () { OnStop (); started = false; }
 
@@ -59,9 +104,16 @@ namespace Android.App
 		protected internal virtual void OnStop () { }
 		protected internal virtual void OnDestroy () { }
 		protected internal virtual void OnNewIntent (Intent intent) { }
+		protected internal virtual void OnUserLeaveHint () { }
+		protected internal virtual void OnActivityResult (int requestCode, Result resultCode, Intent data) { }
 		public virtual void OnBackPressed () => Finish ();
 		public virtual void OnWindowFocusChanged (bool hasFocus) { }
+		public virtual void OnCreateContextMenu (IContextMenu menu, View v, IContextMenuContextMenuInfo menuInfo) { }
+		public virtual bool OnContextItemSelected (IMenuItem item) => false;
+		public virtual void OnContextMenuClosed (IMenu menu) { }
 	}
+
+	public enum Result { Canceled = 0, Ok = -1 }
 
 	public class Application : ContextWrapper
 	{
@@ -86,6 +138,8 @@ namespace Android.App
 	{
 		Task last = Task.CompletedTask;
 
+		public override IBinder OnBind (Intent intent) => null;
+
 		public override StartCommandResult OnStartCommand (Intent intent, StartCommandFlags flags, int startId)
 		{
 			last = last.ContinueWith (_ => OnHandleIntent (intent), TaskScheduler.Default);
@@ -104,6 +158,8 @@ namespace Android.App
 		internal readonly SortedDictionary<int, (string text, EventHandler<DialogClickEventArgs> handler)> buttons = new SortedDictionary<int, (string, EventHandler<DialogClickEventArgs>)> ();
 		internal string[] items;
 		internal EventHandler<DialogClickEventArgs> itemClick;
+		internal View view;
+		internal Action dismissed;
 
 		internal AlertDialog (Context context) { owner = context; }
 
@@ -117,7 +173,11 @@ namespace Android.App
 			Host.Dialogs.Add (this);
 		}
 
-		public void Dismiss () => Host.Dialogs.Remove (this);
+		public void Dismiss ()
+		{
+			if (Host.Dialogs.Remove (this))
+				dismissed?.Invoke ();
+		}
 
 		/// <summary>A button (-1 positive, -2 negative, -3 neutral) or an item (its index): runs the handler and closes the dialog.</summary>
 		internal void Press (int which)
@@ -133,9 +193,21 @@ namespace Android.App
 
 			public Builder (Context context) { d = new AlertDialog (context); }
 
+			public Builder SetTitle (string title) { d.title = title; return this; }
 			public Builder SetTitle (int titleId) { d.title = d.owner.Resources.GetString (titleId); return this; }
 			public Builder SetMessage (int messageId) { d.message = d.owner.Resources.GetString (messageId); return this; }
+			public Builder SetItems (string[] items, EventHandler<DialogClickEventArgs> handler) { d.items = items; d.itemClick = handler; return this; }
+			public Builder SetView (View view) { d.view = view; return this; }
+			public Builder SetPositiveButton (string text, EventHandler<DialogClickEventArgs> handler) { d.buttons [-1] = (text, handler); return this; }
+			public Builder SetNegativeButton (string text, EventHandler<DialogClickEventArgs> handler) { d.buttons [-2] = (text, handler); return this; }
+			public Builder SetNeutralButton (string text, EventHandler<DialogClickEventArgs> handler) { d.buttons [-3] = (text, handler); return this; }
 			public AlertDialog Create () => d;
+
+			public AlertDialog Show ()
+			{
+				d.Show ();
+				return d;
+			}
 		}
 	}
 
@@ -153,11 +225,47 @@ namespace Android.App
 
 	[Flags] public enum PendingIntentFlags { UpdateCurrent = 134217728 }
 
-	public class PendingIntent : Java.Lang.Object
+	public class PendingIntent : Java.Lang.Object, IParcelable
 	{
 		internal Intent intent;
 
+		public static PendingIntent GetActivity (Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent { intent = intent };
 		public static PendingIntent GetBroadcast (Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent { intent = intent };
+	}
+
+	/// <summary>Built by NotificationCompat.Builder; opening it starts its content intent.</summary>
+	public class Notification : Java.Lang.Object
+	{
+		internal string title, text;
+		internal PendingIntent contentIntent;
+		internal bool autoCancel, ongoing;
+	}
+
+	/// <summary>Shown notifications are kept by id and noted for the device's next screen.</summary>
+	public class NotificationManager : Java.Lang.Object
+	{
+		internal NotificationManager () { }
+
+		public void Notify (int id, Notification notification) => Host.Post (() => {
+			Host.Notifications [id] = notification;
+			Host.Notes.Add ($"notification {id}: {notification.title}: {notification.text}");
+		});
+
+		public void Cancel (int id) => Host.Post (() => Host.Notifications.Remove (id));
+	}
+
+	/// <summary>The screen is never locked.</summary>
+	public class KeyguardManager : Java.Lang.Object
+	{
+		internal KeyguardManager () { }
+		public KeyguardLock NewKeyguardLock (string tag) => new KeyguardLock ();
+
+		public class KeyguardLock : Java.Lang.Object
+		{
+			internal KeyguardLock () { }
+			public void DisableKeyguard () { }
+			public void ReenableKeyguard () { }
+		}
 	}
 
 	public enum AlarmType { ElapsedRealtimeWakeup = 2 }
@@ -172,6 +280,8 @@ namespace Android.App
 	[AttributeUsage (AttributeTargets.Class)]
 	public sealed class ActivityAttribute : Attribute
 	{
+		public string Label { get; set; }
+		public bool AlwaysRetainTaskState { get; set; }
 		public string Theme { get; set; }
 		public bool MainLauncher { get; set; }
 		public ScreenOrientation ScreenOrientation { get; set; }
@@ -183,6 +293,13 @@ namespace Android.App
 	public sealed class ApplicationAttribute : Attribute
 	{
 		public string Theme { get; set; }
+	}
+
+	[AttributeUsage (AttributeTargets.Class, AllowMultiple = true)]
+	public sealed class MetaDataAttribute : Attribute
+	{
+		public MetaDataAttribute (string name) { }
+		public string Resource { get; set; }
 	}
 
 	[AttributeUsage (AttributeTargets.Class)]
@@ -223,7 +340,7 @@ namespace Android.Content.PM
 {
 	public enum ScreenOrientation { Portrait = 1 }
 	public enum LaunchMode { SingleTask = 2 }
-	[Flags] public enum PackageInfoFlags { Activities = 1 }
+	[Flags] public enum PackageInfoFlags { Activities = 1, MatchDefaultOnly = 65536 }
 
 	/// <summary>Knows the app's own package, from its AndroidManifest.xml.</summary>
 	public class PackageManager : Java.Lang.Object
@@ -232,6 +349,14 @@ namespace Android.Content.PM
 
 		public PackageInfo GetPackageInfo (string packageName, PackageInfoFlags flags) =>
 			packageName == Host.Package ? new PackageInfo { VersionName = Host.VersionName, VersionCode = Host.VersionCode } : throw new InvalidOperationException ("NameNotFoundException: " + packageName);
+
+		/// <summary>The phone has an app for every action (outside intents are recorded by the host).</summary>
+		public IList<ResolveInfo> QueryIntentActivities (Intent intent, PackageInfoFlags flags) => new List<ResolveInfo> { new ResolveInfo () };
+	}
+
+	public class ResolveInfo : Java.Lang.Object
+	{
+		internal ResolveInfo () { }
 	}
 
 	public class PackageInfo : Java.Lang.Object

@@ -14,7 +14,8 @@ namespace Android.Content
 	public abstract class Context : Java.Lang.Object
 	{
 		public const string AlarmService = "alarm", AudioService = "audio", ConnectivityService = "connectivity", PowerService = "power",
-			TelephonyService = "phone", VibratorService = "vibrator", WifiService = "wifi";
+			TelephonyService = "phone", VibratorService = "vibrator", WifiService = "wifi", NotificationService = "notification",
+			KeyguardService = "keyguard", LayoutInflaterService = "layout_inflater";
 
 		static readonly Resources resources = new Resources ();
 		static readonly PM.PackageManager packages = new PM.PackageManager ();
@@ -25,18 +26,36 @@ namespace Android.Content
 		public string PackageName => Host.Package;
 		public PM.PackageManager PackageManager => packages;
 		public ContentResolver ContentResolver { get; } = new ContentResolver ();
+		public AssetManager Assets { get; } = new AssetManager ();
 		public Java.IO.File FilesDir => new Java.IO.File (Directory.CreateDirectory (Path.Combine (Host.DataDir, "files")).FullName);
 
-		public Java.Lang.Object GetSystemService (string name) => Host.Manager (name);
+		public string GetString (int resId) => Resources.GetString (resId);
+		/// <summary>The layout inflater is the context's own; the other managers are the host's.</summary>
+		public Java.Lang.Object GetSystemService (string name) => name == LayoutInflaterService ? new Android.Views.LayoutInflater (this) : Host.Manager (name);
 		public ISharedPreferences GetSharedPreferences (string name, FileCreationMode mode) => SharedPreferences.Get (name);
 
 		public void StartActivity (Intent intent) => Host.Post (() => Host.Start (intent));
 		public void StartActivity (Type type) => StartActivity (new Intent (this, type));
-		public void StartService (Intent service) => Host.Post (() => Host.StartService (service));
+		public ComponentName StartService (Intent service)
+		{
+			Host.Post (() => Host.StartService (service));
+			return null;
+		}
 
-		/// <summary>Kept, never called back: no broadcasts are sent yet.</summary>
+		/// <summary>Delivered on the main thread to the registered receivers whose filter takes the action; other broadcasts are noted.</summary>
+		public void SendBroadcast (Intent intent) => Host.Post (() => {
+			List<BroadcastReceiver> to;
+			lock (receivers)
+				to = receivers.Where (r => r.filter?.action == intent.Action).ToList ();
+			if (to.Count == 0)
+				Host.Notes.Add ($"broadcast: {intent.Action} {intent.Data}");
+			to.ForEach (r => r.OnReceive (this, intent));
+		});
+
+		/// <summary>Called back by SendBroadcast with the filter's action.</summary>
 		public Intent RegisterReceiver (BroadcastReceiver receiver, IntentFilter filter)
 		{
+			receiver.filter = filter;
 			lock (receivers)
 				receivers.Add (receiver);
 			return null;
@@ -55,25 +74,50 @@ namespace Android.Content
 		public Context BaseContext => this;
 	}
 
-	public class Intent : Java.Lang.Object
+	public class ComponentName : Java.Lang.Object { }
+
+	[Flags] public enum ActivityFlags { ClearTop = 67108864 }
+
+	public class ActivityNotFoundException : Exception { }
+
+	public class Intent : Java.Lang.Object, IParcelable
 	{
 		public const string ActionMain = "android.intent.action.MAIN", ActionView = "android.intent.action.VIEW",
-			ActionHeadsetPlug = "android.intent.action.HEADSET_PLUG",
-			CategoryDefault = "android.intent.category.DEFAULT", CategoryBrowsable = "android.intent.category.BROWSABLE";
+			ActionHeadsetPlug = "android.intent.action.HEADSET_PLUG", ActionSearch = "android.intent.action.SEARCH",
+			ActionCall = "android.intent.action.CALL", ActionSend = "android.intent.action.SEND", ActionGetContent = "android.intent.action.GET_CONTENT",
+			ActionMediaScannerScanFile = "android.intent.action.MEDIA_SCANNER_SCAN_FILE", ExtraEmail = "android.intent.extra.EMAIL",
+			CategoryDefault = "android.intent.category.DEFAULT", CategoryBrowsable = "android.intent.category.BROWSABLE",
+			CategoryLauncher = "android.intent.category.LAUNCHER";
 
 		internal Type Component;
+		internal string MimeType;
+		internal ActivityFlags Flags;
 		readonly Dictionary<string, object> extras = new Dictionary<string, object> ();
 
+		public Intent () { }
 		public Intent (string action) { Action = action; }
 		public Intent (string action, Android.Net.Uri uri) { Action = action; Data = uri; }
 		public Intent (Context packageContext, Type type) { Component = type; }
 
-		public string Action { get; }
-		public Android.Net.Uri Data { get; }
+		public string Action { get; private set; }
+		public Android.Net.Uri Data { get; private set; }
+
+		/// <summary>An outside chooser: it is recorded with its target's action.</summary>
+		public static Intent CreateChooser (Intent target, string title) => target;
+
+		public Intent SetAction (string action) { Action = action; return this; }
+		public Intent AddCategory (string category) => this;
+		public Intent SetFlags (ActivityFlags flags) { Flags = flags; return this; }
+		public Intent SetData (Android.Net.Uri data) { Data = data; return this; }
+		public Intent SetDataAndType (Android.Net.Uri data, string type) { Data = data; MimeType = type; return this; }
+		public Intent SetType (string type) { MimeType = type; return this; }
+		public Intent SetClass (Context packageContext, Type type) { Component = type; return this; }
+		public Intent SetPackage (string packageName) => this;
 
 		public Intent PutExtra (string name, int value) => Put (name, value);
 		public Intent PutExtra (string name, bool value) => Put (name, value);
 		public Intent PutExtra (string name, string value) => Put (name, value);
+		public Intent PutExtra (string name, string[] value) => Put (name, value);
 		public Intent PutExtra (string name, IParcelable value) => Put (name, value);
 		public int GetIntExtra (string name, int defaultValue) => extras.TryGetValue (name, out var v) && v is int i ? i : defaultValue;
 		public string GetStringExtra (string name) => extras.TryGetValue (name, out var v) ? v as string : null;
@@ -87,12 +131,17 @@ namespace Android.Content
 
 	public class IntentFilter : Java.Lang.Object
 	{
-		public IntentFilter (string action) { }
+		internal readonly string action;
+
+		public IntentFilter (string action) { this.action = action; }
 	}
 
 	public abstract class BroadcastReceiver : Java.Lang.Object
 	{
+		internal IntentFilter filter;
+
 		public bool IsInitialStickyBroadcast => false;
+		public void SetResult (Android.App.Result code, string data, Bundle extras) { }
 		public abstract void OnReceive (Context context, Intent intent);
 	}
 
@@ -106,6 +155,9 @@ namespace Android.Content
 	public class ContentResolver : Java.Lang.Object
 	{
 		internal ContentResolver () { }
+
+		/// <summary>A file: or absolute path Uri (e.g. a picked image) opened from disk.</summary>
+		public Stream OpenInputStream (Android.Net.Uri uri) => File.OpenRead (uri.uri?.IsFile == true ? uri.uri.LocalPath : uri.ToString ());
 
 		public ICursor Query (Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder)
 		{
@@ -227,8 +279,18 @@ namespace Android.Content.Res
 			return new Android.Graphics.Color (unchecked((int)Convert.ToUInt32 (v.Length == 6 ? "ff" + v : v, 16)));
 		}
 
+		public Android.Graphics.Drawables.Drawable GetDrawable (int id) => new Android.Graphics.Drawables.Drawable ();
+
+		/// <summary>The ids of a view's inner children, such as SearchView's "android:id/search_plate"; 0 when unknown.</summary>
+		public int GetIdentifier (string name, string defType, string defPackage) => name == null ? 0 : Host.AndroidId (name.Substring (name.LastIndexOf ('/') + 1));
+
 		/// <summary>Raw resources have no content here: an empty descriptor.</summary>
 		public AssetFileDescriptor OpenRawResourceFd (int id) => new AssetFileDescriptor ();
+	}
+
+	public class AssetManager : Java.Lang.Object
+	{
+		internal AssetManager () { }
 	}
 
 	public class AssetFileDescriptor : Java.Lang.Object

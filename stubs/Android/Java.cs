@@ -24,7 +24,11 @@ namespace Java.IO
 		readonly string path;
 
 		public File (string pathname) { path = pathname; }
+		public File (File parent, string child) { path = System.IO.Path.Combine (parent.path, child); }
+		public string Path => path;
 		public string AbsolutePath => System.IO.Path.GetFullPath (path);
+		public bool Exists () => System.IO.File.Exists (path) || System.IO.Directory.Exists (path);
+		public bool Mkdirs () => !Exists () && System.IO.Directory.CreateDirectory (path).Exists;
 	}
 
 	public class FileDescriptor : Java.Lang.Object

@@ -1,4 +1,4 @@
-// Stand-in for the Android host: bundles, power, network, telephony, audio, contacts and accounts.
+// Stand-in for the Android host: bundles, power, storage, network, telephony, audio, contacts and accounts.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -37,7 +37,7 @@ namespace Android.OS
 		}
 	}
 
-	[Flags] public enum WakeLockFlags { Partial = 1 }
+	[Flags] public enum WakeLockFlags { Partial = 1, Full = 26, AcquireCausesWakeup = 268435456 }
 
 	public class PowerManager : Java.Lang.Object
 	{
@@ -56,6 +56,13 @@ namespace Android.OS
 			public void Acquire () => count++;
 			public void Release () => count = count > 0 ? count - 1 : throw new InvalidOperationException ("WakeLock under-locked");
 		}
+	}
+
+	/// <summary>The shared storage is "sdcard" in the device's data folder.</summary>
+	public static class Environment
+	{
+		public static string DirectoryPictures => "Pictures";
+		public static Java.IO.File GetExternalStoragePublicDirectory (string type) => new Java.IO.File (System.IO.Path.Combine (Host.DataDir, "sdcard", type));
 	}
 
 	public static class SystemClock
@@ -85,6 +92,7 @@ namespace Android.Net
 		}
 
 		public static Uri Parse (string uriString) => new Uri (uriString);
+		public static Uri FromFile (Java.IO.File file) => new Uri (new System.Uri (file.AbsolutePath).AbsoluteUri);
 		public static Uri WithAppendedPath (Uri baseUri, string pathSegment) => new Uri (baseUri.text.TrimEnd ('/') + "/" + System.Uri.EscapeDataString (pathSegment));
 		public string GetQueryParameter (string key) => uri == null ? null : HttpUtility.ParseQueryString (uri.Query) [key];
 		public override string ToString () => text;
@@ -197,6 +205,11 @@ namespace Android.Database
 namespace Android.Provider
 {
 	using Uri = Android.Net.Uri;
+
+	public static class MediaStore
+	{
+		public const string ActionImageCapture = "android.media.action.IMAGE_CAPTURE", ExtraOutput = "output";
+	}
 
 	public class ContactsContract
 	{

@@ -124,6 +124,7 @@ namespace Android.Runtime
 		internal static readonly List<AlertDialog> Dialogs = new List<AlertDialog> ();
 		internal static readonly List<string> Notes = new List<string> ();
 		internal static readonly Dictionary<Type, Service> Services = new Dictionary<Type, Service> ();
+		internal static readonly SortedDictionary<int, Notification> Notifications = new SortedDictionary<int, Notification> ();
 		static readonly Dictionary<string, Java.Lang.Object> managers = new Dictionary<string, Java.Lang.Object> ();
 		static Dictionary<int, (string kind, string name)> names;
 		static Dictionary<string, string> values;
@@ -140,6 +141,8 @@ namespace Android.Runtime
 						Content.Context.AlarmService => new AlarmManager (),
 						Content.Context.AudioService => new Media.AudioManager (),
 						Content.Context.ConnectivityService => new Net.ConnectivityManager (),
+						Content.Context.KeyguardService => new KeyguardManager (),
+						Content.Context.NotificationService => new NotificationManager (),
 						Content.Context.PowerService => new OS.PowerManager (),
 						Content.Context.TelephonyService => new Telephony.TelephonyManager (),
 						Content.Context.VibratorService => new OS.Vibrator (),
@@ -161,8 +164,19 @@ namespace Android.Runtime
 						n.TryAdd ((int)f.GetRawConstantValue (), (k.Name, f.Name));
 				names = n;
 			}
-			return names.TryGetValue (id, out var r) ? r : (null, null);
+			if (names.TryGetValue (id, out var r))
+				return r;
+			var android = androidIds.FirstOrDefault (a => a.Value == id).Key;
+			return android == null ? (null, null) : ("Id", android);
 		}
+
+		/// <summary>The platform's own ids (android.R.id) that layouts and views use.</summary>
+		static readonly Dictionary<string, int> androidIds = new Dictionary<string, int> {
+			["list"] = 0x0102000a, ["tabcontent"] = 0x01020011, ["tabs"] = 0x01020013,
+			["search_plate"] = 0x01020390, ["search_src_text"] = 0x01020391, ["search_mag_icon"] = 0x01020392
+		};
+
+		internal static int AndroidId (string name) => androidIds.TryGetValue (name, out var id) ? id : 0;
 
 		internal static int IdOf (string kind, string name) =>
 			(int)(R.GetNestedType (kind)?.GetField (name)?.GetRawConstantValue () ?? throw new InvalidOperationException ($"Resource.{kind}.{name} is not declared"));
@@ -177,22 +191,30 @@ namespace Android.Runtime
 			return values.TryGetValue (tag + "/" + name, out var v) ? v : throw new KeyNotFoundException ($"no {tag} '{name}' in Resources/values");
 		}
 
-		/// <summary>The XML file of a resource id, e.g. Resources/layout/login_master.xml.</summary>
+		/// <summary>An attribute's text: a "@string/NAME" reference or the literal.</summary>
+		internal static string Text (string attr) => attr.StartsWith ("@string/") ? Value ("string", attr.Substring (8)) : attr;
+
+		/// <summary>The XML file of a resource id, e.g. Resources/layout/login_master.xml; a drawable id used as a layout is looked up there too.</summary>
 		internal static XElement Xml (int id)
 		{
 			var (kind, name) = NameOf (id);
-			return XElement.Load (Path.Combine (ResDir, (kind ?? "layout").ToLowerInvariant (), (name ?? $"0x{id:x}") + ".xml"));
+			var k = (kind ?? "layout").ToLowerInvariant ();
+			var file = Path.Combine (ResDir, k, (name ?? $"0x{id:x}") + ".xml");
+			return XElement.Load (File.Exists (file) || k != "drawable" ? file : Path.Combine (ResDir, "layout", name + ".xml"));
 		}
+
+		internal static XElement Xml (string kind, string name) => XElement.Load (Path.Combine (ResDir, kind, name + ".xml"));
 		#endregion
 
 		#region Activities and services
-		/// <summary>Starts the activity an intent names or whose IntentFilter matches; an outside intent is only noted.</summary>
-		internal static void Start (Content.Intent intent)
+		/// <summary>Starts the activity an intent names or whose IntentFilter matches; an outside intent is only noted.
+		/// With a caller, the activity's result goes back to the caller's OnActivityResult when it finishes.</summary>
+		internal static void Start (Content.Intent intent, Activity caller = null, int requestCode = -1)
 		{
 			var t = intent.Component ?? AppAssembly.GetTypes ().FirstOrDefault (t => typeof (Activity).IsAssignableFrom (t)
 				&& t.GetCustomAttributes<IntentFilterAttribute> ().Any (f => f.Matches (intent)));
 			if (t == null) {
-				Notes.Add ($"outside: {intent.Action} {intent.Data}");
+				Notes.Add ($"outside: {intent.Action} {intent.Data}{(intent.MimeType == null ? "" : " " + intent.MimeType)}");
 				return;
 			}
 			var old = Stack.LastOrDefault (a => a.GetType () == t);
@@ -212,6 +234,10 @@ namespace Android.Runtime
 				Pause (below);
 			var n = (Activity)Activator.CreateInstance (t);
 			n.Intent = intent;
+			if (caller != null && requestCode >= 0) {
+				n.resultTo = caller;
+				n.requestCode = requestCode;
+			}
 			Stack.Add (n);
 			n.OnCreate (null);
 			if (n.finishing) {
@@ -233,6 +259,8 @@ namespace Android.Runtime
 			if (a.resumed)
 				Pause (a);
 			Stack.Remove (a);
+			if (a.resultTo != null && !a.resultTo.destroyed)
+				a.resultTo.OnActivityResult (a.requestCode, a.resultCode, a.resultData);
 			if (top && Top != null) {
 				if (!Top.started)
 					Top.HostStart ();

@@ -1,4 +1,4 @@
-// Stand-in for the Android host: the Support library's fragments.
+// Stand-in for the Android host: the Support library's fragments, pager and notification builder.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,6 +6,7 @@ using Android.Content.Res;
 using Android.OS;
 using Android.Runtime;
 using Android.Views;
+using Android.Widget;
 
 namespace Android.Support.V4.App
 {
@@ -35,6 +36,16 @@ namespace Android.Support.V4.App
 			base.OnStop ();
 			fragments?.Each (f => f.OnStop ());
 		}
+
+		/// <summary>When the activity does not take the pick, its fragments are asked in turn.</summary>
+		internal override bool ContextItemSelected (IMenuItem item)
+		{
+			if (base.ContextItemSelected (item))
+				return true;
+			bool taken = false;
+			fragments?.Each (f => taken = taken || f.OnContextItemSelected (item));
+			return taken;
+		}
 	}
 
 	public class Fragment : Java.Lang.Object
@@ -48,11 +59,48 @@ namespace Android.Support.V4.App
 		public Bundle Arguments { get; set; }
 		public Resources Resources => Activity.Resources;
 
+		public void StartActivity (Android.Content.Intent intent) => Activity.StartActivity (intent);
+		public void RegisterForContextMenu (View view) => Activity.menuOwners [view] = this;
+		public void UnregisterForContextMenu (View view) => Activity.menuOwners.Remove (view);
+
 		public virtual void OnCreate (Bundle savedInstanceState) { }
 		public virtual View OnCreateView (LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
 		public virtual void OnResume () { }
 		public virtual void OnPause () { }
 		public virtual void OnStop () { }
+		public virtual void OnCreateContextMenu (IContextMenu menu, View v, IContextMenuContextMenuInfo menuInfo) { }
+		public virtual bool OnContextItemSelected (IMenuItem item) => false;
+
+		/// <summary>After its view is made and placed.</summary>
+		internal virtual void ViewCreated () { }
+	}
+
+	/// <summary>Its view's @android:id/list shows ListAdapter; a row tap goes to OnListItemClick.</summary>
+	public class ListFragment : Fragment
+	{
+		IListAdapter adapter;
+		ListView list;
+
+		public IListAdapter ListAdapter
+		{
+			get => adapter;
+			set {
+				adapter = value;
+				if (list != null)
+					list.Adapter = value;
+			}
+		}
+
+		public virtual void OnListItemClick (ListView l, View v, int position, long id) { }
+
+		internal override void ViewCreated ()
+		{
+			list = view?.FindViewById<ListView> (Host.AndroidId ("list"));
+			if (list == null)
+				return;
+			list.ItemClick += (s, e) => OnListItemClick (list, list.GetChildAt (e.Position), e.Position, e.Position);
+			list.Adapter = adapter;
+		}
 	}
 
 	public class FragmentManager : Java.Lang.Object
@@ -77,6 +125,11 @@ namespace Android.Support.V4.App
 		internal void Add (int container, Fragment f)
 		{
 			var box = activity.FindViewById (container) as ViewGroup ?? throw new InvalidOperationException ($"No view found for id 0x{container:x} ({Host.NameOf (container).name}) for fragment {f.GetType ().Name}");
+			Add (box, container, f);
+		}
+
+		internal void Add (ViewGroup box, int container, Fragment f)
+		{
 			f.container = container;
 			f.Activity = activity;
 			added.Add (f);
@@ -84,6 +137,7 @@ namespace Android.Support.V4.App
 			f.view = f.OnCreateView (activity.LayoutInflater, box, null);
 			if (f.view != null)
 				box.AddView (f.view);
+			f.ViewCreated ();
 			if (activity.resumed) {
 				f.OnResume ();
 				f.resumed = true;
@@ -125,8 +179,96 @@ namespace Android.Support.V4.App
 	}
 }
 
+namespace Android.Support.V4.App
+{
+	/// <summary>Each page is the fragment GetItem gives, added into the pager.</summary>
+	public abstract class FragmentStatePagerAdapter : Android.Support.V4.View.PagerAdapter
+	{
+		internal readonly FragmentManager manager;
+
+		protected FragmentStatePagerAdapter (FragmentManager fm) { manager = fm; }
+
+		public abstract Fragment GetItem (int position);
+	}
+
+	public static class NotificationCompat
+	{
+		public class Builder : Java.Lang.Object
+		{
+			readonly Android.App.Notification n = new Android.App.Notification ();
+
+			public Builder (Android.Content.Context context) { }
+
+			public Builder SetAutoCancel (bool autoCancel) { n.autoCancel = autoCancel; return this; }
+			public Builder SetOngoing (bool ongoing) { n.ongoing = ongoing; return this; }
+			public Builder SetContentIntent (Android.App.PendingIntent intent) { n.contentIntent = intent; return this; }
+			public Builder SetContentTitle (string title) { n.title = title; return this; }
+			public Builder SetContentText (string text) { n.text = text; return this; }
+			public Builder SetSmallIcon (int icon) => this;
+			public Builder SetSound (Android.Net.Uri sound) => this;
+			public Android.App.Notification Build () => n;
+		}
+	}
+}
+
 namespace Android.Support.V4.View
 {
-	/// <summary>Only here because the app imports this namespace.</summary>
-	public abstract class PagerAdapter : Java.Lang.Object { }
+	using Android.Content;
+	using Android.Support.V4.App;
+	using Android.Util;
+
+	public abstract class PagerAdapter : Java.Lang.Object
+	{
+		public abstract int Count { get; }
+	}
+
+	/// <summary>Its pages (fragments of a FragmentStatePagerAdapter) are added at the next main-thread turn; only the current one is visible.</summary>
+	public class ViewPager : ViewGroup
+	{
+		PagerAdapter adapter;
+		int current;
+
+		public ViewPager (Context context, IAttributeSet attrs) : base (context, attrs) { }
+
+		public PagerAdapter Adapter
+		{
+			get => adapter;
+			set {
+				adapter = value;
+				if (value is FragmentStatePagerAdapter f)
+					Post (() => {
+						for (int i = 0; i < f.Count; i++)
+							f.manager.Add (this, id, f.GetItem (i));
+						Show ();
+					});
+			}
+		}
+
+		/// <summary>Changing it raises PageSelected.</summary>
+		public int CurrentItem
+		{
+			get => current;
+			set {
+				if (value == current || value < 0 || value >= (adapter?.Count ?? 0))
+					return;
+				current = value;
+				Show ();
+				PageSelected?.Invoke (this, new PageSelectedEventArgs (value));
+			}
+		}
+
+		public event EventHandler<PageSelectedEventArgs> PageSelected;
+
+		void Show ()
+		{
+			for (int i = 0; i < children.Count; i++)
+				children [i].Visibility = i == current ? ViewStates.Visible : ViewStates.Gone;
+		}
+
+		public class PageSelectedEventArgs : EventArgs
+		{
+			internal PageSelectedEventArgs (int position) { Position = position; }
+			public int Position { get; }
+		}
+	}
 }
