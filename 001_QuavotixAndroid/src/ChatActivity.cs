@@ -649,7 +649,7 @@ namespace Quavotix.Android
 		
 			// Pages 30 messages older than the oldest one shown; the busy flag is cleared on both
 			// success and fault so paging can resume.
-			AppServices.InboxService.GetMessagesAsync(mConversation, 30, adap.items[0].DateSent).ContinueWith(t=>{
+			AppServices.InboxService.GetMessagesAsync(mConversation, 30, adap.items[0].DateSent, null).ContinueWith(t=>{
 						if (t.IsFaulted) {
 							loadingMoreChats = false;
 							Log.Debug("QUAVOTIX", "get message failed : " + t.Exception);

@@ -110,7 +110,7 @@ namespace Quavotix.Android
 				imageView.ShowPresence = false;
 			}
 
-			imageView.UpdateEmployee (employee, modify: true);
+			imageView.UpdateEmployee (employee, true);
 
 			if (position == items.Count () - 1) {
 				context.loadMoreChats ();

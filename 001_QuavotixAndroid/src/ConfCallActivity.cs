@@ -33,6 +33,11 @@ namespace Quavotix.Android
 			public bool GotoChat;
 			public ClGroup Group;
 		}
+
+		public enum ResultCode
+		{
+			ConfCallIncomingAccept = REQUEST_INCOMING_CONF_ACTIVITY
+		}
 		ClGroup mGroup;
 
 		VoipConferenceViewModel mViewModel;

@@ -3,7 +3,6 @@ using Android.Content;
 using Java.Lang;
 using Android.Database;
 using Android.Net;
-using Android.Database.Sqlite;
 using Android.Provider;
 using Android.Views;
 using System.Linq;

@@ -190,9 +190,9 @@ namespace Quavotix.Android
 				if (convMesasgeType == ConversationMessageOta_v1.Type.Conf_Start) 
 				{					
 					// Conference start plays no sound and moves the app into the
-					// incoming-conference run mode.
+					// foreground run mode, so messaging connects for the incoming call.
 					sound = null;
-					AppServices.AppStateService.SetRunMode (AppRunMode.IncomingConf);
+					AppServices.AppStateService.SetRunMode (AppRunMode.Foreground);
 				}
 			} else {
 				title = aurthor_name + " messaged you";

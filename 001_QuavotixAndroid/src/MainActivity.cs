@@ -17,10 +17,8 @@ namespace Quavotix.Android
     using Quavotix.ViewModels;
     using CrittercismAndroid;
     using SlidingMenuSharp;
-    using Quavotix.Android.Presence;
     using Java.Lang;
     using global::Android.Preferences;
-    using global::Android.Locations;
 
     /// <summary>
     /// New intents sent to an already running instance arrive through OnNewIntent rather than
@@ -88,13 +86,13 @@ namespace Quavotix.Android
             SetContentView(Resource.Layout.MainActivity);
 
             // The handler subscribes before the current state is read, so a change that happens
-            // right after this check is still seen. It removes itself on Unauthorized or
-            // Authenticated, and stays attached on Offline.
+            // right after this check is still seen. It removes itself on SessionExpired or
+            // LoggedIn, and stays attached on BuildExpired.
             AppServices.AuthService.StateChange += HandleAuthStateChange;
 
             // This return also skips the fragment, menu, button and search setup, so those fields
             // stay null on this path.
-            if (AppServices.AuthService.CurrentState == AuthenticationServiceState.Offline)
+            if (AppServices.AuthService.CurrentState == AuthenticationServiceState.BuildExpired)
             {
                 this.StartActivity (typeof(BuildExpiredActivity));
                 return;
@@ -235,20 +233,20 @@ namespace Quavotix.Android
             }
         }
 
-        // Offline shows the expired-build screen on every notification, because the handler stays
+        // BuildExpired shows the expired-build screen on every notification, because the handler stays
         // subscribed in that state.
         private void HandleAuthStateChange(object sender, ClServiceStateChangeEventArgs<AuthenticationServiceState> e)
         {
-            if (e.NewState == AuthenticationServiceState.Offline)
+            if (e.NewState == AuthenticationServiceState.BuildExpired)
             {
                 this.StartActivity (typeof(BuildExpiredActivity));
             }
-            else if (e.NewState == AuthenticationServiceState.Unauthorized)
+            else if (e.NewState == AuthenticationServiceState.SessionExpired)
             {
                 AppServices.AuthService.StateChange -= HandleAuthStateChange;
                 Logout ();
             }
-            else if (e.NewState == AuthenticationServiceState.Authenticated)
+            else if (e.NewState == AuthenticationServiceState.LoggedIn)
             {
                 AppServices.AuthService.StateChange -= HandleAuthStateChange;
             }

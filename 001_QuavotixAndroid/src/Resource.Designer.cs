@@ -132,17 +132,77 @@ namespace Quavotix.Android {
 		public class Color
 		{
 			
+			// aapt resource value: 0x7f090029
+			public const int ConfCall_StateText_Default = 2131296297;
+			
+			// aapt resource value: 0x7f09002a
+			public const int ConfCall_StateText_Error = 2131296298;
+			
+			// aapt resource value: 0x7f09002b
+			public const int ConfCall_StateText_Normal = 2131296299;
+			
+			// aapt resource value: 0x7f09002c
+			public const int ConfCall_Text = 2131296300;
+			
+			// aapt resource value: 0x7f09002d
+			public const int GreytextColor = 2131296301;
+			
+			// aapt resource value: 0x7f09002e
+			public const int ProfilePageContentGray = 2131296302;
+			
+			// aapt resource value: 0x7f09002f
+			public const int ProfilePageEntryBackground = 2131296303;
+			
+			// aapt resource value: 0x7f090030
+			public const int SideMenuItemTextColor = 2131296304;
+			
 			// aapt resource value: 0x7f090026
 			public const int active_call = 2131296294;
 			
 			// aapt resource value: 0x7f090027
 			public const int background = 2131296295;
 			
+			// aapt resource value: 0x7f090031
+			public const int background_material_light = 2131296305;
+			
 			// aapt resource value: 0x7f090008
 			public const int black = 2131296264;
 			
 			// aapt resource value: 0x7f09000f
 			public const int blue = 2131296271;
+			
+			// aapt resource value: 0x7f090032
+			public const int chat_ongoinggroupconf = 2131296306;
+			
+			// aapt resource value: 0x7f090033
+			public const int chat_scheduledgroupconf = 2131296307;
+			
+			// aapt resource value: 0x7f090034
+			public const int everlasting_compane_grey = 2131296308;
+			
+			// aapt resource value: 0x7f090035
+			public const int gray_darkest = 2131296309;
+			
+			// aapt resource value: 0x7f090036
+			public const int gray_lighter = 2131296310;
+			
+			// aapt resource value: 0x7f090037
+			public const int grey1 = 2131296311;
+			
+			// aapt resource value: 0x7f090038
+			public const int light_gray_text = 2131296312;
+			
+			// aapt resource value: 0x7f090039
+			public const int light_light_grey_background = 2131296313;
+			
+			// aapt resource value: 0x7f09003a
+			public const int mid_grey = 2131296314;
+			
+			// aapt resource value: 0x7f09003b
+			public const int quavotix_blue = 2131296315;
+			
+			// aapt resource value: 0x7f09003c
+			public const int quavotix_gray = 2131296316;
 			
 			// aapt resource value: 0x7f09001f
 			public const int quavotix_orange = 2131296287;
@@ -231,6 +291,15 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f09001d
 			public const int primary = 2131296285;
 			
+			// aapt resource value: 0x7f09003d
+			public const int quavotix_red = 2131296317;
+			
+			// aapt resource value: 0x7f09003e
+			public const int quavotix_status_active = 2131296318;
+			
+			// aapt resource value: 0x7f09003f
+			public const int quavotix_white = 2131296319;
+			
 			// aapt resource value: 0x7f090018
 			public const int red = 2131296280;
 			
@@ -239,6 +308,18 @@ namespace Quavotix.Android {
 			
 			// aapt resource value: 0x7f090015
 			public const int teal = 2131296277;
+			
+			// aapt resource value: 0x7f090040
+			public const int text_black = 2131296320;
+			
+			// aapt resource value: 0x7f090041
+			public const int text_gray = 2131296321;
+			
+			// aapt resource value: 0x7f090042
+			public const int text_white = 2131296322;
+			
+			// aapt resource value: 0x7f090043
+			public const int theme_dark_accent = 2131296323;
 			
 			// aapt resource value: 0x7f09001a
 			public const int transparent = 2131296282;
@@ -267,6 +348,9 @@ namespace Quavotix.Android {
 		
 		public class Dimension
 		{
+			
+			// aapt resource value: 0x7f0a001d
+			public const int actionbar_home_width = 2131361821;
 			
 			// aapt resource value: 0x7f0a001c
 			public const int badge_height = 2131361820;
@@ -368,14 +452,47 @@ namespace Quavotix.Android {
 		public class Drawable
 		{
 			
+			// aapt resource value: 0x7f0200d0
+			public const int ArrowMissed = 2130837712;
+			
+			// aapt resource value: 0x7f0200d1
+			public const int ArrowOutgoing = 2130837713;
+			
+			// aapt resource value: 0x7f0200d2
+			public const int ContactPicker_Tab = 2130837714;
+			
+			// aapt resource value: 0x7f0200d3
+			public const int EditTextInvertedBackgroundShadow = 2130837715;
+			
+			// aapt resource value: 0x7f0200d4
+			public const int EditTextWhiteBackground = 2130837716;
+			
+			// aapt resource value: 0x7f0200d5
+			public const int MagnifyingGlass = 2130837717;
+			
 			// aapt resource value: 0x7f020000
 			public const int aarontwo = 2130837504;
+			
+			// aapt resource value: 0x7f0200d6
+			public const int add = 2130837718;
 			
 			// aapt resource value: 0x7f020001
 			public const int addmenudropdowntoggle = 2130837505;
 			
+			// aapt resource value: 0x7f0200d7
+			public const int app_background = 2130837719;
+			
 			// aapt resource value: 0x7f020002
 			public const int arrow = 2130837506;
+			
+			// aapt resource value: 0x7f0200d8
+			public const int arrowincoming = 2130837720;
+			
+			// aapt resource value: 0x7f0200d9
+			public const int blue_joined_call_indicator = 2130837721;
+			
+			// aapt resource value: 0x7f0200da
+			public const int book = 2130837722;
 			
 			// aapt resource value: 0x7f020003
 			public const int bordered_side_menu_section = 2130837507;
@@ -385,6 +502,9 @@ namespace Quavotix.Android {
 			
 			// aapt resource value: 0x7f020005
 			public const int button_chat = 2130837509;
+			
+			// aapt resource value: 0x7f020100
+			public const int button_check_toggle_on = 2130837760;
 			
 			// aapt resource value: 0x7f020006
 			public const int button_confscreen_invite = 2130837510;
@@ -656,6 +776,15 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f02005f
 			public const int callgrey = 2130837599;
 			
+			// aapt resource value: 0x7f0200db
+			public const int chat_button = 2130837723;
+			
+			// aapt resource value: 0x7f0200dc
+			public const int chat_send_btn_stateful = 2130837724;
+			
+			// aapt resource value: 0x7f0200dd
+			public const int chat_top_left_selector = 2130837725;
+			
 			// aapt resource value: 0x7f020060
 			public const int chatbubble = 2130837600;
 			
@@ -689,6 +818,15 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f02006a
 			public const int default_profile = 2130837610;
 			
+			// aapt resource value: 0x7f0200de
+			public const int default_profile_picture = 2130837726;
+			
+			// aapt resource value: 0x7f0200df
+			public const int default_profile_picture_thin_border = 2130837727;
+			
+			// aapt resource value: 0x7f0200e0
+			public const int directory_shadow_noop = 2130837728;
+			
 			// aapt resource value: 0x7f02006b
 			public const int divider_horizontal = 2130837611;
 			
@@ -710,6 +848,12 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f020071
 			public const int edit_text_cursor = 2130837617;
 			
+			// aapt resource value: 0x7f020101
+			public const int eicon = 2130837761;
+			
+			// aapt resource value: 0x7f0200e1
+			public const int empty = 2130837729;
+			
 			// aapt resource value: 0x7f020072
 			public const int fastscroll_thumb_normal = 2130837618;
 			
@@ -719,14 +863,50 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f020074
 			public const int fastscroll_thumb_selector = 2130837620;
 			
+			// aapt resource value: 0x7f020102
+			public const int gicon = 2130837762;
+			
+			// aapt resource value: 0x7f0200e2
+			public const int globe = 2130837730;
+			
 			// aapt resource value: 0x7f020075
 			public const int googlebutton = 2130837621;
+			
+			// aapt resource value: 0x7f0200e3
+			public const int green_joined_call_indicator = 2130837731;
 			
 			// aapt resource value: 0x7f020076
 			public const int groupinfo = 2130837622;
 			
 			// aapt resource value: 0x7f020077
 			public const int Icon = 2130837623;
+			
+			// aapt resource value: 0x7f0200e4
+			public const int header_background = 2130837732;
+			
+			// aapt resource value: 0x7f0200e5
+			public const int horz_call = 2130837733;
+			
+			// aapt resource value: 0x7f0200e6
+			public const int horz_conf_call = 2130837734;
+			
+			// aapt resource value: 0x7f0200e7
+			public const int horz_edit = 2130837735;
+			
+			// aapt resource value: 0x7f0200e8
+			public const int horz_leave = 2130837736;
+			
+			// aapt resource value: 0x7f0200e9
+			public const int horz_msg = 2130837737;
+			
+			// aapt resource value: 0x7f0200ea
+			public const int horz_profile = 2130837738;
+			
+			// aapt resource value: 0x7f0200eb
+			public const int horz_pstn_call = 2130837739;
+			
+			// aapt resource value: 0x7f0200ec
+			public const int ic_app_icon = 2130837740;
 			
 			// aapt resource value: 0x7f020078
 			public const int icon_call = 2130837624;
@@ -818,6 +998,9 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f020095
 			public const int iosarrow = 2130837653;
 			
+			// aapt resource value: 0x7f0200ed
+			public const int light_phone_graphic_nologo = 2130837741;
+			
 			// aapt resource value: 0x7f0200cf
 			public const int login_bg = 2130837711;
 			
@@ -830,11 +1013,62 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f020098
 			public const int menu = 2130837656;
 			
+			// aapt resource value: 0x7f0200ee
+			public const int network_0 = 2130837742;
+			
+			// aapt resource value: 0x7f0200ef
+			public const int network_0_selected = 2130837743;
+			
+			// aapt resource value: 0x7f0200f0
+			public const int network_100 = 2130837744;
+			
+			// aapt resource value: 0x7f0200f1
+			public const int network_100_selected = 2130837745;
+			
+			// aapt resource value: 0x7f0200f2
+			public const int network_20 = 2130837746;
+			
+			// aapt resource value: 0x7f0200f3
+			public const int network_20_selected = 2130837747;
+			
+			// aapt resource value: 0x7f0200f4
+			public const int network_40 = 2130837748;
+			
+			// aapt resource value: 0x7f0200f5
+			public const int network_40_selected = 2130837749;
+			
+			// aapt resource value: 0x7f0200f6
+			public const int network_60 = 2130837750;
+			
+			// aapt resource value: 0x7f0200f7
+			public const int network_60_selected = 2130837751;
+			
+			// aapt resource value: 0x7f0200f8
+			public const int network_80 = 2130837752;
+			
+			// aapt resource value: 0x7f0200f9
+			public const int network_80_selected = 2130837753;
+			
 			// aapt resource value: 0x7f020099
 			public const int newmsg = 2130837657;
 			
 			// aapt resource value: 0x7f02009a
 			public const int notif_count_background = 2130837658;
+			
+			// aapt resource value: 0x7f0200fa
+			public const int offline_gray = 2130837754;
+			
+			// aapt resource value: 0x7f020103
+			public const int picker_token_bottom_border = 2130837763;
+			
+			// aapt resource value: 0x7f020104
+			public const int picker_token_bottom_border_active = 2130837764;
+			
+			// aapt resource value: 0x7f020105
+			public const int picker_token_presence_available = 2130837765;
+			
+			// aapt resource value: 0x7f020106
+			public const int picker_token_presence_away = 2130837766;
 			
 			// aapt resource value: 0x7f02009b
 			public const int presenceDotAvailable = 2130837659;
@@ -859,6 +1093,9 @@ namespace Quavotix.Android {
 			
 			// aapt resource value: 0x7f0200a2
 			public const int presenceDotOfflineNoBorder = 2130837666;
+			
+			// aapt resource value: 0x7f0200fb
+			public const int presence_dot_available = 2130837755;
 			
 			// aapt resource value: 0x7f0200a3
 			public const int profile_a = 2130837667;
@@ -956,6 +1193,12 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f0200c2
 			public const int shadow = 2130837698;
 			
+			// aapt resource value: 0x7f0200fc
+			public const int shadowright = 2130837756;
+			
+			// aapt resource value: 0x7f020107
+			public const int sicon = 2130837767;
+			
 			// aapt resource value: 0x7f0200c3
 			public const int sidemenu_icon_create_room = 2130837699;
 			
@@ -986,11 +1229,20 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f0200cc
 			public const int upchevron = 2130837708;
 			
+			// aapt resource value: 0x7f0200fd
+			public const int user_default_rounded = 2130837757;
+			
+			// aapt resource value: 0x7f0200fe
+			public const int user_default_square = 2130837758;
+			
 			// aapt resource value: 0x7f0200cd
 			public const int watermarkorange = 2130837709;
 			
 			// aapt resource value: 0x7f0200ce
 			public const int watermarkwhite = 2130837710;
+			
+			// aapt resource value: 0x7f0200ff
+			public const int welcome_gradiant = 2130837759;
 			
 			static Drawable()
 			{
@@ -1005,11 +1257,59 @@ namespace Quavotix.Android {
 		public class Id
 		{
 			
+			// aapt resource value: 0x7f080130
+			public const int BrowseIndicator = 2131231024;
+			
+			// aapt resource value: 0x7f080131
+			public const int BtnCall = 2131231025;
+			
+			// aapt resource value: 0x7f080132
+			public const int BtnChat = 2131231026;
+			
+			// aapt resource value: 0x7f080133
+			public const int Build_Expired_Update_Button = 2131231027;
+			
+			// aapt resource value: 0x7f080134
+			public const int ConfCallParticipantDetails = 2131231028;
+			
+			// aapt resource value: 0x7f080135
+			public const int ConfCallParticipantImage = 2131231029;
+			
+			// aapt resource value: 0x7f080136
+			public const int ConfCallParticipantName = 2131231030;
+			
+			// aapt resource value: 0x7f080137
+			public const int ConfCallParticipantsGridView = 2131231031;
+			
+			// aapt resource value: 0x7f080138
+			public const int ConfCallStateInProgress = 2131231032;
+			
+			// aapt resource value: 0x7f080139
+			public const int ConfCallStateInvitedImage = 2131231033;
+			
+			// aapt resource value: 0x7f08013a
+			public const int Create_New_Conf_Group_Add_Participant_Button = 2131231034;
+			
+			// aapt resource value: 0x7f08013b
+			public const int Create_New_Conf_Group_Done_Button = 2131231035;
+			
+			// aapt resource value: 0x7f08013c
+			public const int Create_New_Conf_Group_EditText = 2131231036;
+			
+			// aapt resource value: 0x7f08013d
+			public const int Create_New_Conf_Group_List = 2131231037;
+			
+			// aapt resource value: 0x7f08013e
+			public const int CustomTextInput = 2131231038;
+			
 			// aapt resource value: 0x7f08004f
 			public const int DirectoryCallButton = 2131230799;
 			
 			// aapt resource value: 0x7f08004e
 			public const int DirectoryChatButton = 2131230798;
+			
+			// aapt resource value: 0x7f08013f
+			public const int DirectoryContent = 2131231039;
 			
 			// aapt resource value: 0x7f080052
 			public const int DirectoryContentEmptyImage = 2131230802;
@@ -1041,11 +1341,56 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f08004d
 			public const int DirectoryContentSubtext = 2131230797;
 			
+			// aapt resource value: 0x7f080140
+			public const int DirectoryEmptyImageView = 2131231040;
+			
+			// aapt resource value: 0x7f080141
+			public const int DirectoryEmptyTextView = 2131231041;
+			
+			// aapt resource value: 0x7f080142
+			public const int DirectorySearch = 2131231042;
+			
+			// aapt resource value: 0x7f080143
+			public const int DirectorySearchResultList = 2131231043;
+			
+			// aapt resource value: 0x7f080144
+			public const int DirectorySectionTitle = 2131231044;
+			
 			// aapt resource value: 0x7f080064
 			public const int EmployeeGridImageView = 2131230820;
 			
 			// aapt resource value: 0x7f080063
 			public const int EmployeeGridTextView = 2131230819;
+			
+			// aapt resource value: 0x7f080145
+			public const int EmployeeName = 2131231045;
+			
+			// aapt resource value: 0x7f080146
+			public const int EmployeePresenceIndicator = 2131231046;
+			
+			// aapt resource value: 0x7f080147
+			public const int EmployeeProfilePicture = 2131231047;
+			
+			// aapt resource value: 0x7f080148
+			public const int EmployeeProfilePromptShadow = 2131231048;
+			
+			// aapt resource value: 0x7f080149
+			public const int EmployeeTitle = 2131231049;
+			
+			// aapt resource value: 0x7f08014a
+			public const int GroupMemberDeparture = 2131231050;
+			
+			// aapt resource value: 0x7f08014b
+			public const int GroupMemberOrganizer = 2131231051;
+			
+			// aapt resource value: 0x7f08014c
+			public const int GroupMembers = 2131231052;
+			
+			// aapt resource value: 0x7f08014d
+			public const int GroupName = 2131231053;
+			
+			// aapt resource value: 0x7f08014e
+			public const int GroupProfileListView = 2131231054;
 			
 			// aapt resource value: 0x7f08007c
 			public const int InboxContentCallInfo = 2131230844;
@@ -1071,6 +1416,15 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f080077
 			public const int InboxContentTopContainer = 2131230839;
 			
+			// aapt resource value: 0x7f08014f
+			public const int InboxID = 2131231055;
+			
+			// aapt resource value: 0x7f080150
+			public const int InboxStatusImage = 2131231056;
+			
+			// aapt resource value: 0x7f080151
+			public const int InboxStatusText = 2131231057;
+			
 			// aapt resource value: 0x7f080079
 			public const int InboxTimeStampText = 2131230841;
 			
@@ -1085,6 +1439,9 @@ namespace Quavotix.Android {
 			
 			// aapt resource value: 0x7f0800d9
 			public const int InviteTabsPager = 2131230937;
+			
+			// aapt resource value: 0x7f080152
+			public const int LastMessageTimeStamp = 2131231058;
 			
 			// aapt resource value: 0x7f080085
 			public const int LoginEmailEditText = 2131230853;
@@ -1122,6 +1479,9 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f080090
 			public const int LoginPinResendButton = 2131230864;
 			
+			// aapt resource value: 0x7f080153
+			public const int NuxInviteEmail = 2131231059;
+			
 			// aapt resource value: 0x7f0800cb
 			public const int NuxInviteEntryEmail = 2131230923;
 			
@@ -1142,6 +1502,9 @@ namespace Quavotix.Android {
 			
 			// aapt resource value: 0x7f0800c9
 			public const int NuxInviteListView = 2131230921;
+			
+			// aapt resource value: 0x7f080154
+			public const int NuxInviteRadioButton = 2131231060;
 			
 			// aapt resource value: 0x7f0800c8
 			public const int NuxInviteSendButton = 2131230920;
@@ -1164,6 +1527,36 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f0800cc
 			public const int NuxWelcomeTitleText = 2131230924;
 			
+			// aapt resource value: 0x7f080155
+			public const int Nux_Activity_FrameLayout = 2131231061;
+			
+			// aapt resource value: 0x7f080156
+			public const int Nux_Invite_Add_Email_Button = 2131231062;
+			
+			// aapt resource value: 0x7f080157
+			public const int Nux_Invite_List = 2131231063;
+			
+			// aapt resource value: 0x7f080158
+			public const int Nux_Invite_Manual_Domain_TextView = 2131231064;
+			
+			// aapt resource value: 0x7f080159
+			public const int Nux_Invite_Manual_Input_Edit_Text = 2131231065;
+			
+			// aapt resource value: 0x7f08015a
+			public const int Nux_Invite_Send_Button = 2131231066;
+			
+			// aapt resource value: 0x7f08015b
+			public const int Nux_Invite_Skip_Button = 2131231067;
+			
+			// aapt resource value: 0x7f08015c
+			public const int Nux_Welcome_Button = 2131231068;
+			
+			// aapt resource value: 0x7f08015d
+			public const int Nux_Welcome_TextView = 2131231069;
+			
+			// aapt resource value: 0x7f08015e
+			public const int ParticipantSectionTitle = 2131231070;
+			
 			// aapt resource value: 0x7f0800d8
 			public const int PickerDoneButton = 2131230936;
 			
@@ -1182,6 +1575,66 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f0800d1
 			public const int PickerTokenizerScrollViewContainer = 2131230929;
 			
+			// aapt resource value: 0x7f08015f
+			public const int ProfilePageEntryDeleteButton = 2131231071;
+			
+			// aapt resource value: 0x7f080160
+			public const int ProfilePageEntryName = 2131231072;
+			
+			// aapt resource value: 0x7f080161
+			public const int ProfilePageEntryNameSpinner = 2131231073;
+			
+			// aapt resource value: 0x7f080162
+			public const int ProfilePageEntryValue = 2131231074;
+			
+			// aapt resource value: 0x7f080163
+			public const int ProfilePageEntryValueEditText = 2131231075;
+			
+			// aapt resource value: 0x7f080164
+			public const int ProfilePhoto = 2131231076;
+			
+			// aapt resource value: 0x7f080165
+			public const int ProfileSectionHeader = 2131231077;
+			
+			// aapt resource value: 0x7f080166
+			public const int PstnLabel = 2131231078;
+			
+			// aapt resource value: 0x7f080167
+			public const int PstnNumber = 2131231079;
+			
+			// aapt resource value: 0x7f080168
+			public const int SelectBtn = 2131231080;
+			
+			// aapt resource value: 0x7f080169
+			public const int SideMenuCreateRoom = 2131231081;
+			
+			// aapt resource value: 0x7f08016a
+			public const int SideMenuCreateRoomInvitedCount = 2131231082;
+			
+			// aapt resource value: 0x7f08016b
+			public const int SideMenuInvite = 2131231083;
+			
+			// aapt resource value: 0x7f08016c
+			public const int SideMenuInviteLabel = 2131231084;
+			
+			// aapt resource value: 0x7f08016d
+			public const int SideMenuProfile = 2131231085;
+			
+			// aapt resource value: 0x7f08016e
+			public const int SideMenuProfileImage = 2131231086;
+			
+			// aapt resource value: 0x7f08016f
+			public const int SideMenuProfileName = 2131231087;
+			
+			// aapt resource value: 0x7f080170
+			public const int StatusBar = 2131231088;
+			
+			// aapt resource value: 0x7f080171
+			public const int StatusTextView = 2131231089;
+			
+			// aapt resource value: 0x7f080172
+			public const int action_container = 2131231090;
+			
 			// aapt resource value: 0x7f080006
 			public const int addDropdownMenuItemImage = 2131230726;
 			
@@ -1196,6 +1649,21 @@ namespace Quavotix.Android {
 			
 			// aapt resource value: 0x7f08000a
 			public const int alertDialogTextView = 2131230730;
+			
+			// aapt resource value: 0x7f080173
+			public const int authorLbl = 2131231091;
+			
+			// aapt resource value: 0x7f080174
+			public const int bottom_border = 2131231092;
+			
+			// aapt resource value: 0x7f080175
+			public const int btnCreateNetGroup = 2131231093;
+			
+			// aapt resource value: 0x7f080176
+			public const int btn_icon = 2131231094;
+			
+			// aapt resource value: 0x7f080177
+			public const int btn_title = 2131231095;
 			
 			// aapt resource value: 0x7f08000d
 			public const int buildExpiredDownloadButton = 2131230733;
@@ -1226,6 +1694,9 @@ namespace Quavotix.Android {
 			
 			// aapt resource value: 0x7f080110
 			public const int callIncallUIContainerBackground = 2131230992;
+			
+			// aapt resource value: 0x7f080178
+			public const int callIndicator = 2131231096;
 			
 			// aapt resource value: 0x7f0800ba
 			public const int callMenuPSTNItem = 2131230906;
@@ -1314,6 +1785,12 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f080117
 			public const int callStatTitle = 2131230999;
 			
+			// aapt resource value: 0x7f080179
+			public const int callText = 2131231097;
+			
+			// aapt resource value: 0x7f08017a
+			public const int call_offer_container = 2131231098;
+			
 			// aapt resource value: 0x7f080108
 			public const int chatCallStatContainer = 2131230984;
 			
@@ -1368,11 +1845,17 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f080012
 			public const int chatMultiUserInfoContainer = 2131230738;
 			
+			// aapt resource value: 0x7f08017b
+			public const int chatPresenceDot = 2131231099;
+			
 			// aapt resource value: 0x7f080017
 			public const int chatSendBtn = 2131230743;
 			
 			// aapt resource value: 0x7f080015
 			public const int chatSendFieldButtonContainer = 2131230741;
+			
+			// aapt resource value: 0x7f08017c
+			public const int chatSoloHeadingText = 2131231100;
 			
 			// aapt resource value: 0x7f0800ae
 			public const int chatUnreadCircle = 2131230894;
@@ -1388,6 +1871,21 @@ namespace Quavotix.Android {
 			
 			// aapt resource value: 0x7f08000f
 			public const int chatVoipIconContainer = 2131230735;
+			
+			// aapt resource value: 0x7f08017d
+			public const int chat_button = 2131231101;
+			
+			// aapt resource value: 0x7f08017e
+			public const int chat_ongoingconf = 2131231102;
+			
+			// aapt resource value: 0x7f08017f
+			public const int chat_ongoingconf_container = 2131231103;
+			
+			// aapt resource value: 0x7f080180
+			public const int chat_ongoingconf_time = 2131231104;
+			
+			// aapt resource value: 0x7f080181
+			public const int chat_title = 2131231105;
 			
 			// aapt resource value: 0x7f0800ac
 			public const int chatsContentArrow = 2131230892;
@@ -1418,6 +1916,9 @@ namespace Quavotix.Android {
 			
 			// aapt resource value: 0x7f0800b1
 			public const int chatsThumbInitials = 2131230897;
+			
+			// aapt resource value: 0x7f080182
+			public const int chatsend_button = 2131231106;
 			
 			// aapt resource value: 0x7f080022
 			public const int confCallChatUnreadCount = 2131230754;
@@ -1484,6 +1985,72 @@ namespace Quavotix.Android {
 			
 			// aapt resource value: 0x7f08003c
 			public const int confSectionTitle = 2131230780;
+			
+			// aapt resource value: 0x7f080183
+			public const int conf_call_header = 2131231107;
+			
+			// aapt resource value: 0x7f080184
+			public const int conference_answer = 2131231108;
+			
+			// aapt resource value: 0x7f080185
+			public const int conference_din = 2131231109;
+			
+			// aapt resource value: 0x7f080186
+			public const int conference_hangup = 2131231110;
+			
+			// aapt resource value: 0x7f080187
+			public const int conference_incoming_container = 2131231111;
+			
+			// aapt resource value: 0x7f080188
+			public const int conference_messages_count = 2131231112;
+			
+			// aapt resource value: 0x7f080189
+			public const int conference_participants = 2131231113;
+			
+			// aapt resource value: 0x7f08018a
+			public const int conference_reject = 2131231114;
+			
+			// aapt resource value: 0x7f08018b
+			public const int conference_reject_and_chat = 2131231115;
+			
+			// aapt resource value: 0x7f08018c
+			public const int conference_start = 2131231116;
+			
+			// aapt resource value: 0x7f08018d
+			public const int conference_state = 2131231117;
+			
+			// aapt resource value: 0x7f08018e
+			public const int connectivity_container = 2131231118;
+			
+			// aapt resource value: 0x7f08018f
+			public const int contactPickerTabHost = 2131231119;
+			
+			// aapt resource value: 0x7f080190
+			public const int contactPickerViewpager = 2131231120;
+			
+			// aapt resource value: 0x7f080191
+			public const int contact_search_dim_view = 2131231121;
+			
+			// aapt resource value: 0x7f080192
+			public const int contact_search_list = 2131231122;
+			
+			// aapt resource value: 0x7f080193
+			public const int contact_search_list_done_btn = 2131231123;
+			
+			// aapt resource value: 0x7f080194
+			public const int contact_search_query = 2131231124;
+			
+			// aapt resource value: 0x7f080195
+			public const int createGroup_createRoomButton = 2131231125;
+			
+			// aapt resource value: 0x7f080196
+			public const int createGroup_inviteButton = 2131231126;
+			
+			// aapt resource value: 0x7f080197
+			public const int crop_photoview_image = 2131231127;
+			
+			// aapt resource value: 0x7f080198
+			public const int dialog_message = 2131231128;
 			
 			// aapt resource value: 0x7f080048
 			public const int directoryContainerView = 2131230792;
@@ -1560,20 +2127,71 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f08005d
 			public const int editProfileThumbStatusContainer = 2131230813;
 			
+			// aapt resource value: 0x7f080199
+			public const int edit_button = 2131231129;
+			
+			// aapt resource value: 0x7f08019a
+			public const int edtGroupTitle = 2131231130;
+			
 			// aapt resource value: 0x7f080124
 			public const int emailEditText = 2131231012;
 			
 			// aapt resource value: 0x7f080125
 			public const int emailLbl = 2131231013;
 			
+			// aapt resource value: 0x7f08019b
+			public const int emailSection = 2131231131;
+			
 			// aapt resource value: 0x7f0800a5
 			public const int employeeImageGrid = 2131230885;
+			
+			// aapt resource value: 0x7f08019c
+			public const int employee_emailTextView = 2131231132;
+			
+			// aapt resource value: 0x7f08019d
+			public const int employee_participant_dialog_menu_call = 2131231133;
+			
+			// aapt resource value: 0x7f08019e
+			public const int employee_participant_dialog_menu_send_message = 2131231134;
+			
+			// aapt resource value: 0x7f08019f
+			public const int employee_phoneTextView = 2131231135;
+			
+			// aapt resource value: 0x7f0801a0
+			public const int employee_presenceDotView = 2131231136;
+			
+			// aapt resource value: 0x7f0801a1
+			public const int employee_profileImage = 2131231137;
+			
+			// aapt resource value: 0x7f0801a2
+			public const int employee_statusTextView = 2131231138;
+			
+			// aapt resource value: 0x7f0801a3
+			public const int employee_titleTextView = 2131231139;
+			
+			// aapt resource value: 0x7f0801a4
+			public const int empty_inbox_panel = 2131231140;
+			
+			// aapt resource value: 0x7f0801a5
+			public const int fragmentcontainer = 2131231141;
 			
 			// aapt resource value: 0x7f080003
 			public const int fullscreen = 2131230723;
 			
+			// aapt resource value: 0x7f0801a6
+			public const int general_inner_header_back_button = 2131231142;
+			
+			// aapt resource value: 0x7f0801a7
+			public const int general_inner_header_chat_button = 2131231143;
+			
+			// aapt resource value: 0x7f0801a8
+			public const int general_inner_header_label_line = 2131231144;
+			
 			// aapt resource value: 0x7f080126
 			public const int googleAccountsList = 2131231014;
+			
+			// aapt resource value: 0x7f0801a9
+			public const int gridview = 2131231145;
 			
 			// aapt resource value: 0x7f080067
 			public const int groupActionButtonMain = 2131230823;
@@ -1586,6 +2204,15 @@ namespace Quavotix.Android {
 			
 			// aapt resource value: 0x7f080055
 			public const int groupDirectoryEmployeeImageGrid = 2131230805;
+			
+			// aapt resource value: 0x7f0801aa
+			public const int groupHeading = 2131231146;
+			
+			// aapt resource value: 0x7f0801ab
+			public const int groupJoinButton = 2131231147;
+			
+			// aapt resource value: 0x7f0801ac
+			public const int groupLeaveButton = 2131231148;
 			
 			// aapt resource value: 0x7f080068
 			public const int groupMemberList = 2131230824;
@@ -1602,11 +2229,17 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f08006d
 			public const int groupNamePickerTxtInput = 2131230829;
 			
+			// aapt resource value: 0x7f0801ad
+			public const int header = 2131231149;
+			
 			// aapt resource value: 0x7f080072
 			public const int headerBackBtn = 2131230834;
 			
 			// aapt resource value: 0x7f080071
 			public const int headerBackBtnContainer = 2131230833;
+			
+			// aapt resource value: 0x7f0801ae
+			public const int headerBackBtnCtrl = 2131231150;
 			
 			// aapt resource value: 0x7f080075
 			public const int headerBottomLine = 2131230837;
@@ -1620,8 +2253,14 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f080074
 			public const int headerPresenceDot = 2131230836;
 			
+			// aapt resource value: 0x7f0801af
+			public const int headerRootCtrl = 2131231151;
+			
 			// aapt resource value: 0x7f080073
 			public const int headerTitle = 2131230835;
+			
+			// aapt resource value: 0x7f0801b0
+			public const int headerTitleCtrl = 2131231152;
 			
 			// aapt resource value: 0x7f08006f
 			public const int headerVoipInfo = 2131230831;
@@ -1632,8 +2271,62 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f0800ff
 			public const int headerVoipInfoTextView = 2131230975;
 			
+			// aapt resource value: 0x7f0801b1
+			public const int header_btn_back = 2131231153;
+			
+			// aapt resource value: 0x7f0801b2
+			public const int header_btn_edit = 2131231154;
+			
+			// aapt resource value: 0x7f0801b3
+			public const int header_container = 2131231155;
+			
+			// aapt resource value: 0x7f0801b4
+			public const int icon = 2131231156;
+			
+			// aapt resource value: 0x7f0801b5
+			public const int image = 2131231157;
+			
+			// aapt resource value: 0x7f0801b6
+			public const int inbox_action_call = 2131231158;
+			
+			// aapt resource value: 0x7f0801b7
+			public const int inbox_action_call_label = 2131231159;
+			
+			// aapt resource value: 0x7f0801b8
+			public const int inbox_action_chat = 2131231160;
+			
+			// aapt resource value: 0x7f0801b9
+			public const int inbox_action_chat_label = 2131231161;
+			
+			// aapt resource value: 0x7f0801ba
+			public const int inbox_action_confcall = 2131231162;
+			
+			// aapt resource value: 0x7f0801bb
+			public const int inbox_action_confcall_label = 2131231163;
+			
+			// aapt resource value: 0x7f0801bc
+			public const int inbox_dots = 2131231164;
+			
+			// aapt resource value: 0x7f0801bd
+			public const int inbox_search_list_view = 2131231165;
+			
+			// aapt resource value: 0x7f0801be
+			public const int inbox_search_view = 2131231166;
+			
+			// aapt resource value: 0x7f0801bf
+			public const int itemCallMobile = 2131231167;
+			
+			// aapt resource value: 0x7f0801c0
+			public const int itemCallOffice = 2131231168;
+			
+			// aapt resource value: 0x7f0801c1
+			public const int label = 2131231169;
+			
 			// aapt resource value: 0x7f080001
 			public const int left = 2131230721;
+			
+			// aapt resource value: 0x7f0801c2
+			public const int listView = 2131231170;
 			
 			// aapt resource value: 0x7f080084
 			public const int loginScreenBuildInfo = 2131230852;
@@ -1722,11 +2415,29 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f080091
 			public const int mainLayout = 2131230865;
 			
+			// aapt resource value: 0x7f0801c3
+			public const int mainListView = 2131231171;
+			
 			// aapt resource value: 0x7f080004
 			public const int margin = 2131230724;
 			
+			// aapt resource value: 0x7f0801c4
+			public const int menucontainer = 2131231172;
+			
+			// aapt resource value: 0x7f0801c5
+			public const int mid_container = 2131231173;
+			
+			// aapt resource value: 0x7f0801c6
+			public const int mute_button = 2131231174;
+			
 			// aapt resource value: 0x7f08012a
 			public const int name = 2131231018;
+			
+			// aapt resource value: 0x7f0801c7
+			public const int networkErrorCtrl = 2131231175;
+			
+			// aapt resource value: 0x7f0801c8
+			public const int network_button = 2131231176;
 			
 			// aapt resource value: 0x7f0800be
 			public const int newConfGroupChooseMemberBtn = 2131230910;
@@ -1743,14 +2454,26 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f0800bd
 			public const int newConfGroupNameInput = 2131230909;
 			
+			// aapt resource value: 0x7f0801c9
+			public const int new_chat_text = 2131231177;
+			
 			// aapt resource value: 0x7f08012b
 			public const int notListedButton = 2131231019;
 			
 			// aapt resource value: 0x7f0800c1
 			public const int nux_content = 2131230913;
 			
+			// aapt resource value: 0x7f0801ca
+			public const int nux_directory_fragment_overlay = 2131231178;
+			
+			// aapt resource value: 0x7f0801cb
+			public const int nux_inbox_fragment_overlay = 2131231179;
+			
 			// aapt resource value: 0x7f08012c
 			public const int okButton = 2131231020;
+			
+			// aapt resource value: 0x7f0801cc
+			public const int phoneSection = 2131231180;
 			
 			// aapt resource value: 0x7f08012d
 			public const int pinEditText = 2131231021;
@@ -1812,11 +2535,32 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f0800e6
 			public const int profileTitleText = 2131230950;
 			
+			// aapt resource value: 0x7f0801cd
+			public const int profile_img = 2131231181;
+			
+			// aapt resource value: 0x7f0801ce
+			public const int profile_img_take_photo = 2131231182;
+			
+			// aapt resource value: 0x7f0801cf
+			public const int profile_section_list = 2131231183;
+			
+			// aapt resource value: 0x7f0801d0
+			public const int profile_txt_app_version = 2131231184;
+			
+			// aapt resource value: 0x7f0801d1
+			public const int profile_txt_view_user_status_message = 2131231185;
+			
+			// aapt resource value: 0x7f0801d2
+			public const int prompt_dialog_text = 2131231186;
+			
 			// aapt resource value: 0x7f0800ed
 			public const int pstn_button_label = 2131230957;
 			
 			// aapt resource value: 0x7f0800ee
 			public const int pstn_button_number = 2131230958;
+			
+			// aapt resource value: 0x7f0801d3
+			public const int realtabcontent = 2131231187;
 			
 			// aapt resource value: 0x7f08012e
 			public const int resendCodeBtn = 2131231022;
@@ -1896,8 +2640,65 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f0800fb
 			public const int slidingmenumain = 2131230971;
 			
+			// aapt resource value: 0x7f0801d4
+			public const int soloHeading = 2131231188;
+			
+			// aapt resource value: 0x7f0801d5
+			public const int speaker_button = 2131231189;
+			
+			// aapt resource value: 0x7f0801d6
+			public const int start_free_call_button = 2131231190;
+			
+			// aapt resource value: 0x7f0801d7
+			public const int start_free_call_button_container = 2131231191;
+			
+			// aapt resource value: 0x7f0801d8
+			public const int stats_container = 2131231192;
+			
+			// aapt resource value: 0x7f0801d9
+			public const int stats_local_ip = 2131231193;
+			
+			// aapt resource value: 0x7f0801da
+			public const int stats_receiving_bandwidth = 2131231194;
+			
+			// aapt resource value: 0x7f0801db
+			public const int stats_receiving_jitter = 2131231195;
+			
+			// aapt resource value: 0x7f0801dc
+			public const int stats_receiving_loss = 2131231196;
+			
+			// aapt resource value: 0x7f0801dd
+			public const int stats_remote_ip = 2131231197;
+			
+			// aapt resource value: 0x7f0801de
+			public const int stats_rtt = 2131231198;
+			
+			// aapt resource value: 0x7f0801df
+			public const int stats_sending_bandwidth = 2131231199;
+			
+			// aapt resource value: 0x7f0801e0
+			public const int stats_sending_jitter = 2131231200;
+			
+			// aapt resource value: 0x7f0801e1
+			public const int stats_sending_loss = 2131231201;
+			
 			// aapt resource value: 0x7f080123
 			public const int tab_text = 2131231011;
+			
+			// aapt resource value: 0x7f0801e2
+			public const int test3 = 2131231202;
+			
+			// aapt resource value: 0x7f0801e3
+			public const int textLbl = 2131231203;
+			
+			// aapt resource value: 0x7f0801e4
+			public const int toggle_side_menu = 2131231204;
+			
+			// aapt resource value: 0x7f0801e5
+			public const int tokenScrollView = 2131231205;
+			
+			// aapt resource value: 0x7f0801e6
+			public const int tokenScrollView_layout = 2131231206;
 			
 			// aapt resource value: 0x7f0800fc
 			public const int tokenizerContainer = 2131230972;
@@ -1908,14 +2709,71 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f0800fe
 			public const int tokenizerTextView = 2131230974;
 			
+			// aapt resource value: 0x7f0801e7
+			public const int tvGroupTitle = 2131231207;
+			
 			// aapt resource value: 0x7f08012f
 			public const int version = 2131231023;
+			
+			// aapt resource value: 0x7f0801e8
+			public const int video_call_invite = 2131231208;
+			
+			// aapt resource value: 0x7f0801e9
+			public const int video_call_invite_label = 2131231209;
+			
+			// aapt resource value: 0x7f0801ea
+			public const int video_call_mute = 2131231210;
+			
+			// aapt resource value: 0x7f0801eb
+			public const int video_call_mute_label = 2131231211;
+			
+			// aapt resource value: 0x7f0801ec
+			public const int video_call_speaker = 2131231212;
+			
+			// aapt resource value: 0x7f0801ed
+			public const int video_call_speaker_label = 2131231213;
 			
 			// aapt resource value: 0x7f080021
 			public const int voipChatIcon = 2131230753;
 			
 			// aapt resource value: 0x7f080020
 			public const int voipChatIconContainer = 2131230752;
+			
+			// aapt resource value: 0x7f0801ee
+			public const int voipInfo = 2131231214;
+			
+			// aapt resource value: 0x7f0801ef
+			public const int voip_answer_accept_btn = 2131231215;
+			
+			// aapt resource value: 0x7f0801f0
+			public const int voip_answer_reject_and_chat_btn = 2131231216;
+			
+			// aapt resource value: 0x7f0801f1
+			public const int voip_answer_reject_btn = 2131231217;
+			
+			// aapt resource value: 0x7f0801f2
+			public const int voip_hangup_button = 2131231218;
+			
+			// aapt resource value: 0x7f0801f3
+			public const int voip_hangup_button_new = 2131231219;
+			
+			// aapt resource value: 0x7f0801f4
+			public const int voip_peer_details = 2131231220;
+			
+			// aapt resource value: 0x7f0801f5
+			public const int voip_peer_name = 2131231221;
+			
+			// aapt resource value: 0x7f0801f6
+			public const int voip_peer_pic = 2131231222;
+			
+			// aapt resource value: 0x7f0801f7
+			public const int voip_peer_pstn0 = 2131231223;
+			
+			// aapt resource value: 0x7f0801f8
+			public const int voip_peer_pstn1 = 2131231224;
+			
+			// aapt resource value: 0x7f0801f9
+			public const int voip_peer_pstn2 = 2131231225;
 			
 			static Id()
 			{
@@ -1945,6 +2803,93 @@ namespace Quavotix.Android {
 		
 		public class Layout
 		{
+			
+			// aapt resource value: 0x7f030046
+			public const int BuildExpiredActivity = 2130903110;
+			
+			// aapt resource value: 0x7f030047
+			public const int ConfCall = 2130903111;
+			
+			// aapt resource value: 0x7f030048
+			public const int ConfCallParticipantGridItem = 2130903112;
+			
+			// aapt resource value: 0x7f030049
+			public const int Contacts_Activity = 2130903113;
+			
+			// aapt resource value: 0x7f03004a
+			public const int ConversationMessage = 2130903114;
+			
+			// aapt resource value: 0x7f03004b
+			public const int ConversationMessageMe = 2130903115;
+			
+			// aapt resource value: 0x7f03004c
+			public const int ConversationMessageMeta = 2130903116;
+			
+			// aapt resource value: 0x7f03004d
+			public const int CreateNewConfGroupActivity = 2130903117;
+			
+			// aapt resource value: 0x7f03004e
+			public const int CropphotoDialogLayout = 2130903118;
+			
+			// aapt resource value: 0x7f03004f
+			public const int CustomTextInputAlert = 2130903119;
+			
+			// aapt resource value: 0x7f030050
+			public const int DirectoryLayout = 2130903120;
+			
+			// aapt resource value: 0x7f030051
+			public const int EditProfileLayout = 2130903121;
+			
+			// aapt resource value: 0x7f030052
+			public const int GroupNameEntryLayout = 2130903122;
+			
+			// aapt resource value: 0x7f030053
+			public const int HalfSizeEditTextLayout = 2130903123;
+			
+			// aapt resource value: 0x7f030054
+			public const int HalfSizeSpinnerDropdownView = 2130903124;
+			
+			// aapt resource value: 0x7f030055
+			public const int InboxLayout = 2130903125;
+			
+			// aapt resource value: 0x7f030056
+			public const int MainActivity = 2130903126;
+			
+			// aapt resource value: 0x7f030057
+			public const int NuxInviteEntry = 2130903127;
+			
+			// aapt resource value: 0x7f030058
+			public const int Other_Token = 2130903128;
+			
+			// aapt resource value: 0x7f030059
+			public const int PickerListLayout = 2130903129;
+			
+			// aapt resource value: 0x7f03005a
+			public const int PickerRowEmployeeLayout = 2130903130;
+			
+			// aapt resource value: 0x7f03005b
+			public const int PickerRowGroupLayout = 2130903131;
+			
+			// aapt resource value: 0x7f03005c
+			public const int ProfilePageAddEntryLayout = 2130903132;
+			
+			// aapt resource value: 0x7f03005d
+			public const int ProfilePageEntryLayout = 2130903133;
+			
+			// aapt resource value: 0x7f03005e
+			public const int ProfilePageLogoutEntryLayout = 2130903134;
+			
+			// aapt resource value: 0x7f03005f
+			public const int ProfilePageSectionHeaderLayout = 2130903135;
+			
+			// aapt resource value: 0x7f030060
+			public const int SideMenuLayout = 2130903136;
+			
+			// aapt resource value: 0x7f030061
+			public const int SlideMenu = 2130903137;
+			
+			// aapt resource value: 0x7f030062
+			public const int VoipLayout = 2130903138;
 			
 			// aapt resource value: 0x7f030000
 			public const int actions_dropdown = 2130903040;
@@ -1985,11 +2930,17 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f03000c
 			public const int conf_call = 2130903052;
 			
+			// aapt resource value: 0x7f030063
+			public const int conf_call_section_view = 2130903139;
+			
 			// aapt resource value: 0x7f03000d
 			public const int conf_participant = 2130903053;
 			
 			// aapt resource value: 0x7f03000e
 			public const int conf_section = 2130903054;
+			
+			// aapt resource value: 0x7f030064
+			public const int dialog_generic = 2130903140;
 			
 			// aapt resource value: 0x7f03000f
 			public const int directory = 2130903055;
@@ -2032,6 +2983,12 @@ namespace Quavotix.Android {
 			
 			// aapt resource value: 0x7f03001a
 			public const int header_simple = 2130903066;
+			
+			// aapt resource value: 0x7f030065
+			public const int horizontal_button = 2130903141;
+			
+			// aapt resource value: 0x7f030066
+			public const int horizontal_buttons = 2130903142;
 			
 			// aapt resource value: 0x7f03001b
 			public const int inbox_content = 2130903067;
@@ -2132,6 +3089,9 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f030039
 			public const int profile_spinner_item = 2130903097;
 			
+			// aapt resource value: 0x7f030067
+			public const int prompt_dialog = 2130903143;
+			
 			// aapt resource value: 0x7f03003a
 			public const int pstn_button = 2130903098;
 			
@@ -2146,6 +3106,9 @@ namespace Quavotix.Android {
 			
 			// aapt resource value: 0x7f03003e
 			public const int tokenizer_token = 2130903102;
+			
+			// aapt resource value: 0x7f030068
+			public const int user_profile = 2130903144;
 			
 			// aapt resource value: 0x7f03003f
 			public const int voip_banner = 2130903103;
@@ -2162,6 +3125,25 @@ namespace Quavotix.Android {
 			}
 			
 			private Layout()
+			{
+			}
+		}
+		
+		public class Menu
+		{
+			
+			// aapt resource value: 0x7f0d0000
+			public const int CallButtonContextMenu = 2131558400;
+			
+			// aapt resource value: 0x7f0d0001
+			public const int employee_participant_dialog = 2131558401;
+			
+			static Menu()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Menu()
 			{
 			}
 		}
@@ -2332,14 +3314,59 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f070008
 			public const int Organizer_LabelText = 2131165192;
 			
+			// aapt resource value: 0x7f070038
+			public const int RobotoBold = 2131165240;
+			
+			// aapt resource value: 0x7f070039
+			public const int RobotoBoldCondensed = 2131165241;
+			
+			// aapt resource value: 0x7f07003a
+			public const int RobotoCondensed = 2131165242;
+			
+			// aapt resource value: 0x7f07003b
+			public const int RobotoItalic = 2131165243;
+			
+			// aapt resource value: 0x7f07003c
+			public const int RobotoLight = 2131165244;
+			
+			// aapt resource value: 0x7f07003d
+			public const int RobotoRegular = 2131165245;
+			
+			// aapt resource value: 0x7f07003e
+			public const int RobotoUltraLight = 2131165246;
+			
 			// aapt resource value: 0x7f070014
 			public const int WhitelistErrorBody = 2131165204;
 			
 			// aapt resource value: 0x7f070013
 			public const int WhitelistErrorTitle = 2131165203;
 			
+			// aapt resource value: 0x7f07003f
+			public const int conf_organizer = 2131165247;
+			
+			// aapt resource value: 0x7f070040
+			public const int creating_chat_room = 2131165248;
+			
+			// aapt resource value: 0x7f070041
+			public const int creating_group = 2131165249;
+			
+			// aapt resource value: 0x7f070042
+			public const int creatinggroup = 2131165250;
+			
+			// aapt resource value: 0x7f070043
+			public const int dial_number_title = 2131165251;
+			
 			// aapt resource value: 0x7f07002f
 			public const int dialog_button_okay = 2131165231;
+			
+			// aapt resource value: 0x7f070044
+			public const int inbox_action_call = 2131165252;
+			
+			// aapt resource value: 0x7f070045
+			public const int inbox_action_chat = 2131165253;
+			
+			// aapt resource value: 0x7f070046
+			public const int inbox_action_confcall = 2131165254;
 			
 			// aapt resource value: 0x7f070000
 			public const int library_name = 2131165184;
@@ -2349,6 +3376,12 @@ namespace Quavotix.Android {
 			
 			// aapt resource value: 0x7f070031
 			public const int not_whitelisted_title = 2131165233;
+			
+			// aapt resource value: 0x7f070047
+			public const int profile_saving_spinner_text = 2131165255;
+			
+			// aapt resource value: 0x7f070048
+			public const int progress_creating_group = 2131165256;
 			
 			// aapt resource value: 0x7f070032
 			public const int sending = 2131165234;

@@ -10,7 +10,6 @@ using IxveZa;
 using Quavotix.ViewModels;
 using System.Linq;
 using Android.Support.V4.App;
-using Android.Support.V4.Widget;
 
 namespace Quavotix.Android
 {

@@ -9,7 +9,6 @@ using IxveZa;
 using System.Threading;
 using Quavotix.ViewModels;
 using System.Timers;
-using System.Diagnostics;
 using Android.App;
 
 namespace Quavotix.Android

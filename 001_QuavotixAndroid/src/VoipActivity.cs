@@ -5,7 +5,6 @@ using Android.Widget;
 using Android.OS;
 using Android.Views;
 using Android.Content.PM;
-using SlidingMenuSharp.App;
 using IxveZa;
 using Quavotix.ViewModels;
 using System.Collections.Generic;
@@ -323,7 +322,7 @@ namespace Quavotix.Android
 
 			var pic = FindViewById<ProfileImageView> (Resource.Id.voip_peer_pic);
 			pic.ShowPresence = false;
-			pic.UpdateEmployee(peer, showStatusOverlay: true);
+			pic.UpdateEmployee(peer, true);
 
 			var pstn0 = FindViewById<View> (Resource.Id.voip_peer_pstn0);
 			var pstn1 = FindViewById<View> (Resource.Id.voip_peer_pstn1);
