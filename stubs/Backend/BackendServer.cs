@@ -11,6 +11,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging;
+using MQTTnet;
 using MQTTnet.Server;
 
 namespace Quavotix.Backend
@@ -161,6 +162,10 @@ namespace Quavotix.Backend
 			MapMessaging ();
 			MapVoip ();
 		}
+
+		// Publishes on the broker as the server.
+		Task Inject (string topic, string payload) =>
+			Mqtt.InjectApplicationMessage (new InjectedMqttApplicationMessage (new MqttApplicationMessageBuilder ().WithTopic (topic).WithPayload (payload).Build ()));
 
 		// The endpoints of each area, in files of their own.
 		partial void MapDirectory ();

@@ -40,8 +40,7 @@ namespace Quavotix.Backend
 		{
 			var payload = JsonSerializer.Serialize (new { aid = authorId, scope = "sync/dir", actions = new[] { new { a = action, t = entityType, id } } });
 			foreach (var company in companies.Distinct ())
-				Mqtt.InjectApplicationMessage (new InjectedMqttApplicationMessage (
-					new MqttApplicationMessageBuilder ().WithTopic ($"/clem/sync/{company}").WithPayload (payload).Build ())).GetAwaiter ().GetResult ();
+				Inject ($"/clem/sync/{company}", payload).GetAwaiter ().GetResult ();
 		}
 
 		List<int> Audience (Group g) => Store.CompaniesSeeing (g.Members.Select (m => m.EmployeeId)).Append (g.CompanyId).ToList ();

@@ -157,10 +157,9 @@ namespace Quavotix.Backend
 			var m = Store.AddMessage (conv, emp, json);
 			if (m == null)
 				return;
-			var payload = Encoding.UTF8.GetBytes (m.ToJsonString ());
+			var payload = m.ToJsonString ();
 			foreach (var eid in Store.Participants (conv).ToList ())
-				await Mqtt.InjectApplicationMessage (new InjectedMqttApplicationMessage (new MqttApplicationMessageBuilder ()
-					.WithTopic ($"/clem/client/{eid}/conv/{conv.Id}").WithPayload (payload).Build ()));
+				await Inject ($"/clem/client/{eid}/conv/{conv.Id}", payload);
 		}
 	}
 }

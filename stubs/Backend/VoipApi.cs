@@ -239,8 +239,6 @@ namespace Quavotix.Backend
 				await Publish ($"/clem/client/{id}/conf/g/{conf.GroupId}", payload);
 		}
 
-		Task Publish (string topic, JsonObject payload) =>
-			Mqtt.InjectApplicationMessage (new InjectedMqttApplicationMessage (new MqttApplicationMessageBuilder ()
-				.WithTopic (topic).WithPayload (Encoding.UTF8.GetBytes (payload.ToJsonString ())).Build ()));
+		Task Publish (string topic, JsonObject payload) => Inject (topic, payload.ToJsonString ());
 	}
 }

@@ -22,6 +22,16 @@ namespace Quavotix.Tests
 		}
 
 		/// <summary>
+		/// Waits up to ms for done; fails with what's text when it doesn't come.
+		/// </summary>
+		public static void Until (Func<bool> done, Func<string> what, int ms = 10000)
+		{
+			for (int i = 0; i < ms / 50 && !done (); i++)
+				System.Threading.Thread.Sleep (50);
+			Xunit.Assert.True (done (), what ());
+		}
+
+		/// <summary>
 		/// Signs the app in as that address, signing out first whoever else is in.
 		/// </summary>
 		public static void SignIn (string email)

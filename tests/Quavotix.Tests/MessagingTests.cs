@@ -8,6 +8,7 @@ using MQTTnet.Protocol;
 using MQTTnet.Server;
 using Quavotix.ViewModels;
 using Xunit;
+using static Quavotix.Tests.App;
 
 namespace Quavotix.Tests
 {
@@ -16,13 +17,6 @@ namespace Quavotix.Tests
 	/// </summary>
 	public class MessagingTests
 	{
-		static void Until (Func<bool> done, Func<string> what, int ms = 10000)
-		{
-			for (int i = 0; i < ms / 50 && !done (); i++)
-				Thread.Sleep (50);
-			Assert.True (done (), what ());
-		}
-
 		static IInboxService Inbox (string email = "alice@acme.example")
 		{
 			App.SignIn (email);

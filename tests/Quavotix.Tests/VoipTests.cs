@@ -8,6 +8,7 @@ using MQTTnet;
 using MQTTnet.Server;
 using Quavotix.ViewModels;
 using Xunit;
+using static Quavotix.Tests.App;
 
 namespace Quavotix.Tests
 {
@@ -16,13 +17,6 @@ namespace Quavotix.Tests
 	/// </summary>
 	public class VoipTests
 	{
-		static void Until (Func<bool> done, Func<string> what, int ms = 10000)
-		{
-			for (int i = 0; i < ms / 50 && !done (); i++)
-				Thread.Sleep (50);
-			Assert.True (done (), what ());
-		}
-
 		static IVoipService Voip ()
 		{
 			App.SignIn ("bob@acme.example");
