@@ -119,13 +119,16 @@ namespace IxveZa
 		}
 
 		/// <summary>
-		/// A refresh already under way is joined rather than started again.
+		/// A refresh that has not yet asked the backend is joined; one already asking may have
+		/// missed the change, so another follows it.
 		/// </summary>
 		public Task RefreshDataAsync ()
 		{
 			lock (sync) {
 				if (mRefreshTask == null || mRefreshTask.IsCompleted) {
 					mRefreshTask = ClTask.Run (() => Refresh ());
+				} else if (mRefreshTask.Status == TaskStatus.Running) {
+					mRefreshTask = mRefreshTask.ContinueWith (t => Refresh (), TaskScheduler.Default);
 				}
 				return mRefreshTask;
 			}
