@@ -88,7 +88,8 @@ namespace Quavotix.Android
 			// text and exclusions from the intent.
 			IntentEx.SetObject (intent, new ContactPickerActivity.ContactPickerActivityArgs() { ExcludeList = excludedContacts, PickerTitle = "Invite Coworkers", DoneButtonText = "Invite", TrackingViewName="invite_picker_directory"});
 
-			StartActivity (intent);
+			// The main screen's OnActivityResult sends the invites.
+			Activity.StartActivityForResult (intent, BaseActivity.REQUEST_PICKER_INVITE_CONTACT);
 		}
 
 		void HandleCreateRoomClick (object sender, EventArgs e)
