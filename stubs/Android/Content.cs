@@ -76,7 +76,7 @@ namespace Android.Content
 
 	public class ComponentName : Java.Lang.Object { }
 
-	[Flags] public enum ActivityFlags { ClearTop = 67108864 }
+	[Flags] public enum ActivityFlags { NewTask = 268435456, ClearTop = 67108864 }
 
 	public class ActivityNotFoundException : Exception { }
 

@@ -12,8 +12,8 @@ namespace Quavotix.Peer
 		static VoipConferenceViewModel sConference;
 
 		/// <summary>
-		/// Rings each incoming call as the call screen does (nothing in the program subscribes yet),
-		/// with the conference service listening for the rooms' ringing.
+		/// Keeps each incoming call (the program's call screen rings it), with the conference
+		/// service listening for the rooms' ringing.
 		/// </summary>
 		public static string voipready (string args)
 		{
@@ -28,7 +28,6 @@ namespace Quavotix.Peer
 		static void VoipService_HandleCallReceived (object sender, VoipCallReceivedEventArgs e)
 		{
 			sCall = e.Call;
-			e.Call.Ring ();
 		}
 
 		/// <summary>
