@@ -120,6 +120,10 @@ namespace Quavotix.Tests
 			Until (() => AppServices.InboxService.GetLastConference (conv)?.State == VoipConferenceState.Finished, () => "finished in the inbox");
 			AppServices.InboxService.RefreshAsync (true).Wait ();
 			Assert.Equal (uid, AppServices.InboxService.GetLastConference (conv).UniqueId);
+			// Once finished the conference no longer looks running: the room offers a new call.
+			var next = new VoipConferenceViewModel (group, false);
+			next.Init ();
+			Assert.Equal ("Start Call", next.GetActionButtonText ());
 		}
 
 		[Fact]

@@ -315,11 +315,12 @@ namespace IxveZa
 		{
 			var conference = e.ConferenceEvent.Conference;
 			var current = mCurrent;
-			if (conference == null || current == null || current.GroupId != conference.GroupId || current.CurrentState.IsEnded())
+			if (conference == null || current == null || current.GroupId != conference.GroupId)
 			{
 				return;
 			}
-			if (current.Conference == null ? conference.State == VoipConferenceState.Started : current.Conference.UniqueId == conference.UniqueId)
+			// An ended call still learns that its conference finished, so it no longer looks running.
+			if (current.Conference == null ? conference.State == VoipConferenceState.Started && !current.CurrentState.IsEnded() : current.Conference.UniqueId == conference.UniqueId)
 			{
 				current.Conference = conference;
 			}
