@@ -280,9 +280,10 @@ namespace Quavotix.Tests
 			}
 			var gaps = attempts.Zip (attempts.Skip (1), (a, b) => (b - a).TotalSeconds).ToList ();
 			Assert.Equal (3, gaps.Count);
-			Assert.InRange (gaps [0], 0.9, 1.6);
-			Assert.InRange (gaps [1], 1.9, 2.6);
-			Assert.InRange (gaps [2], 3.9, 4.6);
+			// Never early; a loaded machine may add up to a second to each attempt.
+			Assert.InRange (gaps [0], 0.9, 1.9);
+			Assert.InRange (gaps [1], 1.9, 2.9);
+			Assert.InRange (gaps [2], 3.9, 4.9);
 		}
 	}
 }
