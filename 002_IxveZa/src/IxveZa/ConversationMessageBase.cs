@@ -22,7 +22,7 @@ namespace IxveZa
 		public string AuthorId { get { return Ota.AuthorId; } }
 		public string AuthorEmail { get { return Ota.AuthorEmail; } }
 		public DateTime DateSent { get { return Ota.DateSent; } }
-		public ConversationMessageType MessageType { get { return (ConversationMessageType)Ota.MessageType; } }
+		public ConversationMessageOta_v1.Type MessageType { get { return Ota.MessageType; } }
 
 		public IConversation Conversation {
 			get { return mConversation; }
@@ -36,8 +36,8 @@ namespace IxveZa
 
 		public ConversationMessageReceptionState ReceptionState { get; set; }
 
-		public virtual bool IsCacheable { get { return MessageType < ConversationMessageType.Notification_Render_Snapshot; } }
-		public virtual bool IsLastMessageable { get { return MessageType < ConversationMessageType.Notification_Render_Snapshot; } }
+		public virtual bool IsCacheable { get { return MessageType < ConversationMessageOta_v1.Type.Notification_Render_Snapshot; } }
+		public virtual bool IsLastMessageable { get { return MessageType < ConversationMessageOta_v1.Type.Notification_Render_Snapshot; } }
 
 		protected JObject Payload { get { return Ota.Payload ?? (Ota.Payload = new JObject()); } }
 

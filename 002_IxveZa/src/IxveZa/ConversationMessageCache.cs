@@ -46,7 +46,7 @@ namespace IxveZa {
 		public void AddMessages(IConversation conversation, IEnumerable<ConversationMessageBase> messages) {
 			foreach (ConversationMessageBase message in messages) {
 				// notification messages are not meant for caching
-				if (message.MessageType >= ConversationMessageType.Notification_Render_Snapshot) {
+				if (message.MessageType >= ConversationMessageOta_v1.Type.Notification_Render_Snapshot) {
 					continue;
 				}
 				// Each insert fails on its own: the error is logged and the loop goes on with the

@@ -20,7 +20,7 @@ namespace IxveZa
 
 		public static bool IsLogType(ConversationMessageBase m)
 		{
-			return IsType(m) && m.MessageType == ConversationMessageType.Conf_Log;
+			return IsType(m) && m.MessageType == ConversationMessageOta_v1.Type.Conf_Log;
 		}
 
 		public string ConferenceUniqueId { get { return GetPayloadString("uid"); } }
@@ -39,9 +39,9 @@ namespace IxveZa
 		public override string GetText()
 		{
 			switch (MessageType) {
-			case ConversationMessageType.Conf_Start:
+			case ConversationMessageOta_v1.Type.Conf_Start:
 				return "Conference call started";
-			case ConversationMessageType.Conf_End:
+			case ConversationMessageOta_v1.Type.Conf_End:
 				return "Conference call ended";
 			default:
 				return "Call";

@@ -18,7 +18,7 @@ namespace IxveZa
 
 		public static bool IsCreateType(ConversationMessageBase m)
 		{
-			return IsType(m) && m.MessageType == ConversationMessageType.Group_Created;
+			return IsType(m) && m.MessageType == ConversationMessageOta_v1.Type.Group_Created;
 		}
 
 		public override string GetText()
@@ -28,11 +28,11 @@ namespace IxveZa
 				return text;
 			}
 			switch (MessageType) {
-			case ConversationMessageType.Group_Created:
+			case ConversationMessageOta_v1.Type.Group_Created:
 				return "Room created";
-			case ConversationMessageType.Group_Members_Added:
+			case ConversationMessageOta_v1.Type.Group_Members_Added:
 				return "Members added";
-			case ConversationMessageType.Group_Members_Removed:
+			case ConversationMessageOta_v1.Type.Group_Members_Removed:
 				return "Members removed";
 			default:
 				return "Room changed";
