@@ -59,12 +59,12 @@ namespace Quavotix.Android
 			if (!ringing.Ringing) {
 				return;
 			}
-			Task.Factory.StartNew (() => {
+			OnMainThread (() => {
 				var intent = new Intent (this, typeof (MainActivity));
 				intent.SetObject (new MainActivity.MainActivityArgs { Conference = ringing.Conference, ConfCallRinging = true });
 				intent.SetFlags (ActivityFlags.NewTask);
 				StartActivity (intent);
-			}, CancellationToken.None, TaskCreationOptions.None, AppServices.MainThreadScheduler);
+			});
 		}
 
 		/// <summary>
@@ -74,7 +74,7 @@ namespace Quavotix.Android
 		void HandleCallReceived (object sender, VoipCallReceivedEventArgs e)
 		{
 			QuavotixApplication.acquireCallWakeLock ();
-			Task.Factory.StartNew (() => {
+			OnMainThread (() => {
 				var intent = new Intent (this, typeof (VoipActivity));
 				intent.SetObject (new VoipActivity.VoipActivityArgs { VoipCall = e.Call, NewCall = true });
 				var current = BaseActivity.CurrentActivity;
@@ -85,7 +85,13 @@ namespace Quavotix.Android
 					current.StartActivityForResult (intent, BaseActivity.AppWentBackground
 						? BaseActivity.REQUEST_INCOMING_VOIP_ACTIVITY_FROM_BACKGROUND : BaseActivity.REQUEST_INCOMING_VOIP_ACTIVITY);
 				}
-			}, CancellationToken.None, TaskCreationOptions.None, AppServices.MainThreadScheduler);
+			});
+		}
+
+		// Screens are started on the main thread; the services call from theirs.
+		static void OnMainThread (System.Action action)
+		{
+			Task.Factory.StartNew (action, CancellationToken.None, TaskCreationOptions.None, AppServices.MainThreadScheduler);
 		}
 	}
 }
