@@ -117,6 +117,9 @@ namespace Quavotix.Backend
 		{
 			var user = Store.SignIn (email, out bool isNew);
 			c.Response.Headers["Session-Token"] = user.SessionToken;
+			// Coworkers' apps learn that this person can now be called.
+			if (isNew)
+				Publish (user.Employee.Id, EmployeeType, user.Employee.Id, Update, Store.CompaniesSeeing (new[] { user.Employee.Id }));
 			return Ok (new { user, employee = user.Employee, @new = isNew });
 		}
 
