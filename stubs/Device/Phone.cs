@@ -182,7 +182,7 @@ namespace Device
 			var id = v.id == 0 ? null : Host.NameOf (v.id).name;
 			var text = (v as TextView)?.Text;
 			if (id != null || !string.IsNullOrEmpty (text))
-				s.AppendLine ($"{id ?? "-"} {v.GetType ().Name}{(text == null ? "" : " " + Quote (text))}{(v.Enabled ? "" : " [disabled]")}");
+				s.AppendLine ($"{id ?? "-"} {v.GetType ().Name}{(text == null ? "" : " " + Quote (text))}{(v.Enabled ? "" : " [disabled]")}{(v.Selected ? " [selected]" : "")}");
 			if (v is ListView l) {
 				for (int i = 0; i < l.children.Count; i++)
 					s.AppendLine ($"  {i}: {string.Join (" | ", Texts (l.children [i]))}");
