@@ -195,9 +195,22 @@ namespace Quavotix.Backend
 					conf.Ringing.Clear ();
 				}
 			}
-			if (ringing != null)
+			if (ringing != null) {
 				await Ring (conf, ringing, "CANCEL");
+				await ConferenceLog (conf);
+			}
 			await ConferenceEvent (conf, ringing != null ? "Finished" : "Updated");
+		}
+
+		// The finished conference's line in the room's chat: a Conf_Log message (32) from its author.
+		async Task ConferenceLog (Conference conf)
+		{
+			var author = Store.EmployeeById (conf.AuthorId);
+			var conv = Store.OpenConversation (author, 0, conf.GroupId);
+			var m = Store.AddMessage (conv, author, new JsonObject { ["id"] = Store.Token (), ["f"] = 32, ["v"] = 1,
+				["p"] = new JsonObject { ["uid"] = conf.Uid, ["st"] = conf.StartTime, ["et"] = conf.EndTime } });
+			foreach (var eid in Store.Participants (conv).ToList ())
+				await Inject ($"/clem/client/{eid}/conv/{conv.Id}", m.ToJsonString ());
 		}
 
 		async Task RingResponse (int eid, string uid, string response)

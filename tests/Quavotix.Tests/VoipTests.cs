@@ -119,7 +119,10 @@ namespace Quavotix.Tests
 			var conv = AppServices.InboxService.CreateGroupConversation (group);
 			Until (() => AppServices.InboxService.GetLastConference (conv)?.State == VoipConferenceState.Finished, () => "finished in the inbox");
 			AppServices.InboxService.RefreshAsync (true).Wait ();
-			Assert.Equal (uid, AppServices.InboxService.GetLastConference (conv).UniqueId);
+			// The room's inbox row shows the ended conference, with its log line as the last message.
+			var row = new InboxEntry (AppServices.InboxService.GetConversation (conv.Id), AppServices.InboxService, DateTime.MinValue);
+			Assert.Equal ((uid, "Conference Call Ended"), (row.GetVoipConference ().UniqueId, row.GetVoipConference ().StateToString ()));
+			Assert.True (SystemConfMessage.IsLogType (row.GetConversationLastMessage ()));
 			// Once finished the conference no longer looks running: the room offers a new call.
 			var next = new VoipConferenceViewModel (group, false);
 			next.Init ();

@@ -51,15 +51,14 @@ namespace IxveZa
 		}
 
 		/// <summary>
-		/// The call of a Call row; for a room, its conference while one is running.
+		/// The call of a Call row; for a room, its last conference, running or ended.
 		/// </summary>
 		public VoipConference GetVoipConference()
 		{
 			if (mConference != null || Conversation == null) {
 				return mConference;
 			}
-			var conference = mInboxService.GetLastConference(Conversation);
-			return IsRunning(conference) ? conference : null;
+			return mInboxService.GetLastConference(Conversation);
 		}
 
 		public VoipCallLogEntry GetVoipCallLog()
