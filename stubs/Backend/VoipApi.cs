@@ -99,8 +99,11 @@ namespace Quavotix.Backend
 			string id = (string) msg["offerid"], type = (string) msg["type"];
 			lock (Store) {
 				var rec = Store.CallRecords.FirstOrDefault (x => x.CallId == id);
-				if (rec == null && type == "offer")
+				if (rec == null && type == "offer") {
 					Store.CallRecords.Add (new CallRecord { CallId = id, Caller = sender, Callee = peer, Start = DateTime.UtcNow });
+					// The pair's conversation carries the call's row in both inboxes.
+					Store.OpenConversation (Store.EmployeeById (sender), peer, 0);
+				}
 				else if (rec != null && type == "answer")
 					rec.Answered ??= DateTime.UtcNow;
 				else if (rec != null && type == "bye")

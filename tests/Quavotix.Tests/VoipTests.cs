@@ -62,10 +62,11 @@ namespace Quavotix.Tests
 			Until (() => call.CurrentState == VoipCallState.EndedLocal, () => "ended: " + call.CurrentState);
 			Assert.Equal ("EndedRemote", alice.Do ("state EndedRemote"));
 			Assert.Null (voip.GetCurrent ());
-			Assert.StartsWith ("Incoming call, 0:", alice.Do ("calllog bob@acme.example").Split ('\n').Last ());
 			AppServices.InboxService.RefreshAsync (true).Wait ();
-			var log = AppServices.InboxService.GetVoipCallLog (AppServices.InboxService.CreatePrivateConversation (Person ("alice@acme.example")));
-			Assert.Equal ("Outgoing call", log.Last ().ToString ());
+			// The call brings the pair's conversation into the inbox, where its row shows the call.
+			var conv = AppServices.InboxService.GetConversations ().OfType<PrivateConversation> ().Single (c => c.PeerId == Person ("alice@acme.example").Id);
+			Assert.Equal ("Outgoing call", AppServices.InboxService.GetVoipCallLog (conv).Last ().ToString ());
+			Assert.StartsWith ("Incoming call, 0:", alice.Do ("calllog bob@acme.example").Split ('\n').Last ());
 		}
 
 		[Fact]
@@ -122,7 +123,7 @@ namespace Quavotix.Tests
 			// The room's inbox row shows the ended conference, with its log line as the last message.
 			var row = new InboxEntry (AppServices.InboxService.GetConversation (conv.Id), AppServices.InboxService, DateTime.MinValue);
 			Assert.Equal ((uid, "Conference Call Ended"), (row.GetVoipConference ().UniqueId, row.GetVoipConference ().StateToString ()));
-			Assert.True (SystemConfMessage.IsLogType (row.GetConversationLastMessage ()));
+			Assert.StartsWith ("Conference Call, ", row.GetConversationLastMessage ().GetText ());
 			// Once finished the conference no longer looks running: the room offers a new call.
 			var next = new VoipConferenceViewModel (group, false);
 			next.Init ();
