@@ -44,7 +44,10 @@ namespace IxveZa
 			case ConversationMessageOta_v1.Type.Conf_End:
 				return "Conference call ended";
 			default:
-				return "Call";
+				// A call's log line reads as the chat shows it, e.g. "Conference Call, 0:16".
+				var conversation = Conversation as IxveZa.Conversation;
+				return conversation == null || !StartTime.HasValue || !EndTime.HasValue ? "Call"
+					: ChatViewModel.TextOfConferenceCallLog(ChatViewModel.GetTypeOfConferencCall(conversation, this), conversation, this);
 			}
 		}
 	}
