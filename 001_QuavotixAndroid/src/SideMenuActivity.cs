@@ -96,7 +96,7 @@ namespace Quavotix.Android
 		{
 			Intent createNewGroupIntent = new Intent (Activity, typeof(CreateNewGroupActivity));
 
-			StartActivity(createNewGroupIntent);
+			Activity.StartActivityForResult(createNewGroupIntent, BaseActivity.REQUEST_CREATE_ROOM);
 		}
 	}
 }
