@@ -103,7 +103,10 @@ namespace Device
 			case "type" when p.Length > 2: {
 				if (dialog != null)
 					return "a dialog is open: nothing happened";
-				var v = Find (top?.decor, p [1]);
+				// "ID@N": the view ID inside row N of a shown list.
+				var at = p [1].Split ('@');
+				var v = at.Length == 2 && int.TryParse (at [1], out var row)
+					? Rows (top?.decor, row).Select (r => Find (r, at [0])).FirstOrDefault (f => f != null) : Find (top?.decor, p [1]);
 				if (v == null)
 					return "no view " + p [1] + " on screen";
 				if (!v.Enabled)
@@ -141,12 +144,14 @@ namespace Device
 			case "open" when p.Length > 1:
 				Host.Start (new Intent (Intent.ActionView, Android.Net.Uri.Parse (p [1])));
 				return null;
-			case "menu":
-				return "menus are not supported yet";
 			default:
-				return "commands: screen, tap ID [ROW], type ID TEXT, back, dialog positive|negative|neutral|TEXT|N, open URL, wait MS, quit";
+				return "commands: screen, tap ID [ROW], type ID TEXT (ID@ROW: inside a list row), back, dialog positive|negative|neutral|TEXT|N, open URL, wait MS, quit";
 			}
 		}
+
+		/// <summary>Row n of each shown list.</summary>
+		static IEnumerable<View> Rows (View v, int n) => v == null || v.Visibility != ViewStates.Visible ? Enumerable.Empty<View> ()
+			: v is ListView l ? l.children.Skip (n).Take (1) : (v as ViewGroup)?.children.SelectMany (c => Rows (c, n)) ?? Enumerable.Empty<View> ();
 
 		/// <summary>The shown view with that id name, or null.</summary>
 		static View Find (View v, string idName)
