@@ -174,6 +174,8 @@ namespace Quavotix.Backend
 					Users.Add (user);
 				}
 				emp.Flags |= Employee.Registered;
+				// The member's PIN on the company's dial-in bridge.
+				Profile (emp.Id)["voipconf_pin"] ??= RandomNumberGenerator.GetInt32 (1000000).ToString ("D6");
 				user.SessionToken = Token ();
 				Sessions[user.SessionToken] = user;
 				return user;
