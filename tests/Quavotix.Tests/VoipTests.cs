@@ -131,6 +131,30 @@ namespace Quavotix.Tests
 		}
 
 		[Fact]
+		public void AConferenceInviteRingsTheInviteeAndKeepsTheRoomsMembers ()
+		{
+			Voip ();
+			using var dave = Callee ("dave@acme.example");
+			var room = new GroupManager (new ClGroup (ClGroupType.Global, false));
+			room.Group.Name = "Standup " + Guid.NewGuid ().ToString ("N");
+			room.Owners.Add (AppServices.DirectoryService.GetSelf ());
+			room.Members.Add (Person ("alice@acme.example"));
+			room.CreateGroupAsync ().Wait ();
+			var model = new VoipConferenceViewModel (room.Group, false);
+			model.Init ();
+			model.JoinConferenceOutgoing (false);
+			Until (() => model.ActiveCall.CurrentState == VoipCallState.Incall, () => "in call: " + model.ActiveCall.CurrentState);
+			// As the conference screen's Invite does: only the new person is passed.
+			model.AddParticipants (new List<ClEmployee> { Person ("dave@acme.example") }, true, null).Wait ();
+			var members = AppServices.DirectoryService.GetGroupMembers (model.Group).Select (m => m.EmployeeId).OrderBy (id => id);
+			Assert.Equal (new[] { "alice", "bob", "dave" }.Select (n => Person (n + "@acme.example").Id).OrderBy (id => id), members);
+			Until (() => dave.Do ("confring " + room.Group.Id) == "IncomingCall", () => "dave is rung");
+			Assert.Equal ("Incall", dave.Do ("confanswer"));
+			Until (() => model.ActiveCall.Conference.CurrentParticipants.Count == 2, () => "participants: " + model.ActiveCall.Conference.CurrentParticipants.Count);
+			model.LeaveConference ();
+		}
+
+		[Fact]
 		public void SignalsAreResentUntilAckedWithTheirNumberAndAByeStopsTheResending ()
 		{
 			var voip = Voip ();

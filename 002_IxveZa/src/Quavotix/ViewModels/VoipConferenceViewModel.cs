@@ -285,7 +285,9 @@ namespace Quavotix.ViewModels
 			{
 				if (addToGroup)
 				{
-					await new GroupManager(Group).AddAndCreateORSaveGroupMembers(invitees).ConfigureAwait(false);
+					// An owner's save takes the list as the whole membership, so the members stay in it.
+					var manager = new GroupManager(Group);
+					await manager.AddAndCreateORSaveGroupMembers(manager.Members.Concat(invitees).ToList()).ConfigureAwait(false);
 					Group = AppServices.DirectoryService.GetGroup(Group.Id) ?? Group;
 				}
 				await AppServices.DirectoryService.SendInviteToConferenceCallAsync(Group, invitees).ConfigureAwait(false);
