@@ -196,6 +196,7 @@ namespace Quavotix.Android
 		public override void OnWindowFocusChanged (bool hasFocus)
 		{
 			base.OnWindowFocusChanged (hasFocus);
+			HandleWindowFocusChanged (hasFocus);
 		}
 
 		/// <summary>

@@ -171,12 +171,18 @@ namespace Android.App
 		{
 			Host.Dialogs.Remove (this);
 			Host.Dialogs.Add (this);
+			// As on a phone, the dialog's window takes the focus from its screen, and gives it back.
+			if (owner is Activity a && a.resumed && Host.Dialogs.Count (d => d.owner == a) == 1)
+				a.OnWindowFocusChanged (false);
 		}
 
 		public void Dismiss ()
 		{
-			if (Host.Dialogs.Remove (this))
-				dismissed?.Invoke ();
+			if (!Host.Dialogs.Remove (this))
+				return;
+			dismissed?.Invoke ();
+			if (owner is Activity a && a.resumed && !Host.Dialogs.Any (d => d.owner == a))
+				a.OnWindowFocusChanged (true);
 		}
 
 		/// <summary>A button (-1 positive, -2 negative, -3 neutral) or an item (its index): runs the handler and closes the dialog.</summary>

@@ -3,7 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Threading;
+using System.Threading.Tasks;
 using IxveZa;
+using MQTTnet;
+using MQTTnet.Server;
 using Quavotix.ViewModels;
 using Xunit;
 
@@ -245,6 +248,35 @@ namespace Quavotix.Tests
 
 				Assert.Equal ("Ops Desk", peer.Do ($"room {room.Group.Id} Ops Desk"));
 				Assert.Equal ("Operator", peer.Do ("title tom@acme.example Operator"));
+			}
+		}
+
+		[Fact]
+		public void ARoomMadeFromTheSideMenuOpensItsChatAndAConferenceInviteThereKeepsThePhoneInTheForeground ()
+		{
+			var data = Phones.NewDataFolder ();
+			Phones.Run (data, "", "type emailEditText dave@acme.example", "tap okButton", "wait 1000");
+			var presence = new List<string> ();
+			Func<InterceptingPublishEventArgs, Task> watch = e => {
+				if (e.ApplicationMessage.Topic.StartsWith ("/clem/pres/"))
+					lock (presence)
+						presence.Add (e.ApplicationMessage.ConvertPayloadToString ());
+				return Task.CompletedTask;
+			};
+			Phones.Backend.Mqtt.InterceptingPublishAsync += watch;
+			try {
+				var output = Phones.Run (data, "", "type pinEditText " + Phones.Backend.LastLoginCode ("dave@acme.example"), "tap okButton", "wait 2000",
+					"tap toggle_side_menu", "tap SideMenuCreateRoom", "type edtGroupTitle Retro", "tap btnCreateNetGroup", "tap list 0",
+					"tap contact_search_list_done_btn", "wait 1000",
+					"tap header", "tap conference_start", "tap video_call_invite", "tap list 1", "tap contact_search_list_done_btn", "wait 4000");
+				Assert.Contains ("headerTitleCtrl TextView \"Retro\"", output);
+				// The invite's progress dialog, shown over the conference screen, is not leaving the app: no Away (4).
+				lock (presence) {
+					Assert.Contains (presence, p => p.Contains ("\"s\":2"));
+					Assert.DoesNotContain (presence, p => p.Contains ("\"s\":4"));
+				}
+			} finally {
+				Phones.Backend.Mqtt.InterceptingPublishAsync -= watch;
 			}
 		}
 	}
