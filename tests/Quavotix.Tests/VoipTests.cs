@@ -151,7 +151,10 @@ namespace Quavotix.Tests
 			Until (() => dave.Do ("confring " + room.Group.Id) == "IncomingCall", () => "dave is rung");
 			Assert.Equal ("Incall", dave.Do ("confanswer"));
 			Until (() => model.ActiveCall.Conference.CurrentParticipants.Count == 2, () => "participants: " + model.ActiveCall.Conference.CurrentParticipants.Count);
+			Assert.Equal ("EndedLocal", dave.Do ("confleave"));
 			model.LeaveConference ();
+			var conv = AppServices.InboxService.CreateGroupConversation (model.Group);
+			Until (() => AppServices.InboxService.GetLastConference (conv)?.State == VoipConferenceState.Finished, () => "finished");
 		}
 
 		[Fact]
