@@ -155,8 +155,13 @@ namespace Quavotix.Backend
 				return;
 			e.ProcessPublish = false;
 			var m = Store.AddMessage (conv, emp, json);
-			if (m == null)
-				return;
+			if (m != null)
+				await Deliver (conv, m);
+		}
+
+		// A stored message goes to each participant's client topic.
+		async Task Deliver (Conversation conv, JsonObject m)
+		{
 			var payload = m.ToJsonString ();
 			foreach (var eid in Store.Participants (conv).ToList ())
 				await Inject ($"/clem/client/{eid}/conv/{conv.Id}", payload);

@@ -210,10 +210,8 @@ namespace Quavotix.Backend
 		{
 			var author = Store.EmployeeById (conf.AuthorId);
 			var conv = Store.OpenConversation (author, 0, conf.GroupId);
-			var m = Store.AddMessage (conv, author, new JsonObject { ["id"] = Store.Token (), ["f"] = 32, ["v"] = 1,
-				["p"] = new JsonObject { ["uid"] = conf.Uid, ["st"] = conf.StartTime, ["et"] = conf.EndTime } });
-			foreach (var eid in Store.Participants (conv).ToList ())
-				await Inject ($"/clem/client/{eid}/conv/{conv.Id}", m.ToJsonString ());
+			await Deliver (conv, Store.AddMessage (conv, author, new JsonObject { ["id"] = Store.Token (), ["f"] = 32, ["v"] = 1,
+				["p"] = new JsonObject { ["uid"] = conf.Uid, ["st"] = conf.StartTime, ["et"] = conf.EndTime } }));
 		}
 
 		async Task RingResponse (int eid, string uid, string response)
