@@ -49,7 +49,7 @@ namespace IxveZa
 		public static IInboxService InboxService { get { return Get (ref inboxService, () => new InboxService (AuthService, DirectoryService, InstantMessagingService, BackendClient)); } }
 		public static IPresenceService PresenceService { get { return Get (ref presenceService, () => new PresenceService (AuthService, DirectoryService, InstantMessagingService)); } }
 		public static IVoipService VoipService { get { return Get (ref voipService, () => new VoipService (AuthService, DirectoryService, InstantMessagingService)); } }
-		public static VoipConferenceService VoipConferenceService { get { return Get (ref voipConferenceService, () => new VoipConferenceService (AuthService, DirectoryService, InstantMessagingService, BackendClient)); } }
+		public static VoipConferenceService VoipConferenceService { get { return Get (ref voipConferenceService, () => new VoipConferenceService (AuthService, DirectoryService, InstantMessagingService, BackendClient, InboxService)); } }
 		public static SyncService SyncService { get { return Get (ref syncService, () => new SyncService (AuthService, DirectoryService, InstantMessagingService)); } }
 		public static ICalendarService CalendarService { get { return Get (ref calendarService, () => new ClAndroidCalendarService ()); } }
 		public static IDeviceContactService DeviceContactService { get { return Get (ref deviceContactService, () => new ClAndroidDeviceContactService ()); } }

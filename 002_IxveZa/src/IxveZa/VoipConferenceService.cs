@@ -14,12 +14,13 @@ namespace IxveZa
 		private readonly IDirectoryService mDirService;
 		private readonly IInstantMessagingService mImService;
 		private readonly IBackendClient mBackendClient;
+		private readonly IInboxService mInboxService;
 		private readonly object mSync = new object();
 
 		private VoipConferenceRingingEndpoint mRingingEndpoint;
 		private VoipConferenceCall mCurrent;
 
-		public VoipConferenceService(IAuthenticationService authService, IDirectoryService dirService, IInstantMessagingService imService, IBackendClient backendClient)
+		public VoipConferenceService(IAuthenticationService authService, IDirectoryService dirService, IInstantMessagingService imService, IBackendClient backendClient, IInboxService inboxService)
 		{
 			mAuthService = authService;
 			mAuthService.StateChange += AuthService_HandleStateChange;
@@ -28,6 +29,7 @@ namespace IxveZa
 			mImService = imService;
 			mImService.StateChange += ImService_HandleStateChange;
 			mBackendClient = backendClient;
+			mInboxService = inboxService;
 
 			Init();
 		}
@@ -61,7 +63,7 @@ namespace IxveZa
 				mRingingEndpoint = VoipConferenceRingingEndpoint.CreateForSubscribe(mDirService.GetSelf().Id);
 			}
 			mImService.Subscribe(mRingingEndpoint, IMService_HandleRinging);
-			AppServices.InboxService.ConferenceUpdate += InboxService_HandleConferenceUpdate;
+			mInboxService.ConferenceUpdate += InboxService_HandleConferenceUpdate;
 		}
 
 		private void Deinit()
