@@ -279,5 +279,16 @@ namespace Quavotix.Tests
 				Phones.Backend.Mqtt.InterceptingPublishAsync -= watch;
 			}
 		}
+
+		[Fact]
+		public void TheTitleOfAPrivateChatOpensThePeersProfile ()
+		{
+			var data = Phones.NewDataFolder ();
+			Phones.Run (data, "", "type emailEditText dave@acme.example", "tap okButton", "wait 1000");
+			var output = Phones.Run (data, "", "type pinEditText " + Phones.Backend.LastLoginCode ("dave@acme.example"), "tap okButton", "wait 2000",
+				"tap inbox_action_chat", "tap list 0", "tap contact_search_list_done_btn", "wait 1000", "tap chat_title");
+			Assert.StartsWith ("== UserProfileActivity", Phones.LastScreen (output));
+			Assert.Contains ("employee_emailTextView TextView \"alice@acme.example\"", Phones.LastScreen (output));
+		}
 	}
 }
