@@ -249,7 +249,7 @@ namespace Quavotix.Android
 			/// Loads the staff directory off the main thread, then opens MainActivity on the main
 			/// thread whether or not the load succeeded.
 			/// </summary>
-			public void LoginSuccess()
+			public void LoginSuccess(bool newUser = false)
 			{
 				Toast.MakeText(mParentActivity, "Loading", ToastLength.Short).Show();
 
@@ -258,7 +258,7 @@ namespace Quavotix.Android
 				}).ContinueWith((t)=>
 				{
 					Intent intent = new Intent(mParentActivity, typeof(MainActivity));
-					intent.SetObject (new MainActivity.MainActivityArgs ());
+					intent.SetObject (new MainActivity.MainActivityArgs { LoadNux = newUser });
 					mParentActivity.StartActivity (intent);
 
 					mParentActivity.Finish ();

@@ -93,6 +93,7 @@ namespace Quavotix.Android
 					AccessToken = authtoken
 				};
 				var newEmployee = AppServices.AuthService.OAuthSignup (request);
+				return newEmployee;
 			}).ContinueWith (t => {
 				if (t.IsFaulted) {
 					mProgress.Dismiss();
@@ -113,7 +114,7 @@ namespace Quavotix.Android
 				} else {
 					AppServices.TrackingService.Event ("signup_google_login_success");
 					mProgress.Dismiss();
-					((LoginActivity)Activity).NavMgr.LoginSuccess ();
+					((LoginActivity)Activity).NavMgr.LoginSuccess (t.Result.NewUser);
 				}
 			}, AppServices.MainThreadScheduler);
 		}

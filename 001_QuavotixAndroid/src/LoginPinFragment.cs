@@ -122,7 +122,7 @@ namespace Quavotix.Android
 					AppServices.TrackingService.Event ("signup_email_valid_code");
 					ClSettings.Instance.LoginCodeReceiptToken = null;
 					progress.Dismiss ();
-					((LoginActivity)Activity).NavMgr.LoginSuccess ();
+					((LoginActivity)Activity).NavMgr.LoginSuccess (t.Result.NewUser);
 				}
 			}, System.Threading.CancellationToken.None, TaskContinuationOptions.None, AppServices.MainThreadScheduler);
 		}

@@ -774,6 +774,7 @@ namespace IxveZa
 		{
 			var resp = backendClient.Post<BackendResponse<BackendLoginResult>>((IClUser)null, "/v1/oauth_signup", (NameValueCollection)null, request);
 			CacheUser(resp);
+			resp.Data.Employee.NewUser = resp.Data.NewUser;
 			return resp.Data.Employee;
 		}
 
