@@ -255,6 +255,12 @@ namespace Quavotix.Android
         protected override void OnNewIntent (Intent intent)
         {
             base.OnNewIntent (intent);
+            // A relaunch clears the expired-build screen off the top, so it is shown again.
+            if (AppServices.AuthService.CurrentState == AuthenticationServiceState.BuildExpired)
+            {
+                this.StartActivity (typeof(BuildExpiredActivity));
+                return;
+            }
             ParseIntentArguments(intent);
         }
 
