@@ -152,16 +152,18 @@ namespace Quavotix.Backend
 				var body = await Body (c);
 				var message = Opt (body, "message");
 				var added = new List<Employee> ();
+				var reply = new List<JsonObject> ();
 				lock (Store) {
 					foreach (var e in People (user, body, added)) {
 						var to = e.Email ?? Store.Wire (e)["phone_number"]?.GetValue<string> ();
 						Store.Invites.Add (new Invite { From = user.Employee.Id, To = to, Message = message });
 						Console.WriteLine ($"{(e.Email != null ? "mail" : "text")} to {to}: {user.Email} invites you to Quavotix. {message}");
+						reply.Add (Store.Wire (e));
 					}
 				}
 				foreach (var e in added)
 					Publish (user.Employee.Id, EmployeeType, e.Id, Create, new[] { user.Employee.CompanyId, e.CompanyId }.Where (x => x != 0));
-				return Ok (null);
+				return Ok (new { employees = reply });
 			});
 
 			// The photo is kept under the three names the app builds its image URLs from.

@@ -415,10 +415,11 @@ namespace IxveZa
 		{
 			var employees = list.ToList ();
 			return ClTask.Run (() => {
-				backendClient.Post<BackendResponse> (User, BackendEndpoints.Dir_V1_Invite, null, new BackendRequestData {
+				var resp = backendClient.Post<BackendResponse<BackendUpdateEmployeesResult>> (User, BackendEndpoints.Dir_V1_Invite, null, new BackendRequestData {
 					{ "employees", Plain (employees) },
 					{ "message", customMessage }
 				});
+				Raise (AfterEmployeeUpdate, new EmployeeUpdateEventArgs () { Employees = Merge (resp.Data.Employees) });
 				AppServices.DeviceContactService.UpdateInvited (employees.Where (e => !string.IsNullOrEmpty (e.EmailAddress)).Select (e => e.EmailAddress));
 			});
 		}

@@ -15,18 +15,26 @@ namespace IxveZa
 		/// </summary>
 		public static string GetCleanPhoneNumber (this string phoneNumber)
 		{
-			return new string (phoneNumber.Where (c => char.IsDigit (c) || c == ';' || c == ',').ToArray ());
+			return new string ((phoneNumber ?? "").Where (c => char.IsDigit (c) || c == ';' || c == ',').ToArray ());
 		}
 
 		/// <summary>
-		/// The number in international format when it parses with its country code first, else as
-		/// it was given.
+		/// The number in international format: read with its country code first, else (no valid
+		/// number that way) as a number of the local region; as it was given when neither parses.
 		/// </summary>
 		public static string GetPrettyPhoneNumber (this string phoneNumber)
 		{
+			var util = PhoneNumberUtil.GetInstance ();
+			PhoneNumber number = null;
 			try {
-				var util = PhoneNumberUtil.GetInstance ();
-				return util.Format (util.Parse ("+" + phoneNumber.TrimStart ('+'), null), PhoneNumberFormat.INTERNATIONAL);
+				number = util.Parse ("+" + phoneNumber.TrimStart ('+'), null);
+			} catch (NumberParseException) {
+			}
+			try {
+				if (number == null || !util.IsValidNumber (number)) {
+					number = util.Parse (phoneNumber, PhoneNumberUtilExtensions.LocalRegion);
+				}
+				return util.Format (number, PhoneNumberFormat.INTERNATIONAL);
 			} catch (NumberParseException) {
 				return phoneNumber;
 			}

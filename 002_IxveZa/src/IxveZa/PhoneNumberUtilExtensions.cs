@@ -11,7 +11,7 @@ namespace IxveZa
 		/// <summary>
 		/// Numbers without a country code are read as in this region (see ClEmployee.IsoCountryCode).
 		/// </summary>
-		const string LocalRegion = "US";
+		internal const string LocalRegion = "US";
 
 		/// <summary>
 		/// The region of a number given as digits that begin with its country calling code, e.g.
