@@ -229,6 +229,7 @@ namespace Quavotix.Android
 			titleText.SetTypeface(TypefaceType.BoldCondensed);
 			titleText.SetTextColor(titleText.Resources.GetColor(Resource.Color.light_blue));
 			titleText.TextSize=16;
+			titleText.Text = mPeer != null ? mPeer.GetDisplayName() : mGroup.GetDisplayName(mGroupManager);
 			titleText.Click += (sender, e) => {
 				if (mPeer!=null) {
 					ProfileButtonPressed(sender);

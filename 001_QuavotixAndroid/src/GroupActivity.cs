@@ -11,8 +11,8 @@ using IxveZa;
 namespace Quavotix.Android
 {
 	/// <summary>
-	/// A room's members, with Join for outsiders and Leave for members who may leave. The result
-	/// tells the caller which of the two happened.
+	/// A room's members, with Join for outsiders and Leave for members who may leave; an owner
+	/// also renames the room and picks its members. The result tells the caller what happened.
 	/// </summary>
 	[Activity (Label = "GroupActivity")]
 	public class GroupActivity : BaseActivity
@@ -65,11 +65,44 @@ namespace Quavotix.Android
 			var leaveButton = FindViewById<Button> (Resource.Id.groupLeaveButton);
 			leaveButton.Visibility = mGroupManager.IsMember (self) && mGroupManager.CanLeaveGroup (self) ? ViewStates.Visible : ViewStates.Gone;
 			leaveButton.Click += (sender, e) => UpdateMembership (mGroupManager.LeaveAsync, new GroupActivityResult { Left = true, Group = mGroupManager.Group });
+
+			var nameEdit = FindViewById<EditText> (Resource.Id.groupNameEditText);
+			var saveButton = FindViewById<Button> (Resource.Id.groupSaveButton);
+			var membersButton = FindViewById<Button> (Resource.Id.groupMembersButton);
+			nameEdit.Text = mGroupManager.Group.Name;
+			nameEdit.Visibility = saveButton.Visibility = membersButton.Visibility = mGroupManager.HasPermission (GroupPermissions.Edit) ? ViewStates.Visible : ViewStates.Gone;
+			saveButton.Click += (sender, e) => {
+				mGroupManager.Group.Name = nameEdit.Text;
+				UpdateMembership (mGroupManager.SaveGroupAttributesAsync, new GroupActivityResult { Group = mGroupManager.Group });
+			};
+			membersButton.Click += (sender, e) => {
+				var intent = new Intent (this, typeof(ContactPickerActivity));
+				intent.SetObject (new ContactPickerActivity.ContactPickerActivityArgs {
+					ExcludeList = new List<ClEmployee> { self },
+					PreSelectedList = mGroupManager.Members.Where (m => !m.IsSelf ()).ToList (),
+					CanChangePreselected = true,
+					PickerTitle = "Select Members",
+					DoneButtonText = "Save",
+					TrackingViewName = "group_picker"
+				});
+				StartActivityForResult (intent, REQUEST_PICKER_CREATE_ROOM);
+			};
 		}
 
 		/// <summary>
-		/// Runs the join or leave request and hands the result back once it succeeded; a failure
-		/// shows a toast and keeps the screen open.
+		/// The picked people become the room's members.
+		/// </summary>
+		protected override void OnActivityResult (int requestCode, Result resultCode, Intent data)
+		{
+			if (requestCode == REQUEST_PICKER_CREATE_ROOM && resultCode == Result.Ok) {
+				var picked = data.GetObject<ContactPickerActivity.ContactPickerActivityResult> ();
+				UpdateMembership (() => mGroupManager.AddAndCreateORSaveGroupMembers (picked.SelectedEmployees), new GroupActivityResult { Group = mGroupManager.Group });
+			}
+		}
+
+		/// <summary>
+		/// Runs the request and hands the result back once it succeeded; a failure shows a toast
+		/// and keeps the screen open.
 		/// </summary>
 		async void UpdateMembership (Func<System.Threading.Tasks.Task> request, GroupActivityResult result)
 		{

@@ -2217,6 +2217,15 @@ namespace Quavotix.Android {
 			// aapt resource value: 0x7f080068
 			public const int groupMemberList = 2131230824;
 			
+			// aapt resource value: 0x7f0801fa
+			public const int groupMembersButton = 2131231226;
+			
+			// aapt resource value: 0x7f0801fb
+			public const int groupNameEditText = 2131231227;
+			
+			// aapt resource value: 0x7f0801fc
+			public const int groupSaveButton = 2131231228;
+			
 			// aapt resource value: 0x7f08006b
 			public const int groupNameHeaderContainer = 2131230827;
 			

@@ -489,7 +489,8 @@ namespace Quavotix.Android
                 PresenceDescriptor descriptor = employee.GetPresence();
                 // Busy and Reserved use the same dot as Available; only Offline and unknown states
                 // show gray.
-                switch (descriptor.State)
+                // The dot shows the base state, whatever Typing or Speaking flag is on top of it.
+                switch (descriptor.State & ~(PresenceState.Typing | PresenceState.Speaking))
                 {
                     case PresenceState.Available:
                         view.SetBackgroundResource(Resource.Drawable.presence_dot_available);

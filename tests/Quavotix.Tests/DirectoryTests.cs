@@ -225,7 +225,7 @@ namespace Quavotix.Tests
 			lock (App.Backend.Store)
 				Assert.Equal (new[] { "zoe@acme.example", "sam@initech.example", "+15550300001" },
 					App.Backend.Store.Invites.Where (i => i.From == dir.GetSelf ().Id).Select (i => i.To));
-			dir.RefreshDataAsync ().Wait ();
+			// The invited are in the inviter's directory at once, with no sync notice of one's own change.
 			Assert.False (Person (dir, "zoe@acme.example").IsConfirmed);
 			Assert.Equal ("Sam", Person (dir, "sam@initech.example").FirstName);
 		}
@@ -255,7 +255,7 @@ namespace Quavotix.Tests
 		public void ARoomMadeFromTheSideMenuOpensItsChatAndAConferenceInviteThereKeepsThePhoneInTheForeground ()
 		{
 			var data = Phones.NewDataFolder ();
-			Phones.Run (data, "", "type emailEditText dave@acme.example", "tap okButton", "wait 1000");
+			Phones.Run (data, "", "type emailEditText greg@acme.example", "tap okButton", "wait 1000");
 			var presence = new List<string> ();
 			Func<InterceptingPublishEventArgs, Task> watch = e => {
 				if (e.ApplicationMessage.Topic.StartsWith ("/clem/pres/"))
@@ -265,8 +265,8 @@ namespace Quavotix.Tests
 			};
 			Phones.Backend.Mqtt.InterceptingPublishAsync += watch;
 			try {
-				var output = Phones.Run (data, "", "type pinEditText " + Phones.Backend.LastLoginCode ("dave@acme.example"), "tap okButton", "wait 2000",
-					"tap toggle_side_menu", "tap SideMenuCreateRoom", "type edtGroupTitle Retro", "tap btnCreateNetGroup", "tap list 0",
+				var output = Phones.Run (data, "", "type pinEditText " + Phones.Backend.LastLoginCode ("greg@acme.example"), "tap okButton", "wait 2000",
+					"tap Nux_Welcome_Button", "tap Nux_Invite_Skip_Button", "tap toggle_side_menu", "tap SideMenuCreateRoom", "type edtGroupTitle Retro", "tap btnCreateNetGroup", "tap list 0",
 					"tap contact_search_list_done_btn", "wait 1000",
 					"tap header", "tap conference_start", "tap video_call_invite", "tap list 1", "tap contact_search_list_done_btn", "wait 4000");
 				Assert.Contains ("headerTitleCtrl TextView \"Retro\"", output);
@@ -284,11 +284,27 @@ namespace Quavotix.Tests
 		public void TheTitleOfAPrivateChatOpensThePeersProfile ()
 		{
 			var data = Phones.NewDataFolder ();
-			Phones.Run (data, "", "type emailEditText dave@acme.example", "tap okButton", "wait 1000");
-			var output = Phones.Run (data, "", "type pinEditText " + Phones.Backend.LastLoginCode ("dave@acme.example"), "tap okButton", "wait 2000",
-				"tap inbox_action_chat", "tap list 0", "tap contact_search_list_done_btn", "wait 1000", "tap chat_title");
+			Phones.Run (data, "", "type emailEditText hal@acme.example", "tap okButton", "wait 1000");
+			var output = Phones.Run (data, "", "type pinEditText " + Phones.Backend.LastLoginCode ("hal@acme.example"), "tap okButton", "wait 2000",
+				"tap Nux_Welcome_Button", "tap Nux_Invite_Skip_Button", "tap inbox_action_chat", "tap list 0", "tap contact_search_list_done_btn", "wait 1000", "tap chat_title");
+			Assert.Contains ("chat_title TextView \"Alice Adams\"", output);
 			Assert.StartsWith ("== UserProfileActivity", Phones.LastScreen (output));
 			Assert.Contains ("employee_emailTextView TextView \"alice@acme.example\"", Phones.LastScreen (output));
+		}
+
+		[Fact]
+		public void ARoomsOwnerRenamesItAndChangesItsMembersOnTheRoomScreen ()
+		{
+			var data = Phones.NewDataFolder ();
+			Phones.Run (data, "", "type emailEditText ned@acme.example", "tap okButton", "wait 1000");
+			var output = Phones.Run (data, "", "type pinEditText " + Phones.Backend.LastLoginCode ("ned@acme.example"), "tap okButton", "wait 2000",
+				"tap Nux_Welcome_Button", "tap Nux_Invite_Skip_Button", "tap toggle_side_menu", "tap SideMenuCreateRoom", "type edtGroupTitle Plans",
+				"tap btnCreateNetGroup", "tap list 0", "tap contact_search_list_done_btn", "wait 1000",
+				"tap chat_title", "type groupNameEditText Big Plans", "tap groupSaveButton", "wait 1000",
+				"tap chat_title", "tap groupMembersButton", "tap list 1", "tap contact_search_list_done_btn", "wait 1000");
+			Assert.Contains ("chat_title TextView \"Big Plans\"", Phones.LastScreen (output));
+			lock (Phones.Backend.Store)
+				Assert.Equal (3, Phones.Backend.Store.Groups.Single (g => g.Name == "Big Plans").Members.Count);
 		}
 	}
 }
