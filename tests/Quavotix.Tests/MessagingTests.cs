@@ -30,7 +30,7 @@ namespace Quavotix.Tests
 		static ClEmployee Person (string email) =>
 			AppServices.DirectoryService.GetEmployees ().First (e => e.EmailAddress == email);
 
-		static List<InboxEntry> Populate (InboxViewModel model, bool fromServer)
+		internal static List<InboxEntry> Populate (InboxViewModel model, bool fromServer)
 		{
 			var done = new ManualResetEventSlim ();
 			EventHandler<EventArgs> handler = (s, e) => done.Set ();
@@ -159,6 +159,7 @@ namespace Quavotix.Tests
 				Until (() => bobs () == PresenceState.Available, () => "available: " + bobs ());
 				bob.Do ("typing " + conv.Id);
 				Until (() => bobs () == (PresenceState.Available | PresenceState.Typing), () => "typing: " + bobs ());
+				Assert.Equal ("typing", Person ("bob@acme.example").GetDisplayPresence ());
 				bob.Do ($"presence {conv.Id} Away");
 				Until (() => bobs () == PresenceState.Away, () => "away: " + bobs ());
 			}
@@ -172,6 +173,14 @@ namespace Quavotix.Tests
 			var model = new InboxViewModel (AppServices.DirectoryService, inbox, false, 0);
 			var badges = App.Backend.Store.Badges;
 			int self = AppServices.DirectoryService.GetSelf ().Id;
+			// Opening a room's conversation adds no row while it has no message, call or conference.
+			var room = new GroupManager (new ClGroup (ClGroupType.Global, false));
+			room.Group.Name = "Quiet " + Guid.NewGuid ().ToString ("N");
+			room.Owners.Add (AppServices.DirectoryService.GetSelf ());
+			room.Members.Add (Person ("bob@acme.example"));
+			room.CreateGroupAsync ().Wait ();
+			var quiet = inbox.CreateGroupConversation (room.Group);
+			Assert.DoesNotContain (Populate (model, false), e => e.Conversation.Id == quiet.Id);
 			using (var dave = new Peer ("dave@acme.example")) {
 				var cid = dave.Do ("chatwith alice@acme.example");
 				dave.Do ($"send {cid} Old news");

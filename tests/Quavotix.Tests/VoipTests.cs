@@ -112,6 +112,9 @@ namespace Quavotix.Tests
 			Func<string> names = () => string.Join (",", model.ActiveCall.Conference?.CurrentParticipants?.Select (p => p.EmployeeId) ?? new int[0]);
 			var both = $"{Person ("bob@acme.example").Id},{Person ("alice@acme.example").Id}";
 			Until (() => names () == both, () => "participants: " + names ());
+			// The running conference is one inbox row: its room's.
+			AppServices.InboxService.CreateGroupConversation (group);
+			Assert.Single (MessagingTests.Populate (new InboxViewModel (AppServices.DirectoryService, AppServices.InboxService, false, 0), false), e => e.GetTitle () == "Sales");
 			Assert.Equal ("EndedLocal", alice.Do ("confleave"));
 			Until (() => names () == $"{Person ("bob@acme.example").Id}", () => "after B left: " + names ());
 			var uid = model.ActiveCall.Conference.UniqueId;

@@ -363,7 +363,8 @@ namespace IxveZa
 
 			String retVal = "";
 			var presence = GetPresence ();
-			switch(presence.State)
+			// Typing is a flag on top of the base state: it shows where set, else the base state.
+			switch(presence.State.HasFlag (PresenceState.Typing) ? PresenceState.Typing : presence.State & ~PresenceState.Speaking)
 			{
 			case PresenceState.Offline:
 			case PresenceState.Background:

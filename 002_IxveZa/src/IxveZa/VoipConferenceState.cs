@@ -11,11 +11,9 @@ namespace IxveZa
 	{
 		/// <summary>Running: the bridge takes joins.</summary>
 		Started,
-		/// <summary>The call has ended; nobody is left in it.</summary>
+		/// <summary>The call has ended; the screens read it as Terminated or Expired too.</summary>
 		Finished,
-		/// <summary>Closed by the bridge; it cannot be joined again.</summary>
-		Terminated,
-		/// <summary>Ended long enough ago to be shown as history only.</summary>
-		Expired
+		Terminated = Finished,
+		Expired = Finished
 	}
 }

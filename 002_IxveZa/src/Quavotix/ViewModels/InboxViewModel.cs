@@ -49,16 +49,21 @@ namespace Quavotix.ViewModels
 				mInboxService.RefreshAsync(true).Wait();
 			}
 
-			var calls = (mInboxService.GetConferenceCallLog() ?? Enumerable.Empty<VoipConference>())
-				.Where(InboxEntry.IsRunning)
-				.OrderByDescending(c => c.StartTime)
-				.Select(c => new InboxEntry(c, mInboxService));
-
-			// A hidden conversation shows again once something newer than its hiding arrives.
+			// A conversation is a row once it has a message, a call or a conference; a hidden one
+			// shows again once something newer than its hiding arrives.
 			var conversations = (mInboxService.GetConversations() ?? Enumerable.Empty<Conversation>())
 				.Select(c => new InboxEntry(c, mInboxService, sCallLogDateSeen))
+				.Where(e => e.GetConversationLastMessage() != null || e.GetVoipCallLog() != null || e.GetVoipConference() != null)
 				.Where(e => e.RecentTime > mInboxService.GetDateHidden(e.Conversation))
-				.OrderByDescending(e => e.RecentTime);
+				.OrderByDescending(e => e.RecentTime)
+				.ToList();
+
+			// A running conference gets its own row only when its room's conversation shows none.
+			var calls = (mInboxService.GetConferenceCallLog() ?? Enumerable.Empty<VoipConference>())
+				.Where(InboxEntry.IsRunning)
+				.Where(c => !conversations.Any(e => (e.Conversation as GroupConversation)?.GroupId == c.GroupId))
+				.OrderByDescending(c => c.StartTime)
+				.Select(c => new InboxEntry(c, mInboxService));
 
 			var entries = calls.Concat(conversations);
 			if (mMaxEntries > 0)
