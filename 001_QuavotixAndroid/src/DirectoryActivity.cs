@@ -125,7 +125,8 @@ namespace Quavotix.Android
 				mSearchList.Visibility = ViewStates.Visible;
 
 				// Results are applied on the main thread because they update the adapter. A
-				// faulted search leaves the previous results on screen.
+				// faulted search leaves the previous results on screen, and a slower earlier
+				// search can overwrite newer results.
 				mSearchViewModel.StartSearch (mSearchCurrentQuery, false).ContinueWith (t => 
 				{
 					if (!t.IsFaulted)

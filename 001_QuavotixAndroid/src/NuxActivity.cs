@@ -136,7 +136,7 @@ namespace Quavotix.Android
                     Fragment fragment = null;
                     fragment = new NuxInviteFragment ();
                     
-                    GoTo (FragmentId.invite, fragment);
+                    GoTo (FragmentId.welcome, fragment);
                 }
                 
                 public enum FragmentId

@@ -187,7 +187,8 @@ namespace Quavotix.Android
 			if (entry.EntryType == DirectoryEntryType.EmptyCoworker || entry.EntryType == DirectoryEntryType.EmployeeEmpty) {
 			    directoryImageView.SetImageResource(Resource.Drawable.globe);
 				directoryTextView.Text = "Invite your Coworkers";
-			} else if (entry.EntryType != DirectoryEntryType.EmptyCoworker) {
+			} else if (entry.EntryType == DirectoryEntryType.EmptyContacts || entry.EntryType == DirectoryEntryType.EmptyFavorites
+				|| entry.EntryType == DirectoryEntryType.GroupEmpty || entry.EntryType == DirectoryEntryType.JoinGroupEmpty) {
                 directoryImageView.SetImageResource(Resource.Drawable.book);
 				directoryTextView.Text = "Organize Contacts into Rooms";
 			}

@@ -1,15 +1,9 @@
-// Replacement of the MqttLib client library over MQTTnet: a finished publish, subscribe or unsubscribe.
+// Replacement of the MqttLib client library over MQTTnet: a finished publish, subscribe or unsubscribe (named by the app's CompleteDelegate).
 using System;
 
 namespace MqttLib
 {
 	public class CompleteArgs : EventArgs
 	{
-		public CompleteArgs(int messageId)
-		{
-			MessageID = messageId;
-		}
-
-		public int MessageID { get; private set; }
 	}
 }

@@ -18,15 +18,10 @@ namespace MqttLib
 		/// Handlers return whether they handled the message.
 		/// </summary>
 		event Func<object, PublishArrivedArgs, bool> PublishArrived;
-		event Action<object, CompleteArgs> Published;
-		event Action<object, CompleteArgs> Subscribed;
-		event Action<object, CompleteArgs> Unsubscribed;
 
 		ushort KeepAliveInterval { get; set; }
 		bool IsConnected { get; }
 
-		void Connect();
-		void Connect(bool cleanStart);
 		/// <summary>
 		/// Blocks until the broker answers; throws when it refuses or cannot be reached.
 		/// </summary>
@@ -39,8 +34,6 @@ namespace MqttLib
 
 		int Publish(string topic, MqttPayload payload, QoS qos, bool retained);
 		int Subscribe(Subscription[] subscriptions);
-		int Subscribe(Subscription subscription);
-		int Subscribe(string topic, QoS qos);
 		int Unsubscribe(string[] topics);
 	}
 }

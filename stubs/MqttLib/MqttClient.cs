@@ -48,9 +48,6 @@ namespace MqttLib
 		public event EventHandler Connected;
 		public event EventHandler ConnectionLost;
 		public event Func<object, PublishArrivedArgs, bool> PublishArrived;
-		public event Action<object, CompleteArgs> Published;
-		public event Action<object, CompleteArgs> Subscribed;
-		public event Action<object, CompleteArgs> Unsubscribed;
 
 		public ushort KeepAliveInterval { get; set; }
 
@@ -63,16 +60,6 @@ namespace MqttLib
 		}
 
 		#region Connection
-
-		public void Connect()
-		{
-			Connect(true);
-		}
-
-		public void Connect(bool cleanStart)
-		{
-			Connect(null, QoS.BestEfforts, null, false, cleanStart);
-		}
 
 		public void Connect(string willTopic, QoS willQoS, MqttPayload willMsg, bool willRetain, bool cleanStart)
 		{
@@ -102,7 +89,7 @@ namespace MqttLib
 				var client = new MQTTnet.MqttClientFactory().CreateMqttClient();
 				client.ApplicationMessageReceivedAsync += e => {
 					var msg = e.ApplicationMessage;
-					var args = new PublishArrivedArgs(msg.Topic, new MqttPayload(msg.Payload.ToArray(), 0), msg.Retain, (QoS)msg.QualityOfServiceLevel);
+					var args = new PublishArrivedArgs(msg.Topic, new MqttPayload(msg.Payload.ToArray(), 0));
 					Dispatch(() => RaisePublishArrived(args));
 					return Task.CompletedTask;
 				};
@@ -205,7 +192,7 @@ namespace MqttLib
 				.WithRetainFlag(retained)
 				.Build();
 			GetClient().PublishAsync(msg).GetAwaiter().GetResult();
-			return Complete(Published);
+			return NextMessageId();
 		}
 
 		public int Subscribe(Subscription[] subscriptions)
@@ -215,17 +202,7 @@ namespace MqttLib
 				builder.WithTopicFilter(subscription.Topic, (MqttQualityOfServiceLevel)subscription.QualityOfService);
 			}
 			GetClient().SubscribeAsync(builder.Build()).GetAwaiter().GetResult();
-			return Complete(Subscribed);
-		}
-
-		public int Subscribe(Subscription subscription)
-		{
-			return Subscribe(new[] { subscription });
-		}
-
-		public int Subscribe(string topic, QoS qos)
-		{
-			return Subscribe(new Subscription(topic, qos));
+			return NextMessageId();
 		}
 
 		public int Unsubscribe(string[] topics)
@@ -235,7 +212,7 @@ namespace MqttLib
 				builder.WithTopicFilter(topic);
 			}
 			GetClient().UnsubscribeAsync(builder.Build()).GetAwaiter().GetResult();
-			return Complete(Unsubscribed);
+			return NextMessageId();
 		}
 
 		private IMqttClient GetClient()
@@ -247,14 +224,9 @@ namespace MqttLib
 			return client;
 		}
 
-		private int Complete(Action<object, CompleteArgs> handler)
+		private int NextMessageId()
 		{
-			int id = Interlocked.Increment(ref mMessageId) & 0xffff;
-			if (handler != null) {
-				var args = new CompleteArgs(id);
-				Dispatch(() => handler(this, args));
-			}
-			return id;
+			return Interlocked.Increment(ref mMessageId) & 0xffff;
 		}
 
 		#endregion

@@ -10,10 +10,5 @@ namespace MqttLib
 		{
 			return new MqttClient(connectionString, clientId, username, password);
 		}
-
-		public static IMqtt CreateClient(string connectionString, string clientId, IPersistence persistence)
-		{
-			return new MqttClient(connectionString, clientId, null, null);
-		}
 	}
 }

@@ -34,19 +34,9 @@ namespace MqttLib
 			}
 		}
 
-		public override string ToString()
-		{
-			return Encoding.UTF8.GetString(TrimmedBuffer);
-		}
-
 		public static implicit operator MqttPayload(string payload)
 		{
 			return new MqttPayload(payload);
-		}
-
-		public static implicit operator string(MqttPayload payload)
-		{
-			return payload == null ? null : payload.ToString();
 		}
 	}
 }

@@ -5,17 +5,13 @@ namespace MqttLib
 {
 	public class PublishArrivedArgs : EventArgs
 	{
-		public PublishArrivedArgs(string topic, MqttPayload payload, bool retained, QoS qos)
+		public PublishArrivedArgs(string topic, MqttPayload payload)
 		{
 			Topic = topic;
 			Payload = payload;
-			Retained = retained;
-			QualityOfService = qos;
 		}
 
 		public string Topic { get; private set; }
 		public MqttPayload Payload { get; private set; }
-		public bool Retained { get; private set; }
-		public QoS QualityOfService { get; private set; }
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Segment analytics SDK: it records the calls the app makes and sends nothing.
+// Stand-in for the Segment analytics SDK: it takes the calls the app makes and sends nothing.
 using System.Collections.Generic;
 using Segment.Model;
 
@@ -16,32 +16,20 @@ namespace Segment
 
 	public class Client
 	{
-		public readonly List<string> Recorded = new List<string> ();
-
 		public void Identify (string userId, Traits traits)
 		{
-			Record ("identify", userId, null);
 		}
 
 		public void Screen (string userId, string name, Options options)
 		{
-			Record ("screen", userId, name);
 		}
 
 		public void Track (string userId, string name, Options options)
 		{
-			Record ("track", userId, name);
 		}
 
 		public void Track (string userId, string name, Properties properties, Options options = null)
 		{
-			Record ("track", userId, name);
-		}
-
-		void Record (string kind, string userId, string name)
-		{
-			lock (Recorded)
-				Recorded.Add (kind + " " + userId + " " + name);
 		}
 	}
 }

@@ -35,8 +35,6 @@ namespace ClWrap.WebRTC
 		const int IceNew = 0, IceChecking = 1, IceConnected = 2, IceClosed = 6;
 		const int GatheringGathering = 1, GatheringComplete = 2;
 
-		const int PacketsPerSec = 50, PacketBytes = 200;
-
 		static readonly string[] sCodecs = {
 			"111 opus/48000/2", "103 ISAC/16000", "104 ISAC/32000", "9 G722/8000", "0 PCMU/8000",
 			"8 PCMA/8000", "106 CN/32000", "105 CN/16000", "13 CN/8000", "126 telephone-event/8000"
@@ -54,8 +52,6 @@ namespace ClWrap.WebRTC
 		string mLocalType, mLocalSdp, mRemoteType, mRemoteSdp, mRemoteAddress;
 		bool mHasStream, mMuted, mClosed, mRemoteStream;
 		int mIceState = IceNew;
-		long mBytesSent, mBytesRecv;
-		DateTime mLastTick;
 
 		static PeerConnection ()
 		{
@@ -228,7 +224,6 @@ namespace ClWrap.WebRTC
 				return;
 			IceConnection (IceChecking);
 			IceConnection (IceConnected);
-			mLastTick = DateTime.UtcNow;
 		}
 
 		string BuildSdp (bool offer)
@@ -273,21 +268,11 @@ namespace ClWrap.WebRTC
 
 		/// <summary>
 		/// Legacy-style stats as JSON: the active candidate pair and one send and one receive ssrc
-		/// report. Byte counts follow a steady 20 ms packet rate while connected; a muted stream
-		/// sends only comfort noise.
+		/// report. No audio flows, so no traffic, round trip, loss or jitter is reported.
 		/// </summary>
 		string BuildReport ()
 		{
-			var now = DateTime.UtcNow;
-			if (mIceState == IceConnected) {
-				double secs = (now - mLastTick).TotalSeconds;
-				if (mHasStream)
-					mBytesSent += (long)(secs * PacketsPerSec * PacketBytes * (mMuted ? 0.1 : 1));
-				if (mRemoteStream)
-					mBytesRecv += (long)(secs * PacketsPerSec * PacketBytes);
-				mLastTick = now;
-			}
-			long ts = (long)(now - new DateTime (1970, 1, 1)).TotalMilliseconds;
+			long ts = (long)(DateTime.UtcNow - new DateTime (1970, 1, 1)).TotalMilliseconds;
 			Func<string, string, string[], string> report = (type, id, values) => string.Format (
 				"{{\"type\":\"{0}\",\"id\":\"{1}\",\"timestamp\":{2},\"values\":{{{3}}}}}", type, id, ts,
 				string.Join (",", Enumerable.Range (0, values.Length / 2).Select (i => string.Format ("\"{0}\":\"{1}\"", values [2 * i], values [2 * i + 1]))));
@@ -295,16 +280,9 @@ namespace ClWrap.WebRTC
 				report ("googCandidatePair", "Conn-audio-1-0", new[] {
 					"googActiveConnection", (mIceState == IceConnected).ToString ().ToLowerInvariant (),
 					"googLocalAddress", "127.0.0.1:" + mPort, "googRemoteAddress", mRemoteAddress ?? "",
-					"googTransportType", "udp", "googRtt", "1",
-					"bytesSent", mBytesSent.ToString (), "bytesReceived", mBytesRecv.ToString () }),
-				report ("ssrc", "ssrc_" + mSsrc + "_send", new[] {
-					"ssrc", mSsrc.ToString (), "mediaType", "audio", "bytesSent", mBytesSent.ToString (),
-					"packetsSent", (mBytesSent / PacketBytes).ToString (), "packetsLost", "0",
-					"googJitterReceived", "0", "googRtt", "1" }),
-				report ("ssrc", "ssrc_" + (mSsrc ^ 1) + "_recv", new[] {
-					"mediaType", "audio", "bytesReceived", mBytesRecv.ToString (),
-					"packetsReceived", (mBytesRecv / PacketBytes).ToString (), "packetsLost", "0",
-					"googJitterReceived", "0" })) + "]";
+					"googTransportType", "udp" }),
+				report ("ssrc", "ssrc_" + mSsrc + "_send", new[] { "ssrc", mSsrc.ToString (), "mediaType", "audio" }),
+				report ("ssrc", "ssrc_" + (mSsrc ^ 1) + "_recv", new[] { "mediaType", "audio" })) + "]";
 		}
 	}
 }

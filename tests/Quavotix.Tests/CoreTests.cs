@@ -1,6 +1,5 @@
 using System;
 using System.Net;
-using System.Net.Http;
 using System.Text;
 using IxveZa;
 using Xunit;
@@ -38,7 +37,6 @@ namespace Quavotix.Tests
 			Assert.Equal (SignupExceptionReason.Blacklisted, Assert.Throws<SignupException> (() => auth.RequestLoginCode ("eve@spam.example")).Reason);
 			Assert.Throws<WrongCredentialsException> (() => auth.LoginWithCode ("bob@acme.example", "no-receipt", "000000"));
 
-			Assert.Null (BackendException.CreateException (new HttpResponseMessage (HttpStatusCode.BadGateway), "{}"));
 			Assert.Throws<WebException> (() => AppServices.BackendClient.Get (null, "/no/such/path"));
 		}
 

@@ -71,6 +71,21 @@ namespace Quavotix.Tests
 		}
 
 		[Fact]
+		public void AnExpiredBuildKeepsItsScreenWhenALinkRelaunchesTheApp ()
+		{
+			var data = Phones.NewDataFolder ();
+			Phones.Run (data, "", "type emailEditText lou@acme.example", "tap okButton", "wait 1000");
+			Phones.Run (data, "", "type pinEditText " + Backend ("lou@acme.example"), "tap okButton", "wait 2000");
+			Phones.Backend.BuildExpired = true;
+			try {
+				var output = Phones.Run (data, "", "wait 1000", "open https://app.loginhost.example/logincode?code=000000", "wait 1000");
+				Assert.StartsWith ("== BuildExpiredActivity", Phones.LastScreen (output));
+			} finally {
+				Phones.Backend.BuildExpired = false;
+			}
+		}
+
+		[Fact]
 		public void AFirstSignInOpensTheOnboardingWhichInvitesTheTypedAndTheStillPickedCoworkers ()
 		{
 			var data = Phones.NewDataFolder ();

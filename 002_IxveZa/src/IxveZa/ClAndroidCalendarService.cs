@@ -7,7 +7,7 @@ namespace IxveZa
 {
 	/// <summary>
 	/// Device calendars. Only Init is called by the app today, so the calendar provider is not read
-	/// and the lists stay empty; CreateGroup turns an event's attendees into a new ad hoc group.
+	/// and the lists stay empty.
 	/// </summary>
 	public class ClAndroidCalendarService : ICalendarService
 	{
@@ -33,17 +33,11 @@ namespace IxveZa
 		}
 
 		/// <summary>
-		/// The group is not saved here; the caller creates it through the returned manager.
-		/// Attendees unknown to the directory are left out.
+		/// Nothing in the app turns an event into a group.
 		/// </summary>
 		public GroupManager CreateGroup(CalendarEvent cevent)
 		{
-			var dirService = AppServices.DirectoryService;
-			var manager = new GroupManager(new ClGroup(ClGroupType.AdHoc) { Name = cevent.Title, CalendarEvent = cevent }, dirService);
-			manager.Owners.Add(dirService.GetSelf());
-			manager.Members.AddRange((cevent.AttendeeEmails ?? new List<string>())
-				.Select(email => dirService.GetEmployeeByEmail(email)).Where(e => e != null));
-			return manager;
+			throw new NotSupportedException();
 		}
 	}
 }

@@ -42,12 +42,11 @@ namespace IxveZa
 		}
 
 		/// <summary>
-		/// One directory refresh brings every directory scope up to date.
+		/// The scope list is looked up but not used further here.
 		/// </summary>
 		public void SyncScope (ISyncScope scope)
 		{
 			var scopes = service.GetScopes (SyncScopeDirectory.ScopeNames.Directory);
-			PerformRefresh (scopes);
 		}
 	}
 }

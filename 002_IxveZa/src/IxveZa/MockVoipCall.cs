@@ -1,27 +1,17 @@
 using System;
-using System.Threading.Tasks;
 
 namespace IxveZa
 {
 	/// <summary>
-	/// A demo call that needs no network: an outgoing one rings for a moment and then connects,
-	/// an incoming one connects when accepted. It has no stats worth showing.
+	/// A call with no connection. The screens only test whether a call is one; nothing makes one.
 	/// </summary>
 	public class MockVoipCall : IVoipCall
 	{
-		private const int RingDelay_ms = 2000;
-
-		public MockVoipCall(ClEmployee peer, bool isIncoming)
+		public event EventHandler<VoipCallStateChangedEventArgs> StateChanged
 		{
-			CallerInfo = peer;
-			PeerId = peer.Id;
-			OfferId = Guid.NewGuid().ToString();
-			CurrentState = isIncoming ? VoipCallState.Incoming : VoipCallState.Routing;
-			StartTime = DateTime.MinValue;
-			Stats = new VoipCallStats(OfferId);
+			add { }
+			remove { }
 		}
-
-		public event EventHandler<VoipCallStateChangedEventArgs> StateChanged;
 
 		public int PeerId { get; private set; }
 		public bool IsGroupCall { get { return false; } }
@@ -34,53 +24,26 @@ namespace IxveZa
 
 		public void Ring()
 		{
-			if (CurrentState != VoipCallState.Routing)
-			{
-				return;
-			}
-			SetState(VoipCallState.Ringing);
-			Task.Delay(RingDelay_ms).ContinueWith(t => Accept());
 		}
 
 		public void Accept()
 		{
-			if (CurrentState == VoipCallState.Incoming || CurrentState == VoipCallState.Ringing)
-			{
-				StartTime = DateTime.UtcNow;
-				SetState(VoipCallState.Incall);
-			}
 		}
 
 		public void Reject()
 		{
-			Hangup();
 		}
 
 		public void Hangup()
 		{
-			if (CurrentState.IsActive())
-			{
-				SetState(VoipCallState.EndedLocal);
-			}
 		}
 
 		public void MuteSound(bool mute)
 		{
-			IsMuted = mute;
 		}
 
 		public void InsertDtmfTone(DtmfTone tone, int duration)
 		{
-		}
-
-		private void SetState(VoipCallState state)
-		{
-			CurrentState = state;
-			var handler = StateChanged;
-			if (handler != null)
-			{
-				ClTask.Run(() => handler(this, new VoipCallStateChangedEventArgs(state)));
-			}
 		}
 	}
 }

@@ -15,7 +15,7 @@ namespace IxveZa
                 DestinationConferenceUniqueId = confUid
             };
         }
-        [JsonProperty("response_data")]
+        [JsonProperty("reponse_data")]
         public VoipConferenceRingingTransferData ReponseData { get; set; }
     }
     public class VoipConferenceRingingTransferData

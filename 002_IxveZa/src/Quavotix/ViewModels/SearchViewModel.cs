@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using IxveZa;
 
@@ -8,13 +7,10 @@ namespace Quavotix.ViewModels
 {
 	/// <summary>
 	/// Searches the directory's people and groups. Nobody populates this model, so every search
-	/// loads the current entries itself; a newer search cancels an older one still running, so
-	/// stale results never arrive after newer ones.
+	/// loads the current entries itself.
 	/// </summary>
 	public class SearchViewModel : DirectoryViewModel, ISearchableModel
 	{
-		private CancellationTokenSource mCancellation;
-
 		public SearchViewModel(IDirectoryService directoryService, bool includeEmployees, bool includeGroups)
 			: base(directoryService, null, includeEmployees, includeGroups, false, false)
 		{
@@ -26,13 +22,6 @@ namespace Quavotix.ViewModels
 		/// </summary>
 		public Task<List<DirectoryEntry>> StartSearch(string searchTerm, bool includeSuggestion = false)
 		{
-			var myCt = new CancellationTokenSource();
-			var otherCt = Interlocked.Exchange(ref mCancellation, myCt);
-			if (otherCt != null)
-			{
-				otherCt.Cancel();
-			}
-
 			return Task.Run(() =>
 			{
 				if (string.IsNullOrWhiteSpace(searchTerm))
@@ -45,11 +34,7 @@ namespace Quavotix.ViewModels
 					.Where(e => e.IsMatch(searchTerm))
 					.OrderBy(e => e, DirectoryEntryComparer.Instance)
 					.Cast<DirectoryEntry>().ToList();
-			}, myCt.Token).ContinueWith(t =>
-			{
-				Interlocked.CompareExchange(ref mCancellation, null, myCt);
-				return t.Result;
-			}, myCt.Token);
+			});
 		}
 	}
 }
