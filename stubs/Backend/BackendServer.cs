@@ -164,6 +164,7 @@ namespace Quavotix.Backend
 			MapDirectory ();
 			MapMessaging ();
 			MapVoip ();
+			MapPush ();
 		}
 
 		// Publishes on the broker as the server.
@@ -174,6 +175,7 @@ namespace Quavotix.Backend
 		partial void MapDirectory ();
 		partial void MapMessaging ();
 		partial void MapVoip ();
+		partial void MapPush ();
 
 		public void Stop ()
 		{

@@ -157,6 +157,8 @@ namespace Quavotix.Backend
 			var m = Store.AddMessage (conv, emp, json);
 			if (m != null)
 				await Deliver (conv, m);
+			if (m != null)
+				Push (conv, emp, m);
 		}
 
 		// A stored message goes to each participant's client topic.
