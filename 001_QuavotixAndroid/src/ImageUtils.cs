@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Android.Content;
 using Android.Content.Res;
@@ -7,8 +8,8 @@ using Android.Graphics.Drawables;
 namespace Quavotix.Android
 {
 	/// <summary>
-	/// Bitmap and drawable helpers. Pixels are never touched here: the square, round and tinted
-	/// forms are copies of their source, and the view that shows them does the shaping.
+	/// Bitmap and drawable helpers. The square form is a centre crop; the round and tinted forms
+	/// are copies of their source, and the view that shows them does the shaping.
 	/// </summary>
 	public static class ImageUtils
 	{
@@ -29,11 +30,14 @@ namespace Quavotix.Android
 		}
 
 		/// <summary>
-		/// For the square picture slot; null stays null.
+		/// For the square picture slot, the middle square; null stays null.
 		/// </summary>
 		public static Bitmap GetSquareBitmap (Bitmap bitmap)
 		{
-			return bitmap == null ? null : Bitmap.CreateBitmap (bitmap);
+			if (bitmap == null)
+				return null;
+			int size = Math.Min (bitmap.Width, bitmap.Height);
+			return Bitmap.CreateBitmap (bitmap, (bitmap.Width - size) / 2, (bitmap.Height - size) / 2, size, size);
 		}
 
 		/// <summary>
@@ -54,14 +58,31 @@ namespace Quavotix.Android
 		/// </summary>
 		public static Bitmap decodeSampledBitmapFromFile (string path, int width, int height)
 		{
-			return BitmapFactory.DecodeFile (path, new BitmapFactory.Options ());
+			return decodeSampled (options => BitmapFactory.DecodeFile (path, options), width, height);
 		}
 
 		public static Bitmap decodeSampledBitmapFromUri (ContentResolver resolver, global::Android.Net.Uri uri, int width, int height)
 		{
-			using (var stream = resolver.OpenInputStream (uri)) {
-				return BitmapFactory.DecodeStream (stream);
-			}
+			return decodeSampled (options => {
+				using (var stream = resolver.OpenInputStream (uri)) {
+					return BitmapFactory.DecodeStream (stream, null, options);
+				}
+			}, width, height);
+		}
+
+		/// <summary>
+		/// Reads the bounds first, then decodes at the largest power of 2 reduction that still covers
+		/// the slot: 1000 x 750 for 320 x 320 decodes at half size, 500 x 375.
+		/// </summary>
+		static Bitmap decodeSampled (Func<BitmapFactory.Options, Bitmap> decode, int width, int height)
+		{
+			var options = new BitmapFactory.Options { InJustDecodeBounds = true };
+			decode (options);
+			options.InSampleSize = 1;
+			while (options.OutWidth / (options.InSampleSize * 2) >= width && options.OutHeight / (options.InSampleSize * 2) >= height)
+				options.InSampleSize *= 2;
+			options.InJustDecodeBounds = false;
+			return decode (options);
 		}
 
 		/// <summary>

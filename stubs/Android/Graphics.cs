@@ -1,5 +1,7 @@
-// Stand-in for the Android host: graphics (plain objects, nothing is drawn) and web views.
+// Stand-in for the Android host: graphics (bitmaps hand on to SkiaSharp; nothing is drawn) and web views.
+using System;
 using System.IO;
+using SkiaSharp;
 
 namespace Android.Graphics
 {
@@ -12,64 +14,81 @@ namespace Android.Graphics
 		public int ToArgb () => argb;
 	}
 
-	/// <summary>A plain object: its size and the bytes it was decoded from; nothing is drawn into it.</summary>
+	/// <summary>Pixels held by SkiaSharp: decoded, cropped, scaled and encoded for real; nothing is drawn into it.</summary>
 	public class Bitmap : Java.Lang.Object
 	{
-		internal byte[] bytes = new byte[0];
+		internal readonly SKBitmap pixels;
 
-		internal Bitmap () { }
-		public int Height { get; internal set; }
-		public int RowBytes { get; internal set; }
+		internal Bitmap (SKBitmap pixels) { this.pixels = pixels; }
+		public int Width => pixels.Width;
+		public int Height => pixels.Height;
+		public int RowBytes => pixels.RowBytes;
 
-		public static Bitmap CreateBitmap (Bitmap src) => new Bitmap { Height = src.Height, RowBytes = src.RowBytes, bytes = src.bytes };
+		public static Bitmap CreateBitmap (Bitmap src) => new Bitmap (src.pixels.Copy ());
 
-		/// <summary>Writes back the bytes it was decoded from.</summary>
-		public bool Compress (CompressFormat format, int quality, Stream stream)
+		/// <summary>The width x height part at x, y; it must lie inside the source.</summary>
+		public static Bitmap CreateBitmap (Bitmap source, int x, int y, int width, int height)
 		{
-			stream.Write (bytes, 0, bytes.Length);
-			return true;
+			var part = new SKBitmap ();
+			if (x < 0 || y < 0 || x + width > source.Width || y + height > source.Height || !source.pixels.ExtractSubset (part, SKRectI.Create (x, y, width, height)))
+				throw new ArgumentException ($"{x},{y} {width}x{height} is not inside the {source.Width}x{source.Height} bitmap");
+			return new Bitmap (part.Copy ());
 		}
+
+		public bool Compress (CompressFormat format, int quality, Stream stream) => pixels.Encode (stream, format.format, quality);
 
 		public sealed class CompressFormat : Java.Lang.Object
 		{
-			CompressFormat () { }
-			public static CompressFormat Png { get; } = new CompressFormat ();
+			internal readonly SKEncodedImageFormat format;
+
+			CompressFormat (SKEncodedImageFormat format) { this.format = format; }
+			public static CompressFormat Png { get; } = new CompressFormat (SKEncodedImageFormat.Png);
 		}
 	}
 
+	/// <summary>Not read: no nine-patch padding is reported.</summary>
+	public class Rect : Java.Lang.Object { }
+
 	public static class BitmapFactory
 	{
-		/// <summary>A file's bytes as DecodeStream takes them; with InJustDecodeBounds only the bounds are set (one row of all bytes).</summary>
+		/// <summary>Null when the file is missing or no image.</summary>
 		public static Bitmap DecodeFile (string pathName, Options opts)
 		{
 			if (!File.Exists (pathName))
 				return null;
-			using (var f = File.OpenRead (pathName)) {
-				var b = DecodeStream (f);
-				if (opts != null && b != null) {
-					opts.OutHeight = b.Height;
-					opts.OutWidth = b.RowBytes;
-				}
-				return opts?.InJustDecodeBounds == true ? null : b;
-			}
+			using (var f = File.OpenRead (pathName))
+				return DecodeStream (f, null, opts);
 		}
 
-		/// <summary>A drawable resource: a 1x1 bitmap.</summary>
-		public static Bitmap DecodeResource (Android.Content.Res.Resources res, int id) => new Bitmap { Height = 1, RowBytes = 4 };
+		/// <summary>A drawable resource: a 1x1 bitmap (drawables are not loaded).</summary>
+		public static Bitmap DecodeResource (Android.Content.Res.Resources res, int id) => new Bitmap (new SKBitmap (1, 1));
 
-		/// <summary>Nothing is drawn, so nothing is decoded: a PNG, JPEG or GIF gives a bitmap of one row holding all its bytes; other bytes give null.</summary>
-		public static Bitmap DecodeStream (Stream stream)
+		public static Bitmap DecodeStream (Stream stream) => DecodeStream (stream, null, null);
+
+		/// <summary>As Android: the size goes to the options (-1 when it is no image), InJustDecodeBounds decodes nothing,
+		/// and InSampleSize (taken down to a power of 2) scales the image down by that factor.</summary>
+		public static Bitmap DecodeStream (Stream stream, Rect outPadding, Options opts)
 		{
-			var m = new MemoryStream ();
-			stream.CopyTo (m);
-			var b = m.ToArray ();
-			bool image = b.Length > 3 && (b [0] == 0x89 && b [1] == 'P' || b [0] == 0xFF && b [1] == 0xD8 || b [0] == 'G' && b [1] == 'I' && b [2] == 'F');
-			return image ? new Bitmap { Height = 1, RowBytes = b.Length, bytes = b } : null;
+			using (var codec = SKCodec.Create (stream)) {
+				int n = 1;
+				while (n * 2 <= (opts?.InSampleSize ?? 1))
+					n *= 2;
+				var size = codec == null ? new SKSizeI (-1, -1) : new SKSizeI (Math.Max (1, codec.Info.Width / n), Math.Max (1, codec.Info.Height / n));
+				if (opts != null) {
+					opts.OutWidth = size.Width;
+					opts.OutHeight = size.Height;
+				}
+				if (codec == null || opts?.InJustDecodeBounds == true)
+					return null;
+				var full = SKBitmap.Decode (codec);
+				return full == null ? null : new Bitmap (n == 1 ? full : full.Resize (size, new SKSamplingOptions (SKFilterMode.Linear)));
+			}
 		}
 
 		public class Options : Java.Lang.Object
 		{
 			public bool InJustDecodeBounds { get; set; }
+			public int InSampleSize { get; set; }
 			public int OutHeight { get; internal set; }
 			public int OutWidth { get; internal set; }
 		}
