@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Xml.Linq;
 using Android.Content.Res;
 using Android.Database;
@@ -42,15 +43,24 @@ namespace Android.Content
 			return null;
 		}
 
-		/// <summary>Delivered on the main thread to the registered receivers whose filter takes the action; other broadcasts are noted.</summary>
-		public void SendBroadcast (Intent intent) => Host.Post (() => {
+		/// <summary>Delivered on the main thread to the registered receivers whose filter takes the action and to the app's declared
+		/// receivers whose IntentFilter matches; other broadcasts are noted.</summary>
+		public void SendBroadcast (Intent intent) => Host.Post (() => Broadcast (intent, false));
+
+		/// <summary>A declared receiver that asks a permission of its senders hears only the host (fromHost), as the push service.</summary>
+		internal void Broadcast (Intent intent, bool fromHost)
+		{
 			List<BroadcastReceiver> to;
 			lock (receivers)
 				to = receivers.Where (r => r.filter?.action == intent.Action).ToList ();
+			to.AddRange (Host.AppAssembly.GetTypes ().Where (t => typeof (BroadcastReceiver).IsAssignableFrom (t)
+					&& t.GetCustomAttributes<Android.App.IntentFilterAttribute> ().Any (f => f.Matches (intent))
+					&& (fromHost || t.GetCustomAttribute<Android.App.BroadcastReceiverAttribute> ()?.Permission == null))
+				.Select (t => (BroadcastReceiver)Activator.CreateInstance (t)));
 			if (to.Count == 0)
 				Host.Notes.Add ($"broadcast: {intent.Action} {intent.Data}");
 			to.ForEach (r => r.OnReceive (this, intent));
-		});
+		}
 
 		/// <summary>Called back by SendBroadcast with the filter's action.</summary>
 		public Intent RegisterReceiver (BroadcastReceiver receiver, IntentFilter filter)
@@ -121,6 +131,7 @@ namespace Android.Content
 		public Intent PutExtra (string name, IParcelable value) => Put (name, value);
 		public int GetIntExtra (string name, int defaultValue) => extras.TryGetValue (name, out var v) && v is int i ? i : defaultValue;
 		public string GetStringExtra (string name) => extras.TryGetValue (name, out var v) ? v as string : null;
+		internal object Extra (string name) => extras.GetValueOrDefault (name);
 
 		Intent Put (string name, object value)
 		{
@@ -151,16 +162,31 @@ namespace Android.Content
 		public int Which { get; }
 	}
 
-	/// <summary>The address book the device was given: names from the data table, e-mail addresses and phone numbers from theirs.</summary>
+	/// <summary>The address book the device was given (names from the data table, e-mail addresses and phone numbers from theirs),
+	/// and the pictures picked on the device (content://media/external/images/media/N, its file as "_data").</summary>
 	public class ContentResolver : Java.Lang.Object
 	{
+		internal const string MediaUri = "content://media/external/images/media/", ContactsUri = "content://com.android.contacts/";
+
 		internal ContentResolver () { }
 
-		/// <summary>A file: or absolute path Uri (e.g. a picked image) opened from disk.</summary>
-		public Stream OpenInputStream (Android.Net.Uri uri) => File.OpenRead (uri.uri?.IsFile == true ? uri.uri.LocalPath : uri.ToString ());
+		/// <summary>A file:, picked picture's or absolute path Uri opened from disk.</summary>
+		public Stream OpenInputStream (Android.Net.Uri uri) => File.OpenRead (uri.uri?.IsFile == true ? uri.uri.LocalPath : MediaPath (uri) ?? uri.ToString ());
 
+		/// <summary>The file of a picked picture's Uri, or null.</summary>
+		static string MediaPath (Android.Net.Uri uri)
+		{
+			var s = uri.ToString ();
+			return s.StartsWith (MediaUri) && int.TryParse (s.Substring (MediaUri.Length), out var n) && n > 0 && n <= Host.Media.Count ? Host.Media [n - 1] : null;
+		}
+
+		/// <summary>Null for a Uri no provider answers, as for a file: Uri.</summary>
 		public ICursor Query (Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder)
 		{
+			if (MediaPath (uri) is string path)
+				return new ListCursor { rows = new List<string[]> { new[] { path } } };
+			if (!uri.ToString ().StartsWith (ContactsUri))
+				return null;
 			var rows = new List<string[]> ();
 			for (int i = 0; i < Host.Contacts.Count; i++) {
 				var c = (Host.Contacts [i] + "||").Split ('|');

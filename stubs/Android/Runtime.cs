@@ -120,6 +120,12 @@ namespace Android.Runtime
 		internal static readonly List<string> Accounts = new List<string> ();
 		/// <summary>The address book: "First Last|email|phone" each.</summary>
 		internal static readonly List<string> Contacts = new List<string> ();
+		/// <summary>The pictures picked on the device: file N is content://media/external/images/media/N.</summary>
+		internal static readonly List<string> Media = new List<string> ();
+		/// <summary>The last outside request made for a result, until the device answers it.</summary>
+		internal static (Content.Intent intent, Activity caller, int requestCode) Asked;
+		/// <summary>The Home key was pressed: the launcher is in front and the app's activities are stopped.</summary>
+		internal static bool AtHome;
 		internal static readonly List<Activity> Stack = new List<Activity> ();
 		internal static readonly List<AlertDialog> Dialogs = new List<AlertDialog> ();
 		internal static readonly List<string> Notes = new List<string> ();
@@ -215,8 +221,11 @@ namespace Android.Runtime
 				&& t.GetCustomAttributes<IntentFilterAttribute> ().Any (f => f.Matches (intent)));
 			if (t == null) {
 				Notes.Add ($"outside: {intent.Action} {intent.Data}{(intent.MimeType == null ? "" : " " + intent.MimeType)}");
+				if (caller != null && requestCode >= 0)
+					Asked = (intent, caller, requestCode);
 				return;
 			}
+			AtHome = false;
 			var old = Stack.LastOrDefault (a => a.GetType () == t);
 			if (old != null && t.GetCustomAttribute<ActivityAttribute> ()?.LaunchMode == Content.PM.LaunchMode.SingleTask) {
 				while (Top != old)
@@ -261,7 +270,7 @@ namespace Android.Runtime
 			Stack.Remove (a);
 			if (a.resultTo != null && !a.resultTo.destroyed)
 				a.resultTo.OnActivityResult (a.requestCode, a.resultCode, a.resultData);
-			if (top && Top != null) {
+			if (top && Top != null && !AtHome) {
 				if (!Top.started)
 					Top.HostStart ();
 				Resume (Top);
@@ -271,6 +280,31 @@ namespace Android.Runtime
 			a.OnDestroy ();
 			a.destroyed = true;
 			Dialogs.RemoveAll (d => d.owner == a);
+		}
+
+		/// <summary>The Home key: the top activity is paused and stopped, the app is in the background.</summary>
+		internal static void Home ()
+		{
+			if (AtHome || Top == null)
+				return;
+			AtHome = true;
+			Top.OnUserLeaveHint ();
+			if (Top.resumed)
+				Pause (Top);
+			if (Top.started)
+				Top.HostStop ();
+		}
+
+		/// <summary>The launcher icon: the app comes back as it was left, or its launcher activity starts.</summary>
+		internal static void Launch (Type launcher)
+		{
+			if (Top == null)
+				Start (new Content.Intent (Content.Intent.ActionMain) { Component = launcher });
+			else if (AtHome) {
+				AtHome = false;
+				Top.HostStart ();
+				Resume (Top);
+			}
 		}
 
 		static void Resume (Activity a)
@@ -291,6 +325,10 @@ namespace Android.Runtime
 		internal static void StartService (Content.Intent intent)
 		{
 			var t = intent.Component;
+			if (intent.Action == "com.google.android.c2dm.intent.REGISTER") {
+				Push.Register ();
+				return;
+			}
 			if (t == null || !typeof (Service).IsAssignableFrom (t)) {
 				Notes.Add ($"outside service: {intent.Action}");
 				return;

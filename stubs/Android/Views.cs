@@ -69,7 +69,7 @@ namespace Android.Views
 
 		internal virtual View Find (Func<View, bool> match) => match (this) ? this : null;
 		/// <summary>A touch: a view without a click handler passes it to its parent; a list's row makes the list's item click.</summary>
-		internal void PerformClick ()
+		internal virtual void PerformClick ()
 		{
 			if (Click != null)
 				Click (this, EventArgs.Empty);
@@ -430,6 +430,9 @@ namespace Android.Widget
 		/// <summary>Row `position` was tapped.</summary>
 		internal abstract void PerformItemClick (int position);
 
+		/// <summary>How many rows a tap can reach.</summary>
+		internal virtual int RowCount => children.Count;
+
 		/// <summary>The rows shown: all of them (a spinner shows its selected one).</summary>
 		internal virtual IEnumerable<int> Rows => Enumerable.Range (0, adapter?.Count ?? 0);
 
@@ -487,7 +490,7 @@ namespace Android.Widget
 		internal override void PerformItemClick (int position) => ItemClick?.Invoke (this, new ItemClickEventArgs (this, children [position], position, position));
 	}
 
-	/// <summary>Shows its selected row; tapping row N selects it.</summary>
+	/// <summary>Shows its selected row; a tap opens all its rows as a dropdown (a dialog of items), and picking row N selects it.</summary>
 	public class Spinner : AdapterView
 	{
 		int selected;
@@ -505,9 +508,20 @@ namespace Android.Widget
 		}
 
 		internal override IEnumerable<int> Rows => selected < (Adapter?.Count ?? 0) ? new[] { selected } : new int[0];
+		internal override int RowCount => Adapter?.Count ?? 0;
 
+		internal override void PerformClick ()
+		{
+			var d = new Android.App.AlertDialog (Context) { items = Enumerable.Range (0, RowCount).Select (i => (Adapter.GetView (i, null, this).Find (v => v is TextView) as TextView)?.Text).ToArray () };
+			d.itemClick = (s, e) => PerformItemClick (e.Which);
+			d.Show ();
+		}
+
+		/// <summary>ItemSelected is raised only when the selection changes.</summary>
 		internal override void PerformItemClick (int position)
 		{
+			if (position == selected)
+				return;
 			SetSelection (position);
 			ItemSelected?.Invoke (this, new ItemSelectedEventArgs (position));
 		}

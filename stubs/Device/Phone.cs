@@ -19,6 +19,7 @@ namespace Device
 	{
 		const string AppAssemblyName = "QuavotixAndroid";
 		static int booted;
+		static Type launcher;
 
 		/// <summary>args: --data DIR [--account NAME@DOMAIN]... [--contact "First Last|email|phone"]... [--activity NAME]. Returns the first screen.</summary>
 		public string Start (string[] args)
@@ -47,8 +48,8 @@ namespace Device
 			Host.R = app.GetType (appType.Namespace + ".Resource");
 			ResourceIdManager.UpdateIdValues ();
 			app.GetType ("Java.Interop.__TypeRegistrations")?.GetMethod ("RegisterPackages", BindingFlags.Public | BindingFlags.Static)?.Invoke (null, null);
-			var launch = types.FirstOrDefault (t => typeof (Activity).IsAssignableFrom (t) && (activity == null
-					? t.GetCustomAttribute<ActivityAttribute> ()?.MainLauncher == true : t.Name == activity || t.FullName == activity))
+			launcher = types.FirstOrDefault (t => typeof (Activity).IsAssignableFrom (t) && t.GetCustomAttribute<ActivityAttribute> ()?.MainLauncher == true);
+			var launch = (activity == null ? launcher : types.FirstOrDefault (t => typeof (Activity).IsAssignableFrom (t) && (t.Name == activity || t.FullName == activity)))
 				?? throw new ArgumentException ("no activity " + (activity ?? "marked MainLauncher"));
 			Host.Main.Call (() => {
 				Host.App = (Application)Activator.CreateInstance (appType, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null,
@@ -61,7 +62,7 @@ namespace Device
 			return Host.Main.Call (Screen);
 		}
 
-		/// <summary>One command (screen, tap ID [N], type ID TEXT, back, dialog BUTTON|N, open URL, wait MS); returns what happened and the screen.</summary>
+		/// <summary>One command (see Do, and wait MS); returns what happened and the screen.</summary>
 		public string Run (string command)
 		{
 			var p = command.Trim ().Split (' ', 3, StringSplitOptions.RemoveEmptyEntries);
@@ -96,17 +97,20 @@ namespace Device
 
 		static string Do (string[] p)
 		{
-			var top = Host.Top;
-			var dialog = Host.Dialogs.LastOrDefault ();
+			var top = Host.AtHome ? null : Host.Top;
+			var dialog = Host.AtHome ? null : Host.Dialogs.LastOrDefault ();
 			switch (p [0]) {
 			case "tap" when p.Length > 1:
 			case "type" when p.Length > 2: {
-				if (dialog != null)
+				// An open dialog takes the touches: only its own views are reached.
+				var root = dialog == null ? top?.decor : dialog.view;
+				if (dialog != null && root == null)
 					return "a dialog is open: nothing happened";
-				// "ID@N": the view ID inside row N of a shown list.
-				var at = p [1].Split ('@');
-				var v = at.Length == 2 && int.TryParse (at [1], out var row)
-					? Rows (top?.decor, row).Select (r => Find (r, at [0])).FirstOrDefault (f => f != null) : Find (top?.decor, p [1]);
+				// "ID@N": the view ID inside row N of a shown list or grid; "ID#N": the view printed as ID#N, after N others with that id.
+				var at = p [1].Split ('@', '#');
+				var v = at.Length != 2 || !int.TryParse (at [1], out var k) ? Find (root, p [1])
+					: p [1].Contains ('@') ? Rows (root, k).Select (r => Find (r, at [0])).FirstOrDefault (f => f != null)
+					: Shown (root).Where (f => f.id != 0 && Host.NameOf (f.id).name == at [0]).ElementAtOrDefault (k);
 				if (v == null)
 					return "no view " + p [1] + " on screen";
 				if (!v.Enabled)
@@ -116,11 +120,47 @@ namespace Device
 						return p [1] + " is not a text field";
 					t.Text = p [2];
 				} else if (p.Length > 2) {
-					if (!(v is ListView l) || !int.TryParse (p [2], out var n) || n < 0 || n >= l.children.Count)
+					if (!(v is AdapterView l) || !int.TryParse (p [2], out var n) || n < 0 || n >= l.RowCount)
 						return "no row " + p [2] + " in " + p [1];
 					l.PerformItemClick (n);
 				} else
 					v.PerformClick ();
+				return null;
+			}
+			case "home":
+				Host.Home ();
+				return null;
+			case "launcher":
+				Host.Launch (launcher);
+				return null;
+			case "notification" when p.Length > 1: {
+				if (!int.TryParse (p [1], out var id) || !Host.Notifications.TryGetValue (id, out var note))
+					return "no notification " + p [1];
+				if (note.autoCancel)
+					Host.Notifications.Remove (id);
+				Host.Start (note.contentIntent.intent);
+				return null;
+			}
+			case "answer" when p.Length > 1: {
+				// The outside app (gallery, camera, crop) gives back the named picture: written where the request's
+				// output extra says, or else as the picked picture's content Uri.
+				var (intent, caller, code) = Host.Asked;
+				var file = System.IO.Path.GetFullPath (string.Join (" ", p.Skip (1)));
+				if (caller == null)
+					return "no outside request to answer";
+				if (!System.IO.File.Exists (file))
+					return "no file " + file;
+				Intent data = null;
+				if (intent.Extra (Android.Provider.MediaStore.ExtraOutput) is Android.Net.Uri output)
+					System.IO.File.Copy (file, output.uri.LocalPath, true);
+				else {
+					if (!Host.Media.Contains (file))
+						Host.Media.Add (file);
+					data = new Intent ().SetData (Android.Net.Uri.Parse (ContentResolver.MediaUri + (Host.Media.IndexOf (file) + 1)));
+				}
+				Host.Asked = default;
+				if (!caller.destroyed)
+					caller.OnActivityResult (code, Result.Ok, data);
 				return null;
 			}
 			case "back":
@@ -145,13 +185,20 @@ namespace Device
 				Host.Start (new Intent (Intent.ActionView, Android.Net.Uri.Parse (p [1])));
 				return null;
 			default:
-				return "commands: screen, tap ID [ROW], type ID TEXT (ID@ROW: inside a list row), back, dialog positive|negative|neutral|TEXT|N, open URL, wait MS, quit";
+				return "commands: screen, tap ID [ROW], type ID TEXT (ID@ROW: inside a list row, ID#N: as printed), back, dialog positive|negative|neutral|TEXT|N, "
+					+ "open URL, home, launcher, notification ID, answer FILE, wait MS, quit";
 			}
 		}
 
-		/// <summary>Row n of each shown list.</summary>
+		/// <summary>Row n of each shown list or grid.</summary>
 		static IEnumerable<View> Rows (View v, int n) => v == null || v.Visibility != ViewStates.Visible ? Enumerable.Empty<View> ()
-			: v is ListView l ? l.children.Skip (n).Take (1) : (v as ViewGroup)?.children.SelectMany (c => Rows (c, n)) ?? Enumerable.Empty<View> ();
+			: IsList (v) ? ((ViewGroup)v).children.Skip (n).Take (1) : (v as ViewGroup)?.children.SelectMany (c => Rows (c, n)) ?? Enumerable.Empty<View> ();
+
+		static bool IsList (View v) => v is ListView || v is GridView;
+
+		/// <summary>The shown views in the order the screen prints them (a list's or grid's rows are printed as its rows).</summary>
+		static IEnumerable<View> Shown (View v) => v == null || v.Visibility != ViewStates.Visible ? Enumerable.Empty<View> ()
+			: new[] { v }.Concat (IsList (v) ? Enumerable.Empty<View> () : (v as ViewGroup)?.children.SelectMany (Shown) ?? Enumerable.Empty<View> ());
 
 		/// <summary>The shown view with that id name, or null.</summary>
 		static View Find (View v, string idName)
@@ -163,36 +210,48 @@ namespace Device
 			return (v as ViewGroup)?.children.Select (c => Find (c, idName)).FirstOrDefault (f => f != null);
 		}
 
-		/// <summary>The top activity's shown views (id, type, text), list rows, open dialogs, and toasts and outside intents since the last screen.</summary>
+		/// <summary>The top activity's shown views (id, type, text), list rows, open dialogs with their own views, and toasts,
+		/// notifications and outside intents since the last screen.</summary>
 		static string Screen ()
 		{
 			var s = new StringBuilder ();
-			var top = Host.Top;
-			s.AppendLine (top == null ? "(no activity: home screen)" : "== " + top.GetType ().Name);
+			var top = Host.AtHome ? null : Host.Top;
+			s.AppendLine (Host.AtHome ? "(home screen)" : top == null ? "(no activity: home screen)" : "== " + top.GetType ().Name);
 			if (top != null)
-				Print (top.decor, s);
-			foreach (var d in Host.Dialogs)
+				Print (top.decor, s, new Dictionary<string, int> ());
+			foreach (var d in top == null ? new List<AlertDialog> () : Host.Dialogs) {
 				s.AppendLine ($"dialog: {Quote (d.title)}{(d.title != null && d.message != null ? " " : "")}{Quote (d.message)}"
 					+ string.Concat (d.buttons.Select (b => $" [{(b.Key == -1 ? "positive" : b.Key == -2 ? "negative" : "neutral")}: {b.Value.text}]"))
 					+ string.Concat ((d.items ?? new string[0]).Select ((t, i) => $" [{i}: {t}]")));
+				if (d.view != null)
+					Print (d.view, s, new Dictionary<string, int> ());
+			}
 			Host.Notes.ForEach (n => s.AppendLine (n));
 			Host.Notes.Clear ();
 			return s.ToString ().TrimEnd ();
 		}
 
-		static void Print (View v, StringBuilder s)
+		/// <summary>A view whose id was printed before on the screen is printed as ID#N, after N others.</summary>
+		static void Print (View v, StringBuilder s, Dictionary<string, int> seen)
 		{
 			if (v.Visibility != ViewStates.Visible)
 				return;
 			var id = v.id == 0 ? null : Host.NameOf (v.id).name;
+			if (id != null) {
+				seen [id] = seen.GetValueOrDefault (id, -1) + 1;
+				if (seen [id] > 0)
+					id += "#" + seen [id];
+			}
 			var text = (v as TextView)?.Text;
-			if (id != null || !string.IsNullOrEmpty (text))
-				s.AppendLine ($"{id ?? "-"} {v.GetType ().Name}{(text == null ? "" : " " + Quote (text))}{(v.Enabled ? "" : " [disabled]")}{(v.Selected ? " [selected]" : "")}");
-			if (v is ListView l) {
-				for (int i = 0; i < l.children.Count; i++)
-					s.AppendLine ($"  {i}: {string.Join (" | ", Texts (l.children [i]))}");
+			var size = (v as ImageView)?.image is Android.Graphics.Bitmap b ? $" [{b.Width}x{b.Height}]" : "";
+			if (id != null || !string.IsNullOrEmpty (text + size))
+				s.AppendLine ($"{id ?? "-"} {v.GetType ().Name}{(text == null ? "" : " " + Quote (text))}{size}{(v.Enabled ? "" : " [disabled]")}{(v.Selected ? " [selected]" : "")}");
+			if (IsList (v)) {
+				var rows = ((ViewGroup)v).children;
+				for (int i = 0; i < rows.Count; i++)
+					s.AppendLine ($"  {i}: {string.Join (" | ", Texts (rows [i]))}");
 			} else if (v is ViewGroup g)
-				g.children.ForEach (c => Print (c, s));
+				g.children.ForEach (c => Print (c, s, seen));
 		}
 
 		static IEnumerable<string> Texts (View v) => v.Visibility != ViewStates.Visible ? Enumerable.Empty<string> ()
