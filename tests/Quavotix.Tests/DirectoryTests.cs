@@ -8,6 +8,7 @@ using IxveZa;
 using MQTTnet;
 using MQTTnet.Server;
 using Quavotix.ViewModels;
+using SkiaSharp;
 using Xunit;
 
 namespace Quavotix.Tests
@@ -289,6 +290,25 @@ namespace Quavotix.Tests
 				"tap inbox_action_chat", "tap list 0", "tap contact_search_list_done_btn", "wait 1000", "tap chat_title");
 			Assert.StartsWith ("== UserProfileActivity", Phones.LastScreen (output));
 			Assert.Contains ("employee_emailTextView TextView \"alice@acme.example\"", Phones.LastScreen (output));
+		}
+
+		[Fact]
+		public void AGalleryPhotoIsDecodedAtTheSizeThatCoversTheSlotAndSavedAsTheProfilePicture ()
+		{
+			var data = Phones.NewDataFolder ();
+			var photo = System.IO.Path.Combine (data, "beach.png");
+			using (var bitmap = new SKBitmap (1000, 750))
+			using (var file = System.IO.File.Create (photo))
+				bitmap.Encode (file, SKEncodedImageFormat.Png, 100);
+			var output = Phones.Run (data, "--account uma@acme.example", "tap googleAccountsList 0", "wait 1500",
+				"tap toggle_side_menu", "tap SideMenuProfile", "tap profile_img_take_photo", "dialog 0", "answer " + photo, "dialog neutral", "wait 1500");
+			Assert.Contains ("toast: Profile Image Saved", output);
+			var store = Phones.Backend.Store;
+			lock (store) {
+				var uma = store.Employees.Single (e => e.Email == "uma@acme.example");
+				var saved = SKBitmap.DecodeBounds (store.Files.First (f => f.Key.StartsWith ($"users/{uma.Id}_")).Value);
+				Assert.Equal ((500, 375), (saved.Width, saved.Height));
+			}
 		}
 	}
 }

@@ -285,5 +285,22 @@ namespace Quavotix.Tests
 			Assert.InRange (gaps [1], 1.9, 2.9);
 			Assert.InRange (gaps [2], 3.9, 4.9);
 		}
+
+		[Fact]
+		public void AMessageToAPhoneInTheBackgroundArrivesAsAPushWhoseNotificationOpensTheChat ()
+		{
+			var vera = Phones.NewDataFolder ();
+			Phones.Run (vera, "--account vera@acme.example", "tap googleAccountsList 0", "wait 1500", "tap inbox_action_chat", "type search_src_text bob",
+				"tap contact_search_list 0", "tap contact_search_list_done_btn", "wait 1000", "type new_chat_text Hello", "tap chatsend_button", "wait 1000");
+			var bob = Task.Run (() => Phones.Run (Phones.NewDataFolder (), "--account bob@acme.example", "tap googleAccountsList 0", "wait 1500",
+				"home", "wait 12000", "notification 2637", "wait 1000"));
+			var store = Phones.Backend.Store;
+			Until (() => { lock (store) return store.Users.Any (u => u.Email == "bob@acme.example" && store.PushTokens.ContainsKey (u.Id)); }, () => "bob's push token", 20000);
+			Phones.Run (vera, "", "tap mainListView 0", "type new_chat_text are you free at 3?", "tap chatsend_button", "wait 1000");
+
+			Assert.Contains ("(home screen)\nnotification 2637: vera messaged you: vera: are you free at 3?", bob.Result);
+			Assert.StartsWith ("== ChatActivity", Phones.LastScreen (bob.Result));
+			Assert.Contains ("headerTitleCtrl TextView \"vera\"", Phones.LastScreen (bob.Result));
+		}
 	}
 }
