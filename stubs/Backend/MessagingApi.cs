@@ -155,8 +155,10 @@ namespace Quavotix.Backend
 				return;
 			e.ProcessPublish = false;
 			var m = Store.AddMessage (conv, emp, json);
-			if (m != null)
+			if (m != null) {
 				await Deliver (conv, m);
+				Push (conv, emp, m);
+			}
 		}
 
 		// A stored message goes to each participant's client topic.

@@ -8,6 +8,7 @@ using IxveZa;
 using MQTTnet;
 using MQTTnet.Server;
 using Quavotix.ViewModels;
+using SkiaSharp;
 using Xunit;
 
 namespace Quavotix.Tests
@@ -305,6 +306,25 @@ namespace Quavotix.Tests
 			Assert.Contains ("chat_title TextView \"Big Plans\"", Phones.LastScreen (output));
 			lock (Phones.Backend.Store)
 				Assert.Equal (3, Phones.Backend.Store.Groups.Single (g => g.Name == "Big Plans").Members.Count);
+		}
+
+		[Fact]
+		public void AGalleryPhotoIsDecodedAtTheSizeThatCoversTheSlotAndSavedAsTheProfilePicture ()
+		{
+			var data = Phones.NewDataFolder ();
+			var photo = System.IO.Path.Combine (data, "beach.png");
+			using (var bitmap = new SKBitmap (1000, 750))
+			using (var file = System.IO.File.Create (photo))
+				bitmap.Encode (file, SKEncodedImageFormat.Png, 100);
+			var output = Phones.Run (data, "--account uma@acme.example", "tap googleAccountsList 0", "wait 1500",
+				"tap Nux_Welcome_Button", "tap Nux_Invite_Skip_Button", "tap toggle_side_menu", "tap SideMenuProfile", "tap profile_img_take_photo", "dialog 0", "answer " + photo, "dialog neutral", "wait 1500");
+			Assert.Contains ("toast: Profile Image Saved", output);
+			var store = Phones.Backend.Store;
+			lock (store) {
+				var uma = store.Employees.Single (e => e.Email == "uma@acme.example");
+				var saved = SKBitmap.DecodeBounds (store.Files.First (f => f.Key.StartsWith ($"users/{uma.Id}_")).Value);
+				Assert.Equal ((500, 375), (saved.Width, saved.Height));
+			}
 		}
 	}
 }
