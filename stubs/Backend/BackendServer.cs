@@ -139,7 +139,7 @@ namespace Quavotix.Backend
 		{
 			web.MapPost ("/v1/probe", async (HttpContext c) => {
 				var email = Email (await Body (c), "email");
-				return Ok (new { user_exists = Store.UserByEmail (email) != null, email_authority = "google", user_authorities = new string[0] });
+				return Ok (new { user_exists = Store.UserByEmail (email) != null });
 			});
 
 			web.MapPost ("/v1/logincode", async (HttpContext c) => {

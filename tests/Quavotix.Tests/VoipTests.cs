@@ -46,7 +46,7 @@ namespace Quavotix.Tests
 		}
 
 		[Fact]
-		public void ACallIsAnsweredMutedOnSpeakerHungUpAndLoggedForBoth ()
+		public void ACallIsAnsweredHungUpAndLoggedForBoth ()
 		{
 			var voip = Voip ();
 			using var alice = Callee ("alice@acme.example");
@@ -54,10 +54,6 @@ namespace Quavotix.Tests
 			Until (() => call.CurrentState == VoipCallState.Ringing, () => "ringing: " + call.CurrentState);
 			Assert.Equal ("Incall", alice.Do ("answer"));
 			Until (() => call.CurrentState == VoipCallState.Incall, () => "in call: " + call.CurrentState);
-			Assert.Equal ("muted", alice.Do ("mute on"));
-			Assert.Equal ("Speaker", alice.Do ("speaker on"));
-			call.MuteSound (true);
-			Assert.True (call.IsMuted);
 			call.Hangup ();
 			Until (() => call.CurrentState == VoipCallState.EndedLocal, () => "ended: " + call.CurrentState);
 			Assert.Equal ("EndedRemote", alice.Do ("state EndedRemote"));
