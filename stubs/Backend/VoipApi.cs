@@ -183,26 +183,44 @@ namespace Quavotix.Backend
 			return Publish ($"/clem/voip/g/{gid}/e/{eid}", msg);
 		}
 
-		// Someone leaves; the conference finishes when nobody is left, and its ringing stops.
+		// Someone leaves; the conference finishes when nobody is left, or when one side of a call hangs up.
 		async Task Leave (Conference conf, int eid)
 		{
-			List<int> ringing = null;
+			bool finish;
 			lock (Store) {
 				if (!conf.Current.Remove (eid))
 					return;
 				conf.Offers.Remove (eid);
-				if (conf.Current.Count == 0) {
-					conf.State = "Finished";
-					conf.EndTime = DateTime.UtcNow;
-					ringing = conf.Ringing.ToList ();
-					conf.Ringing.Clear ();
-				}
+				finish = conf.Current.Count == 0 || Store.IsCall (conf);
 			}
-			if (ringing != null) {
-				await Ring (conf, ringing, "CANCEL");
-				await ConferenceLog (conf);
+			if (finish)
+				await Finish (conf, "hangup");
+			else
+				await ConferenceEvent (conf, "Updated");
+		}
+
+		// The bridge hangs up on whoever is still in (the reason tells their apps why), the ringing
+		// stops, and the room's chat logs the conference.
+		async Task Finish (Conference conf, string reason)
+		{
+			List<int> ringing;
+			List<KeyValuePair<int, string>> offers;
+			lock (Store) {
+				if (conf.State != "Started")
+					return;
+				conf.State = "Finished";
+				conf.EndTime = DateTime.UtcNow;
+				ringing = conf.Ringing.ToList ();
+				conf.Ringing.Clear ();
+				offers = conf.Offers.ToList ();
+				conf.Offers.Clear ();
+				conf.Current.Clear ();
 			}
-			await ConferenceEvent (conf, ringing != null ? "Finished" : "Updated");
+			foreach (var o in offers)
+				await SendSignal (conf.GroupId, o.Key, new JsonObject { ["offerid"] = o.Value, ["type"] = "bye", ["reason"] = reason });
+			await Ring (conf, ringing, "CANCEL");
+			await ConferenceLog (conf);
+			await ConferenceEvent (conf, "Finished");
 		}
 
 		// The finished conference's line in the room's chat: a Conf_Log message (32) from its author.
@@ -222,8 +240,11 @@ namespace Quavotix.Backend
 			bool changed;
 			lock (Store)
 				changed = conf.Ringing.Remove (eid);
-			// An accept is followed by the member's media offer, which reports the join.
-			if (changed && response != "Accept")
+			// An accept is followed by the member's media offer, which reports the join. A call
+			// ends when the callee turns it down.
+			if (changed && Store.IsCall (conf) && (response == "Reject" || response == "Busy"))
+				await Finish (conf, response.ToLowerInvariant ());
+			else if (changed && response != "Accept")
 				await ConferenceEvent (conf, "Updated");
 		}
 

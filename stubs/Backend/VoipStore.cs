@@ -43,7 +43,8 @@ namespace Quavotix.Backend
 			return new JsonObject { ["pid"] = eid.ToString (), ["n"] = $"{e?.FirstName} {e?.LastName}".Trim (), ["eid"] = eid };
 		}
 
-		// As the app's VoipConference.
+		// As the app's VoipConference; it is dialled into on its author's bridge (the company's
+		// number and the author's PIN).
 		public JsonObject ConferenceDict (Conference c)
 		{
 			lock (this)
@@ -54,8 +55,20 @@ namespace Quavotix.Backend
 					["ps"] = new JsonArray (c.Current.Select (p => (JsonNode) Participant (p)).ToArray ()),
 					["all_ps"] = new JsonArray (c.All.Select (p => (JsonNode) Participant (p)).ToArray ()),
 					["invitees"] = new JsonArray (c.Invitees.Select (p => (JsonNode) p).ToArray ()),
-					["is_call"] = false,
+					["din"] = Companies.FirstOrDefault (x => x.Id == EmployeeById (c.AuthorId)?.CompanyId)?.Din,
+					["pin"] = Profile (c.AuthorId)["voipconf_pin"]?.DeepClone (),
+					["is_call"] = IsCall (c),
 				};
+		}
+
+		// A call via Quavotix: the conference of a nameless ad hoc room of at most two, as the
+		// app's GroupManager.IsOneOnOne tells a call.
+		public bool IsCall (Conference c)
+		{
+			lock (this) {
+				var g = Groups.FirstOrDefault (x => x.Id == c.GroupId);
+				return g != null && g.GroupType == Group.AdHoc && string.IsNullOrEmpty (g.Name) && g.Members.Count <= 2;
+			}
 		}
 
 		// The conferences of the rooms the employee is in, for the inbox.

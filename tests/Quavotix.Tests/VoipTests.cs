@@ -45,6 +45,20 @@ namespace Quavotix.Tests
 			return call;
 		}
 
+		// A call via Quavotix, as the directory's call menu makes it: a new ad hoc room of the two,
+		// whose conference this app starts.
+		static VoipConferenceViewModel CallViaQuavotix (string email)
+		{
+			var room = new GroupManager (new ClGroup (ClGroupType.AdHoc), null);
+			room.Owners.Add (AppServices.DirectoryService.GetSelf ());
+			room.Members.Add (Person (email));
+			room.AddAndCreateORSaveGroupMembers (new List<ClEmployee> { Person (email) }).Wait ();
+			var model = new VoipConferenceViewModel (room.Group, false);
+			model.Init ();
+			model.JoinConferenceOutgoing (false);
+			return model;
+		}
+
 		[Fact]
 		public void ACallIsAnsweredMutedOnSpeakerHungUpAndLoggedForBoth ()
 		{
@@ -108,6 +122,8 @@ namespace Quavotix.Tests
 			Assert.Equal ("IncomingCall", alice.Do ("confring " + group.Id));
 			Assert.Equal ("IncomingCall", carol.Do ("confring " + group.Id));
 			Assert.Equal ("Incall", alice.Do ("confanswer"));
+			// A room without an organizer is dialled into on the bridge of who started its conference.
+			Assert.Equal (Person ("bob@acme.example").DinPin.ToString (), model.GetDinPin ().ToString ());
 			Assert.Equal ("EndedLocal", carol.Do ("confleave"));
 			Func<string> names = () => string.Join (",", model.ActiveCall.Conference?.CurrentParticipants?.Select (p => p.EmployeeId) ?? new int[0]);
 			var both = $"{Person ("bob@acme.example").Id},{Person ("alice@acme.example").Id}";
@@ -155,6 +171,26 @@ namespace Quavotix.Tests
 			model.LeaveConference ();
 			var conv = AppServices.InboxService.CreateGroupConversation (model.Group);
 			Until (() => AppServices.InboxService.GetLastConference (conv)?.State == VoipConferenceState.Finished, () => "finished");
+		}
+
+		[Fact]
+		public void ACallViaQuavotixEndsForBothWhenOneHangsUpOrTheCalleeRejects ()
+		{
+			Voip ();
+			using var alice = Callee ("alice@acme.example");
+			var model = CallViaQuavotix ("alice@acme.example");
+			Assert.Equal ("IncomingCall", alice.Do ("confring " + model.Group.Id));
+			Assert.Equal ("Incall", alice.Do ("confanswer"));
+			Assert.Equal ("EndedLocal", alice.Do ("confleave"));
+			Until (() => model.ActiveCall.CurrentState == VoipCallState.EndedRemote, () => "ended: " + model.ActiveCall.CurrentState);
+			var conv = AppServices.InboxService.CreateGroupConversation (model.Group);
+			Until (() => AppServices.InboxService.GetLastConference (conv)?.State == VoipConferenceState.Finished, () => "finished in the inbox");
+			Assert.Equal ("Call Ended", AppServices.InboxService.GetLastConference (conv).StateToString ());
+			// Called again, she turns it down.
+			model.JoinConferenceOutgoing (false);
+			Assert.Equal ("IncomingCall", alice.Do ("confring " + model.Group.Id));
+			Assert.Equal ("EndedLocal", alice.Do ("confleave"));
+			Until (() => model.ActiveCall.CurrentState == VoipCallState.EndedRejected, () => "rejected: " + model.ActiveCall.CurrentState);
 		}
 
 		[Fact]
