@@ -51,7 +51,8 @@ namespace Quavotix.Android
 		}
 
 		/// <summary>
-		/// A room's conference that rings here opens its call screen through the main screen.
+		/// A room's conference that rings here opens its call screen through the main screen; a
+		/// room joined by the invitation is opened once the directory has it.
 		/// </summary>
 		void HandleConferenceRinging (object sender, VoipConferenceChangeEventArgs e)
 		{
@@ -59,12 +60,14 @@ namespace Quavotix.Android
 			if (!ringing.Ringing) {
 				return;
 			}
-			OnMainThread (() => {
+			var directory = AppServices.DirectoryService;
+			var known = directory.GetGroup (ringing.Conference.GroupId) != null ? Task.CompletedTask : directory.RefreshDataAsync ();
+			known.ContinueWith (t => OnMainThread (() => {
 				var intent = new Intent (this, typeof (MainActivity));
 				intent.SetObject (new MainActivity.MainActivityArgs { Conference = ringing.Conference, ConfCallRinging = true });
 				intent.SetFlags (ActivityFlags.NewTask);
 				StartActivity (intent);
-			});
+			}));
 		}
 
 		/// <summary>

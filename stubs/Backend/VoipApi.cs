@@ -58,8 +58,21 @@ namespace Quavotix.Backend
 				var body = await Body (c);
 				var conf = Store.RunningConference (Int (body, "group_id")) ?? throw new ClemError ("CLEM_INVALID_PARAMETERS");
 				var ids = body.TryGetProperty ("employee_ids", out var v) && v.ValueKind == JsonValueKind.Array ? v.EnumerateArray ().Select (x => x.GetInt32 ()).ToList () : new List<int> ();
-				lock (Store)
+				var audience = new List<int> ();
+				lock (Store) {
 					ids = ids.Where (id => id != eid && Store.Employees.Any (e => e.Id == id) && !conf.Current.Contains (id)).ToList ();
+					// An ad hoc room's members change only this way: the invitees join it, so that they
+					// can open and join its conference, and their apps learn of the room before it rings.
+					var g = Store.Groups.First (x => x.Id == conf.GroupId);
+					if (g.MemberFor (eid) == null)
+						throw new ClemError ("CLEM_GROUPS_NOT_MEMBER");
+					if (g.GroupType == Group.AdHoc && ids.Count > 0) {
+						foreach (var id in ids)
+							Store.AddMember (g, id, Member.Regular);
+						audience = Audience (g);
+					}
+				}
+				Publish (eid, GroupType, conf.GroupId, Update, audience);
 				await Ring (conf, ids, "INITIATE");
 				await ConferenceEvent (conf, "Updated");
 				return Ok (null);

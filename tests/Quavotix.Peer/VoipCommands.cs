@@ -99,12 +99,14 @@ namespace Quavotix.Peer
 		}
 
 		/// <summary>
-		/// "GROUPID": the room's conference screen state once it rings here, or after 10 seconds.
+		/// "GROUPID": the room's conference screen state once it rings here (and the directory has
+		/// the room), or after 10 seconds.
 		/// </summary>
 		public static string confring (string args)
 		{
-			var group = AppServices.DirectoryService.GetGroup (int.Parse (args));
-			SpinWait.SpinUntil (() => AppServices.VoipConferenceService.FindCall (group.Id)?.IsRinging == true, 10000);
+			ClGroup group = null;
+			SpinWait.SpinUntil (() => (group = AppServices.DirectoryService.GetGroup (int.Parse (args))) != null
+				&& AppServices.VoipConferenceService.FindCall (group.Id)?.IsRinging == true, 10000);
 			sConference = new VoipConferenceViewModel (group, true);
 			sConference.Init ();
 			return sConference.GetConferenceState ().ToString ();

@@ -194,6 +194,33 @@ namespace Quavotix.Tests
 		}
 
 		[Fact]
+		public void AnInviteIntoACallViaQuavotixRingsTheInviteeInAndTheCallGoesOnWithoutTheFirstToLeave ()
+		{
+			Voip ();
+			using var alice = Callee ("alice@acme.example");
+			using var carol = Callee ("carol@acme.example");
+			var model = CallViaQuavotix ("alice@acme.example");
+			Assert.Equal ("IncomingCall", alice.Do ("confring " + model.Group.Id));
+			Assert.Equal ("Incall", alice.Do ("confanswer"));
+			// As the conference screen's Invite does.
+			model.AddParticipants (new List<ClEmployee> { Person ("carol@acme.example") }, true, null).Wait ();
+			Assert.True (new GroupManager (model.Group).IsMember (Person ("carol@acme.example")));
+			Assert.Equal ("IncomingCall", carol.Do ("confring " + model.Group.Id));
+			Assert.Equal ("Incall", carol.Do ("confanswer"));
+			Func<int> count = () => model.ActiveCall.Conference.CurrentParticipants.Count;
+			Until (() => count () == 3, () => "participants: " + count ());
+			// Three make a conference, which goes on when one leaves.
+			Assert.Equal ("EndedLocal", alice.Do ("confleave"));
+			Until (() => count () == 2, () => "participants: " + count ());
+			Assert.Equal (VoipCallState.Incall, model.ActiveCall.CurrentState);
+			Assert.Equal ("EndedLocal", carol.Do ("confleave"));
+			model.LeaveConference ();
+			// Once it has ended, an invite is refused, and the screen hears of it.
+			Until (() => model.ActiveCall.Conference.State == VoipConferenceState.Finished, () => "finished");
+			Assert.ThrowsAny<Exception> (() => model.AddParticipants (new List<ClEmployee> { Person ("dave@acme.example") }, true, null).Wait ());
+		}
+
+		[Fact]
 		public void SignalsAreResentUntilAckedWithTheirNumberAndAByeStopsTheResending ()
 		{
 			var voip = Voip ();

@@ -609,6 +609,10 @@ namespace IxveZa
 			}
 		}
 
+		/// <summary>
+		/// The invitees of an ad hoc room's conference become its members, so the directory is
+		/// refreshed before the task ends.
+		/// </summary>
 		public Task SendInviteToConferenceCallAsync (ClGroup group, IEnumerable<ClEmployee> invitees)
 		{
 			var list = invitees.ToList ();
@@ -618,6 +622,9 @@ namespace IxveZa
 					{ "group_id", group.Id },
 					{ "employee_ids", list.Select (e => e.Id).ToList () }
 				});
+				if (group.GroupType == ClGroupType.AdHoc) {
+					RefreshDataAsync ().Wait ();
+				}
 			});
 		}
 

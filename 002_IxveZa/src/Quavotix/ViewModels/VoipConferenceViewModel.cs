@@ -277,13 +277,14 @@ namespace Quavotix.ViewModels
 
 		/// <summary>
 		/// Invites people to the conference; with addToGroup they also become members of the
-		/// group. onDone runs once the invitations went out.
+		/// group. An ad hoc room's members cannot be changed (GroupExceptionReason.CantChangeAdhoc):
+		/// there the invitation itself makes them members. onDone runs once the invitations went out.
 		/// </summary>
 		public async Task AddParticipants(List<ClEmployee> invitees, bool addToGroup, Action onDone)
 		{
 			if (invitees.Count > 0)
 			{
-				if (addToGroup)
+				if (addToGroup && Group.GroupType != ClGroupType.AdHoc)
 				{
 					// An owner's save takes the list as the whole membership, so the members stay in it.
 					var manager = new GroupManager(Group);
