@@ -99,17 +99,19 @@ namespace Quavotix.Backend
 			if (r.Success)
 				await RingResponse (sender, (string) msg["conf_uid"], (string) msg["response_type"]);
 			else if (m.Groups[2].Value == "e")
-				LogCall (sender, int.Parse (m.Groups[3].Value), msg);
+				await LogCall (sender, int.Parse (m.Groups[3].Value), msg);
 			else {
 				e.ProcessPublish = false;
 				await Bridge (sender, int.Parse (m.Groups[3].Value), msg);
 			}
 		}
 
-		// Each one-to-one call is logged from its offer, answer and bye.
-		void LogCall (int sender, int peer, JsonObject msg)
+		// Each one-to-one call is logged from its offer, answer and bye; its end is a call log line
+		// (a Conf_Log message, 32, from the caller) in the pair's chat, delivered to both.
+		async Task LogCall (int sender, int peer, JsonObject msg)
 		{
 			string id = (string) msg["offerid"], type = (string) msg["type"];
+			CallRecord ended = null;
 			lock (Store) {
 				var rec = Store.CallRecords.FirstOrDefault (x => x.CallId == id);
 				if (rec == null && type == "offer") {
@@ -119,9 +121,15 @@ namespace Quavotix.Backend
 				}
 				else if (rec != null && type == "answer")
 					rec.Answered ??= DateTime.UtcNow;
-				else if (rec != null && type == "bye")
-					rec.Ended ??= DateTime.UtcNow;
+				else if (rec != null && type == "bye" && rec.Ended == null)
+					(ended = rec).Ended = DateTime.UtcNow;
 			}
+			if (ended == null)
+				return;
+			var caller = Store.EmployeeById (ended.Caller);
+			var conv = Store.OpenConversation (caller, ended.Callee, 0);
+			await Deliver (conv, Store.AddMessage (conv, caller, new JsonObject { ["id"] = Store.Token (), ["f"] = 32, ["v"] = 1,
+				["p"] = new JsonObject { ["uid"] = ended.CallId, ["st"] = ended.Answered ?? ended.Ended, ["et"] = ended.Ended } }));
 		}
 
 		// The bridge's side of a group call: every message is acked; an offer is answered and joins

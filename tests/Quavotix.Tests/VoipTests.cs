@@ -76,10 +76,11 @@ namespace Quavotix.Tests
 			Until (() => call.CurrentState == VoipCallState.EndedLocal, () => "ended: " + call.CurrentState);
 			Assert.Equal ("EndedRemote", alice.Do ("state EndedRemote"));
 			Assert.Null (voip.GetCurrent ());
+			// The call's log line comes into the pair's conversation at once, as a message does.
+			Func<PrivateConversation> conv = () => AppServices.InboxService.GetConversations ().OfType<PrivateConversation> ().SingleOrDefault (c => c.PeerId == Person ("alice@acme.example").Id);
+			Until (() => conv ()?.LastMessage?.GetText ().StartsWith ("You called Alice, 0:") == true, () => "logged: " + conv ()?.LastMessage?.GetText ());
 			AppServices.InboxService.RefreshAsync (true).Wait ();
-			// The call brings the pair's conversation into the inbox, where its row shows the call.
-			var conv = AppServices.InboxService.GetConversations ().OfType<PrivateConversation> ().Single (c => c.PeerId == Person ("alice@acme.example").Id);
-			Assert.Equal ("Outgoing call", AppServices.InboxService.GetVoipCallLog (conv).Last ().ToString ());
+			Assert.Equal ("Outgoing call", AppServices.InboxService.GetVoipCallLog (conv ()).Last ().ToString ());
 			Assert.StartsWith ("Incoming call, 0:", alice.Do ("calllog bob@acme.example").Split ('\n').Last ());
 		}
 
