@@ -75,10 +75,13 @@ namespace Quavotix.Backend
 		public readonly List<LoginCode> VerifyCodes = new ();
 		readonly Dictionary<int, int> versions = new ();
 		readonly Dictionary<string, Dictionary<int, int>> seen = new ();
-		// Makes the seeded rooms, once the seed's employees have their ids.
+		// Makes the seeded rooms, once the seed's employees have their ids; each seeded person's own
+		// number (the mobile one, else the first listed) is their phone_number.
 		partial void Seeded (Seed seed)
 		{
 			lock (this) {
+				foreach (var e in Employees.Where (e => e.PhoneNumberList?.Count > 0))
+					SetField (e, "phone_number", e.PhoneNumberList.OrderBy (n => n.GetValueOrDefault ("type") == "mobile" ? 0 : 1).First ()["value"]);
 				Employee by (string email) => Employees.First (e => e.Email == email.ToLowerInvariant ());
 				foreach (var sg in seed.Groups) {
 					var g = NewGroup (by (sg.Owners.Concat (sg.Members).First ()).CompanyId, sg.Name, null, sg.GroupType, null, false);

@@ -289,6 +289,7 @@ namespace Quavotix.Tests
 				"tap inbox_action_chat", "tap list 0", "tap contact_search_list_done_btn", "wait 1000", "tap chat_title");
 			Assert.StartsWith ("== UserProfileActivity", Phones.LastScreen (output));
 			Assert.Contains ("employee_emailTextView TextView \"alice@acme.example\"", Phones.LastScreen (output));
+			Assert.Contains ("employee_phoneTextView TextView \"+1 555-010-0002\"", Phones.LastScreen (output));
 		}
 	}
 }
