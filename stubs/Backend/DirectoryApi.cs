@@ -45,8 +45,9 @@ namespace Quavotix.Backend
 
 		List<int> Audience (Group g) => Store.CompaniesSeeing (g.Members.Select (m => m.EmployeeId)).Append (g.CompanyId).ToList ();
 
-		object GroupReply (Group g, bool created) => created
-			? new { group = g, members = g.Members, employees = g.Members.Select (m => Store.Wire (Store.EmployeeById (m.EmployeeId))), conversation = (object) null }
+		// A new room comes with its conversation, as the creator's app reads it.
+		object GroupReply (Group g, Employee me, bool created) => created
+			? new { group = g, members = g.Members, employees = g.Members.Select (m => Store.Wire (Store.EmployeeById (m.EmployeeId))), conversation = Store.ConversationDict (Store.OpenConversation (me, 0, g.Id), me.Id) }
 			: new { group = g, members = g.Members, employees = g.Members.Select (m => Store.Wire (Store.EmployeeById (m.EmployeeId))) };
 
 		// The uploaded people, by e-mail address or, without one, by phone number.
@@ -274,7 +275,7 @@ namespace Quavotix.Backend
 						throw new ClemError ("CLEM_GROUPS_WRONG_ACTION");
 					}
 					audience.AddRange (Audience (g));
-					reply = GroupReply (g, action == "create");
+					reply = GroupReply (g, me, action == "create");
 				}
 				Publish (me.Id, GroupType, g.Id, action == "create" ? Create : Update, audience);
 				return Ok (reply);

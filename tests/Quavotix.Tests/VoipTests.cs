@@ -157,6 +157,8 @@ namespace Quavotix.Tests
 			room.Owners.Add (AppServices.DirectoryService.GetSelf ());
 			room.Members.Add (Person ("alice@acme.example"));
 			room.CreateGroupAsync ().Wait ();
+			// The new room's conversation comes with it into the inbox.
+			Until (() => AppServices.InboxService.GetConversations ().OfType<GroupConversation> ().Any (c => c.GroupId == room.Group.Id), () => "room's conversation");
 			var model = new VoipConferenceViewModel (room.Group, false);
 			model.Init ();
 			model.JoinConferenceOutgoing (false);
