@@ -403,7 +403,9 @@ namespace Quavotix.ViewModels
 			}
 			bool stateChanged = mConference == null || mConference.UniqueId != conference.UniqueId || mConference.State != conference.State;
 			mConference = conference;
-			if (stateChanged)
+			// A ringing screen closes on a state change, and the conference it rings for coming in
+			// is none; the ringing's end comes from its call.
+			if (stateChanged && GetConferenceState() != State.IncomingCall)
 			{
 				RaiseStateChanged();
 			}
