@@ -58,8 +58,21 @@ namespace Quavotix.Backend
 				var body = await Body (c);
 				var conf = Store.RunningConference (Int (body, "group_id")) ?? throw new ClemError ("CLEM_INVALID_PARAMETERS");
 				var ids = body.TryGetProperty ("employee_ids", out var v) && v.ValueKind == JsonValueKind.Array ? v.EnumerateArray ().Select (x => x.GetInt32 ()).ToList () : new List<int> ();
-				lock (Store)
+				var audience = new List<int> ();
+				lock (Store) {
 					ids = ids.Where (id => id != eid && Store.Employees.Any (e => e.Id == id) && !conf.Current.Contains (id)).ToList ();
+					// An ad hoc room's members change only this way: the invitees join it, so that they
+					// can open and join its conference, and their apps learn of the room before it rings.
+					var g = Store.Groups.First (x => x.Id == conf.GroupId);
+					if (g.MemberFor (eid) == null)
+						throw new ClemError ("CLEM_GROUPS_NOT_MEMBER");
+					if (g.GroupType == Group.AdHoc && ids.Count > 0) {
+						foreach (var id in ids)
+							Store.AddMember (g, id, Member.Regular);
+						audience = Audience (g);
+					}
+				}
+				Publish (eid, GroupType, conf.GroupId, Update, audience);
 				await Ring (conf, ids, "INITIATE");
 				await ConferenceEvent (conf, "Updated");
 				return Ok (null);
@@ -86,17 +99,19 @@ namespace Quavotix.Backend
 			if (r.Success)
 				await RingResponse (sender, (string) msg["conf_uid"], (string) msg["response_type"]);
 			else if (m.Groups[2].Value == "e")
-				LogCall (sender, int.Parse (m.Groups[3].Value), msg);
+				await LogCall (sender, int.Parse (m.Groups[3].Value), msg);
 			else {
 				e.ProcessPublish = false;
 				await Bridge (sender, int.Parse (m.Groups[3].Value), msg);
 			}
 		}
 
-		// Each one-to-one call is logged from its offer, answer and bye.
-		void LogCall (int sender, int peer, JsonObject msg)
+		// Each one-to-one call is logged from its offer, answer and bye; its end is a call log line
+		// (a Conf_Log message, 32, from the caller) in the pair's chat, delivered to both.
+		async Task LogCall (int sender, int peer, JsonObject msg)
 		{
 			string id = (string) msg["offerid"], type = (string) msg["type"];
+			CallRecord ended = null;
 			lock (Store) {
 				var rec = Store.CallRecords.FirstOrDefault (x => x.CallId == id);
 				if (rec == null && type == "offer") {
@@ -106,9 +121,15 @@ namespace Quavotix.Backend
 				}
 				else if (rec != null && type == "answer")
 					rec.Answered ??= DateTime.UtcNow;
-				else if (rec != null && type == "bye")
-					rec.Ended ??= DateTime.UtcNow;
+				else if (rec != null && type == "bye" && rec.Ended == null)
+					(ended = rec).Ended = DateTime.UtcNow;
 			}
+			if (ended == null)
+				return;
+			var caller = Store.EmployeeById (ended.Caller);
+			var conv = Store.OpenConversation (caller, ended.Callee, 0);
+			await Deliver (conv, Store.AddMessage (conv, caller, new JsonObject { ["id"] = Store.Token (), ["f"] = 32, ["v"] = 1,
+				["p"] = new JsonObject { ["uid"] = ended.CallId, ["st"] = ended.Answered ?? ended.Ended, ["et"] = ended.Ended } }));
 		}
 
 		// The bridge's side of a group call: every message is acked; an offer is answered and joins
@@ -183,26 +204,44 @@ namespace Quavotix.Backend
 			return Publish ($"/clem/voip/g/{gid}/e/{eid}", msg);
 		}
 
-		// Someone leaves; the conference finishes when nobody is left, and its ringing stops.
+		// Someone leaves; the conference finishes when nobody is left, or when one side of a call hangs up.
 		async Task Leave (Conference conf, int eid)
 		{
-			List<int> ringing = null;
+			bool finish;
 			lock (Store) {
 				if (!conf.Current.Remove (eid))
 					return;
 				conf.Offers.Remove (eid);
-				if (conf.Current.Count == 0) {
-					conf.State = "Finished";
-					conf.EndTime = DateTime.UtcNow;
-					ringing = conf.Ringing.ToList ();
-					conf.Ringing.Clear ();
-				}
+				finish = conf.Current.Count == 0 || Store.IsCall (conf);
 			}
-			if (ringing != null) {
-				await Ring (conf, ringing, "CANCEL");
-				await ConferenceLog (conf);
+			if (finish)
+				await Finish (conf, "hangup");
+			else
+				await ConferenceEvent (conf, "Updated");
+		}
+
+		// The bridge hangs up on whoever is still in (the reason tells their apps why), the ringing
+		// stops, and the room's chat logs the conference.
+		async Task Finish (Conference conf, string reason)
+		{
+			List<int> ringing;
+			List<KeyValuePair<int, string>> offers;
+			lock (Store) {
+				if (conf.State != "Started")
+					return;
+				conf.State = "Finished";
+				conf.EndTime = DateTime.UtcNow;
+				ringing = conf.Ringing.ToList ();
+				conf.Ringing.Clear ();
+				offers = conf.Offers.ToList ();
+				conf.Offers.Clear ();
+				conf.Current.Clear ();
 			}
-			await ConferenceEvent (conf, ringing != null ? "Finished" : "Updated");
+			foreach (var o in offers)
+				await SendSignal (conf.GroupId, o.Key, new JsonObject { ["offerid"] = o.Value, ["type"] = "bye", ["reason"] = reason });
+			await Ring (conf, ringing, "CANCEL");
+			await ConferenceLog (conf);
+			await ConferenceEvent (conf, "Finished");
 		}
 
 		// The finished conference's line in the room's chat: a Conf_Log message (32) from its author.
@@ -222,8 +261,11 @@ namespace Quavotix.Backend
 			bool changed;
 			lock (Store)
 				changed = conf.Ringing.Remove (eid);
-			// An accept is followed by the member's media offer, which reports the join.
-			if (changed && response != "Accept")
+			// An accept is followed by the member's media offer, which reports the join. A call
+			// ends when the callee turns it down.
+			if (changed && Store.IsCall (conf) && (response == "Reject" || response == "Busy"))
+				await Finish (conf, response.ToLowerInvariant ());
+			else if (changed && response != "Accept")
 				await ConferenceEvent (conf, "Updated");
 		}
 

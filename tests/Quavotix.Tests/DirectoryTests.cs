@@ -287,6 +287,7 @@ namespace Quavotix.Tests
 			Assert.Contains ("chat_title TextView \"Alice Adams\"", output);
 			Assert.StartsWith ("== UserProfileActivity", Phones.LastScreen (output));
 			Assert.Contains ("employee_emailTextView TextView \"alice@acme.example\"", Phones.LastScreen (output));
+			Assert.Contains ("employee_phoneTextView TextView \"+1 555-010-0002\"", Phones.LastScreen (output));
 		}
 
 		[Fact]

@@ -45,6 +45,20 @@ namespace Quavotix.Tests
 			return call;
 		}
 
+		// A call via Quavotix, as the directory's call menu makes it: a new ad hoc room of the two,
+		// whose conference this app starts.
+		static VoipConferenceViewModel CallViaQuavotix (string email)
+		{
+			var room = new GroupManager (new ClGroup (ClGroupType.AdHoc), null);
+			room.Owners.Add (AppServices.DirectoryService.GetSelf ());
+			room.Members.Add (Person (email));
+			room.AddAndCreateORSaveGroupMembers (new List<ClEmployee> { Person (email) }).Wait ();
+			var model = new VoipConferenceViewModel (room.Group, false);
+			model.Init ();
+			model.JoinConferenceOutgoing (false);
+			return model;
+		}
+
 		[Fact]
 		public void ACallIsAnsweredHungUpAndLoggedForBoth ()
 		{
@@ -58,10 +72,11 @@ namespace Quavotix.Tests
 			Until (() => call.CurrentState == VoipCallState.EndedLocal, () => "ended: " + call.CurrentState);
 			Assert.Equal ("EndedRemote", alice.Do ("state EndedRemote"));
 			Assert.Null (voip.GetCurrent ());
+			// The call's log line comes into the pair's conversation at once, as a message does.
+			Func<PrivateConversation> conv = () => AppServices.InboxService.GetConversations ().OfType<PrivateConversation> ().SingleOrDefault (c => c.PeerId == Person ("alice@acme.example").Id);
+			Until (() => conv ()?.LastMessage?.GetText ().StartsWith ("You called Alice, 0:") == true, () => "logged: " + conv ()?.LastMessage?.GetText ());
 			AppServices.InboxService.RefreshAsync (true).Wait ();
-			// The call brings the pair's conversation into the inbox, where its row shows the call.
-			var conv = AppServices.InboxService.GetConversations ().OfType<PrivateConversation> ().Single (c => c.PeerId == Person ("alice@acme.example").Id);
-			Assert.Equal ("Outgoing call", AppServices.InboxService.GetVoipCallLog (conv).Last ().ToString ());
+			Assert.Equal ("Outgoing call", AppServices.InboxService.GetVoipCallLog (conv ()).Last ().ToString ());
 			Assert.StartsWith ("Incoming call, 0:", alice.Do ("calllog bob@acme.example").Split ('\n').Last ());
 		}
 
@@ -104,6 +119,8 @@ namespace Quavotix.Tests
 			Assert.Equal ("IncomingCall", alice.Do ("confring " + group.Id));
 			Assert.Equal ("IncomingCall", carol.Do ("confring " + group.Id));
 			Assert.Equal ("Incall", alice.Do ("confanswer"));
+			// A room without an organizer is dialled into on the bridge of who started its conference.
+			Assert.Equal (Person ("bob@acme.example").DinPin.ToString (), model.GetDinPin ().ToString ());
 			Assert.Equal ("EndedLocal", carol.Do ("confleave"));
 			Func<string> names = () => string.Join (",", model.ActiveCall.Conference?.CurrentParticipants?.Select (p => p.EmployeeId) ?? new int[0]);
 			var both = $"{Person ("bob@acme.example").Id},{Person ("alice@acme.example").Id}";
@@ -139,6 +156,8 @@ namespace Quavotix.Tests
 			room.Owners.Add (AppServices.DirectoryService.GetSelf ());
 			room.Members.Add (Person ("alice@acme.example"));
 			room.CreateGroupAsync ().Wait ();
+			// The new room's conversation comes with it into the inbox.
+			Until (() => AppServices.InboxService.GetConversations ().OfType<GroupConversation> ().Any (c => c.GroupId == room.Group.Id), () => "room's conversation");
 			var model = new VoipConferenceViewModel (room.Group, false);
 			model.Init ();
 			model.JoinConferenceOutgoing (false);
@@ -154,6 +173,53 @@ namespace Quavotix.Tests
 			model.LeaveConference ();
 			var conv = AppServices.InboxService.CreateGroupConversation (model.Group);
 			Until (() => AppServices.InboxService.GetLastConference (conv)?.State == VoipConferenceState.Finished, () => "finished");
+		}
+
+		[Fact]
+		public void ACallViaQuavotixEndsForBothWhenOneHangsUpOrTheCalleeRejects ()
+		{
+			Voip ();
+			using var alice = Callee ("alice@acme.example");
+			var model = CallViaQuavotix ("alice@acme.example");
+			Assert.Equal ("IncomingCall", alice.Do ("confring " + model.Group.Id));
+			Assert.Equal ("Incall", alice.Do ("confanswer"));
+			Assert.Equal ("EndedLocal", alice.Do ("confleave"));
+			Until (() => model.ActiveCall.CurrentState == VoipCallState.EndedRemote, () => "ended: " + model.ActiveCall.CurrentState);
+			var conv = AppServices.InboxService.CreateGroupConversation (model.Group);
+			Until (() => AppServices.InboxService.GetLastConference (conv)?.State == VoipConferenceState.Finished, () => "finished in the inbox");
+			Assert.Equal ("Call Ended", AppServices.InboxService.GetLastConference (conv).StateToString ());
+			// Called again, she turns it down.
+			model.JoinConferenceOutgoing (false);
+			Assert.Equal ("IncomingCall", alice.Do ("confring " + model.Group.Id));
+			Assert.Equal ("EndedLocal", alice.Do ("confleave"));
+			Until (() => model.ActiveCall.CurrentState == VoipCallState.EndedRejected, () => "rejected: " + model.ActiveCall.CurrentState);
+		}
+
+		[Fact]
+		public void AnInviteIntoACallViaQuavotixRingsTheInviteeInAndTheCallGoesOnWithoutTheFirstToLeave ()
+		{
+			Voip ();
+			using var alice = Callee ("alice@acme.example");
+			using var carol = Callee ("carol@acme.example");
+			var model = CallViaQuavotix ("alice@acme.example");
+			Assert.Equal ("IncomingCall", alice.Do ("confring " + model.Group.Id));
+			Assert.Equal ("Incall", alice.Do ("confanswer"));
+			// As the conference screen's Invite does.
+			model.AddParticipants (new List<ClEmployee> { Person ("carol@acme.example") }, true, null).Wait ();
+			Assert.True (new GroupManager (model.Group).IsMember (Person ("carol@acme.example")));
+			Assert.Equal ("IncomingCall", carol.Do ("confring " + model.Group.Id));
+			Assert.Equal ("Incall", carol.Do ("confanswer"));
+			Func<int> count = () => model.ActiveCall.Conference.CurrentParticipants.Count;
+			Until (() => count () == 3, () => "participants: " + count ());
+			// Three make a conference, which goes on when one leaves.
+			Assert.Equal ("EndedLocal", alice.Do ("confleave"));
+			Until (() => count () == 2, () => "participants: " + count ());
+			Assert.Equal (VoipCallState.Incall, model.ActiveCall.CurrentState);
+			Assert.Equal ("EndedLocal", carol.Do ("confleave"));
+			model.LeaveConference ();
+			// Once it has ended, an invite is refused, and the screen hears of it.
+			Until (() => model.ActiveCall.Conference.State == VoipConferenceState.Finished, () => "finished");
+			Assert.ThrowsAny<Exception> (() => model.AddParticipants (new List<ClEmployee> { Person ("dave@acme.example") }, true, null).Wait ());
 		}
 
 		[Fact]
