@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
@@ -99,14 +98,6 @@ namespace Quavotix.Backend
 				}
 			});
 
-			web.MapGet ("/v1/groups", (HttpContext c) => {
-				var me = RequireUser (c).Employee;
-				lock (Store) {
-					var groups = Store.GroupsOf (me);
-					return Ok (new { groups, members = groups.SelectMany (g => g.Members) });
-				}
-			});
-
 			// A profile save: only one's own record, and only from its latest version.
 			web.MapPost ("/v1/employee/batchupdate", async (HttpContext c) => {
 				var me = RequireUser (c).Employee;
@@ -182,15 +173,6 @@ namespace Quavotix.Backend
 					Store.Changed (Session (c), me);
 				}
 				Publish (me.Id, EmployeeType, me.Id, Update, Store.CompaniesSeeing (new[] { me.Id }));
-				return Ok (new { image_hash = hash });
-			});
-
-			web.MapPost ("/v1/media/upload", async (HttpContext c) => {
-				RequireUser (c);
-				var bytes = Field (await Body (c), "data").GetBytesFromBase64 ();
-				var hash = Store.Token ();
-				lock (Store)
-					Store.Files["media/" + hash] = bytes;
 				return Ok (new { image_hash = hash });
 			});
 
@@ -283,74 +265,12 @@ namespace Quavotix.Backend
 				return Ok (reply);
 			});
 
-			web.MapPost ("/v1/company", async (HttpContext c) => {
-				var me = RequireUser (c).Employee;
-				var sent = Field (await Body (c), "company");
-				lock (Store) {
-					var company = Store.Companies.First (x => x.Id == me.CompanyId);
-					if (Number (sent, "id") != company.Id)
-						throw new ClemError ("CLEM_INVALID_PARAMETERS");
-					company.Name = Opt (sent, "name") ?? company.Name;
-					company.Din = Opt (sent, "din") ?? company.Din;
-					return Ok (new { company });
-				}
-			});
-
 			web.MapPost ("/v1/push", async (HttpContext c) => {
 				var user = RequireUser (c);
 				var token = Str (await Body (c), "token");
 				lock (Store)
 					Store.PushTokens[user.Id] = token;
 				return Ok (null);
-			});
-
-			// A conference number of one's own: the one asked for, or one in the area code.
-			web.MapPost ("/v1/user/number", async (HttpContext c) => {
-				var me = RequireUser (c).Employee;
-				var body = await Body (c);
-				var number = Opt (body, "phone_number");
-				if (string.IsNullOrEmpty (number))
-					number = $"+1{Opt (body, "area_code")}555{me.Id % 10000:D4}";
-				lock (Store) {
-					Store.SetField (me, "voipconf_phone_number", number);
-					Store.Changed (Session (c), me);
-				}
-				Publish (me.Id, EmployeeType, me.Id, Update, Store.CompaniesSeeing (new[] { me.Id }));
-				lock (Store)
-					return Ok (new { employee = Store.Wire (me) });
-			});
-
-			// No usage is metered here.
-			web.MapGet ("/v1/user/stats", (HttpContext c) => {
-				RequireUser (c);
-				return Ok (new { call_usage = new { }, pstn_quota = 0, message_usage = 0, group_message_usage = 0, private_message_usage = 0, sms_usage = 0, sms_quota = 0 });
-			});
-
-			// The code goes out by text message, which is printed here.
-			web.MapPost ("/v1/verify", async (HttpContext c) => {
-				RequireUser (c);
-				var phone = Str (await Body (c), "phone_number");
-				var code = new LoginCode { Email = phone, Receipt = Store.Token (), Code = RandomNumberGenerator.GetInt32 (1000000).ToString ("D6") };
-				lock (Store)
-					Store.VerifyCodes.Add (code);
-				Console.WriteLine ($"sms to {phone}: your code is {code.Code}");
-				return Ok (new { receipt = code.Receipt });
-			});
-
-			// A verified number becomes the user's phone number.
-			web.MapPost ("/v1/verify/pin", async (HttpContext c) => {
-				var me = RequireUser (c).Employee;
-				var body = await Body (c);
-				var phone = Str (body, "phone_number");
-				lock (Store) {
-					var code = Store.VerifyCodes.FirstOrDefault (x => x.Email == phone && x.Receipt == Str (body, "receipt") && x.Code == Str (body, "code") && !x.Used)
-						?? throw new ClemError ("CLEM_WRONG_CREDENTIALS");
-					code.Used = true;
-					Store.SetField (me, "phone_number", phone);
-					Store.Changed (Session (c), me);
-				}
-				Publish (me.Id, EmployeeType, me.Id, Update, Store.CompaniesSeeing (new[] { me.Id }));
-				return Ok (new { receipt = Str (body, "receipt") });
 			});
 		}
 	}

@@ -72,7 +72,6 @@ namespace Quavotix.Backend
 		public readonly Dictionary<int, string> PushTokens = new ();
 		// Employees a user put in the directory (device contacts, invitees), by the uploader's employee id.
 		public readonly Dictionary<int, HashSet<int>> Uploads = new ();
-		public readonly List<LoginCode> VerifyCodes = new ();
 		readonly Dictionary<int, int> versions = new ();
 		readonly Dictionary<string, Dictionary<int, int>> seen = new ();
 		// Makes the seeded rooms, once the seed's employees have their ids; each seeded person's own

@@ -32,24 +32,11 @@ namespace Quavotix.Backend
 				return Ok (new { conference = Store.ConferenceDict (Store.ConferenceByUid (uid) ?? throw new ClemError ("CLEM_INVALID_PARAMETERS")) });
 			});
 
-			// The bridge records nothing, so no conference has a recording.
-			web.MapGet ("/v1/conferences/recording/{uid}", (HttpContext c, string uid) => {
-				RequireUser (c);
-				if (Store.ConferenceByUid (uid) == null)
-					throw new ClemError ("CLEM_INVALID_PARAMETERS");
-				return Ok (new { url = (string) null });
-			});
-
 			web.MapPost ("/v1/conferences/hangup", async (HttpContext c) => {
 				var eid = RequireUser (c).Employee.Id;
 				var conf = Store.ConferenceByUid (Str (await Body (c), "conf_uid")) ?? throw new ClemError ("CLEM_INVALID_PARAMETERS");
 				await Leave (conf, eid);
 				return Ok (null);
-			});
-
-			web.MapGet ("/v1/voiplog", (HttpContext c) => {
-				var eid = RequireUser (c).Employee.Id;
-				return Ok (new { records = Store.CallRecordsOf (eid), conferences = Store.ConferencesOf (eid) });
 			});
 
 			// Asks more people into the room's running conference: they are rung.

@@ -51,11 +51,6 @@ namespace IxveZa
 		public event EventHandler<GroupUpdateEventArgs> BeforeGroupUpdate;
 		public event EventHandler<GroupUpdateEventArgs> AfterGroupUpdate;
 
-		/// <summary>
-		/// Usage figures of the signed-in user, as fetched by GetUserDataAsync.
-		/// </summary>
-		public BackendGetUserDataResult UserData { get; private set; }
-
 		IClUser User { get { return authService.User; } }
 
 		#region state
@@ -339,7 +334,7 @@ namespace IxveZa
 		public Task GetUserDataAsync ()
 		{
 			return ClTask.Run (() => {
-				UserData = backendClient.Get<BackendResponse<BackendGetUserDataResult>> (User, BackendEndpoints.Dir_V1_Get_User_Data).Data;
+				backendClient.Get<BackendResponse<BackendGetUserDataResult>> (User, BackendEndpoints.Dir_V1_Get_User_Data);
 			});
 		}
 
