@@ -52,7 +52,9 @@ namespace Quavotix.Tests
 			Assert.Equal (json, Encoding.UTF8.GetString (back.Buffer, 0, back.Length));
 
 			SettingsEncryptionHelper.AesReset ();
-			Assert.Null (SettingsEncryptionHelper.AesDecrypt (blob));
+			// Under the new key the old blob fails its padding check, or (rarely) passes it as noise.
+			var old = SettingsEncryptionHelper.AesDecrypt (blob);
+			Assert.True (old == null || Encoding.UTF8.GetString (old.Buffer, 0, old.Length) != json);
 		}
 
 		[Fact]
