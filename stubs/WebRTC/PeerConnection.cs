@@ -50,7 +50,7 @@ namespace ClWrap.WebRTC
 		readonly int mPort;
 		readonly uint mSsrc;
 		string mLocalType, mLocalSdp, mRemoteType, mRemoteSdp, mRemoteAddress;
-		bool mHasStream, mMuted, mClosed, mRemoteStream;
+		bool mHasStream, mClosed, mRemoteStream;
 		int mIceState = IceNew;
 
 		static PeerConnection ()
@@ -161,9 +161,11 @@ namespace ClWrap.WebRTC
 			return true;
 		}
 
+		/// <summary>
+		/// No audio flows, so muting changes nothing here.
+		/// </summary>
 		public void Mute (bool mute)
 		{
-			Post (() => mMuted = mute);
 		}
 
 		public bool GetStats (Observer obs)
