@@ -188,6 +188,8 @@ namespace Quavotix.Tests
 				inbox.SetDateHiddenAsync (inbox.GetConversation (cid), DateTime.UtcNow).Wait ();
 				foreach (var fromServer in new[] { false, true })
 					Assert.DoesNotContain (Populate (model, fromServer), e => e.Conversation.Id == cid);
+				// A reload still under way would put back its older copy over the live message.
+				inbox.RefreshAsync (true).Wait ();
 
 				dave.Do ($"send {cid} Fresh news");
 				Until (() => inbox.GetConversation (cid)?.LastMessage?.GetText () == "Fresh news", () => "fresh news");
