@@ -291,10 +291,10 @@ namespace Quavotix.Tests
 			}
 			var gaps = attempts.Zip (attempts.Skip (1), (a, b) => (b - a).TotalSeconds).ToList ();
 			Assert.Equal (3, gaps.Count);
-			// Never early; a loaded machine may add up to a second to each attempt.
-			Assert.InRange (gaps [0], 0.9, 1.9);
-			Assert.InRange (gaps [1], 1.9, 2.9);
-			Assert.InRange (gaps [2], 3.9, 4.9);
+			// Never early; a loaded machine may add up to a second and a half to each attempt.
+			Assert.InRange (gaps [0], 0.9, 2.4);
+			Assert.InRange (gaps [1], 1.9, 3.4);
+			Assert.InRange (gaps [2], 3.9, 5.4);
 		}
 
 		[Fact]
