@@ -219,8 +219,8 @@ namespace Quavotix.Tests
 			var stored = App.Backend.Store.Conversations.First (c => c.Id == conv.Id).Messages;
 			int count = stored.Count, messageCount = inbox.GetConversation (conv.Id).MessageCount;
 			AppServices.InstantMessagingService.Send (conv.GetEndPoint (), new InstantMessage { Payload = stored.Last ().ToJsonString () });
-			inbox.SendMessage (conv, "four");
-			Until (() => stored.Count == count + 1, () => "four");
+			var four = inbox.SendMessage (conv, "four");
+			Until (() => inbox.GetCachedMessage (conv, four.Id) != null, () => "four");
 			Assert.Equal ("four", inbox.GetMessagesAsync (conv, 10).Result.Last ().GetText ());
 			Assert.Equal (count + 1, inbox.GetCachedMessages (conv).Count);
 			Assert.Equal (messageCount + 1, inbox.GetConversation (conv.Id).MessageCount);
