@@ -323,5 +323,19 @@ namespace Quavotix.Tests
 				Assert.Equal ((500, 375), (saved.Width, saved.Height));
 			}
 		}
+
+		[Fact]
+		public void TheLocalPageGetsAnEmployeeByIdAndAnyOtherRequestIsAnsweredTrue ()
+		{
+			var alice = Person (SignIn ("bob@acme.example"), "alice@acme.example");
+			var port = LocalHostListener.Instance.Init ();
+			using var http = new System.Net.Http.HttpClient { BaseAddress = new Uri ($"http://127.0.0.1:{port}/"), Timeout = TimeSpan.FromSeconds (10) };
+			Func<string, string> get = url => http.GetStringAsync (url).Result;
+
+			Assert.Contains ("\"alice@acme.example\"", get ($"/?action=get&type=Employee&id={alice.Id}"));
+			Assert.Equal ("true", get ("/?action=get&type=Employee&id=abc"));
+			Assert.Equal ("true", get ("/?action=get&type=Employee"));
+			Assert.Equal ("true", get ("/index.html"));
+		}
 	}
 }

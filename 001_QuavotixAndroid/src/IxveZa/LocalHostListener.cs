@@ -66,9 +66,9 @@ namespace IxveZa
 			Listener.BeginGetContext (HandleRequest, Listener);
 
 			Dictionary<string, string> parameters = context.Request.RawUrl.ParseURLParams ();
-			if (!String.IsNullOrWhiteSpace (parameters["action"])) {
+			if (!String.IsNullOrWhiteSpace (parameters.GetValueOrDefault ("action"))) {
 				if (String.Equals (parameters ["action"], "get")) {
-					if (String.Equals (parameters ["type"], "Employee") && !String.IsNullOrWhiteSpace (parameters ["id"])) {
+					if (String.Equals (parameters.GetValueOrDefault ("type"), "Employee") && !String.IsNullOrWhiteSpace (parameters.GetValueOrDefault ("id"))) {
 						try {
 							int id = Convert.ToInt32 (parameters ["id"]);
 							ClEmployee employee = AppServices.DirectoryService.GetEmployeeById (id);
