@@ -30,9 +30,8 @@ namespace Java.Interop {
 			string t = TypeManager.LookupTypeMapping (mappings, javaType);
 			if (t == null)
 				return null;
-			// Nested types use "/" as in "WebRTC.DataChannel/Buffer"; the name must be in the form
-			// Type.GetType accepts, or the lookup returns null.
-			return Type.GetType (t);
+			// Nested types use "/" as in "WebRTC.DataChannel/Buffer"; Type.GetType takes "+" for them.
+			return Type.GetType (t.Replace ('/', '+'));
 		}
 
 		// org.webrtc.*
