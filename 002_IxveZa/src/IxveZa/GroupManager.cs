@@ -393,8 +393,7 @@ namespace IxveZa
 			// records don't count here.
 			bool hasAddedOwner = addedMembers.Any(m => m.MemberType == ClGroupMemberType.Owner && m.IsNew());
 
-			// Adding owners is checked against AddMember, not AddOwner.
-			if (hasAddedOwner && !HasPermission(GroupPermissions.AddMember))
+			if (hasAddedOwner && !HasPermission(GroupPermissions.AddOwner))
 				throw new InvalidOperationException("You don't have permission to add owners to this group");
 
 			bool hasRemovedMember = removedMembers.Any();
@@ -410,13 +409,13 @@ namespace IxveZa
 				throw new InvalidOperationException("You don't have permission to remove owners from this group");
 
 
-			// Unlike CreateGroupAsync, a fault here is not rethrown; the group just isn't
-			// refreshed.
+			// As in CreateGroupAsync, a fault is rethrown wrapped and the group isn't refreshed.
 			return dirService.SaveGroupMembersAsync(Group, addedMembers, removedMembers).ContinueWith(t =>
 				{
 					if (!t.IsFaulted)
 						this.Refresh();
-					
+					else
+						throw new Exception("SaveGroupMembersAsync failed ", t.Exception);
 				}, AppServices.MainThreadScheduler);
 
 		}
