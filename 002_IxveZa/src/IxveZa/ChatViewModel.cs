@@ -80,11 +80,10 @@ namespace IxveZa
 
         public ReadOnlyDictionary<string,ReadReceipt> GetCurrentReadReceiptsSafely()
         {
-            // Returns a read-only wrapper over the live dictionary, not a copy, so it still
-            // reflects changes made after the lock is released.
+            // Returns a read-only copy taken under the lock, so later receipts don't change it.
             lock(mCacheTransactionLockForCurrentLastReadMessageCache)
             {
-                return new ReadOnlyDictionary<string,ReadReceipt>(mReadReceipts);
+                return new ReadOnlyDictionary<string,ReadReceipt>(new Dictionary<string,ReadReceipt>(mReadReceipts));
             }
         }
 
@@ -245,17 +244,16 @@ namespace IxveZa
                     // block throws as well.
                     if (!t.IsFaulted)
                     {
-                        // Results are added to the collection only on the last short page; a full
-                        // page of 20 leaves the collection unchanged.
+                        // Results are always added; only a short page marks the history as done.
                         if (t.Result.Count < nNumOfMessageForAGivenCall)
                         {
                             DoneLoadingMessages = true;
-                            mMessageCollection.AddRange(t.Result);
                         }
                         else
                         {
                             DoneLoadingMessages = false;
                         }
+                        mMessageCollection.AddRange(t.Result);
                     }
                     MarkMessagesAsDelivered(t.Result);
                     return t.Result;
@@ -282,12 +280,12 @@ namespace IxveZa
                             if (t.Result.Count < nNumOfMessageForAGivenCall)
                             {
                                 DoneLoadingMessages = true;
-                                mMessageCollection.AddRange(t.Result);
                             }
                             else
                             {
                                 DoneLoadingMessages = false;
                             }
+                            mMessageCollection.AddRange(t.Result);
                             MarkMessagesAsDelivered(t.Result);
                             MarkLastReadTime(true);
                         }
@@ -575,8 +573,8 @@ namespace IxveZa
                 var refreshedConversation = AppServices.InboxService.GetConversation(Conversation.Id);
 
                 // True when the refreshed read date is earlier than our local one, meaning we read
-                // further than the server knows; the local ReaderInfo must be non-null here.
-                var moreRecentlyReadByUs = refreshedConversation.ReaderInfo != null && refreshedConversation.ReaderInfo.DateRead < Conversation.ReaderInfo.DateRead;
+                // further than the server knows; without local reader info we read nothing yet.
+                var moreRecentlyReadByUs = refreshedConversation.ReaderInfo != null && Conversation.ReaderInfo != null && refreshedConversation.ReaderInfo.DateRead < Conversation.ReaderInfo.DateRead;
 
                 Conversation = refreshedConversation;
 
