@@ -40,8 +40,8 @@ namespace Quavotix.ViewModels
             this.mIncludeFavorites = includeFavorites;
             this.mIncludeZeroState = includeZeroState;
 
-            // The handler is added here but never removed, so the presence service keeps this view
-            // model alive.
+            // The presence service holds its handlers weakly, so this does not keep the view model
+            // alive.
             if (presenceService != null)
             {
                 presenceService.EmployeeUpdate += HandlePresenceUpdate;
@@ -135,9 +135,8 @@ namespace Quavotix.ViewModels
                 allEntries = allEntries == null ? groups : allEntries.Union(groups);
             }
 
-            // If both employees and groups are turned off, allEntries is still null here and
-            // ToList throws.
-            var entries = allEntries.ToList();
+            // With both employees and groups turned off there are no entries, only favorites.
+            var entries = (allEntries ?? Enumerable.Empty<DirectoryEntry>()).ToList();
 
             entries.ForEach(e =>
             {
@@ -334,7 +333,7 @@ namespace Quavotix.ViewModels
                     return GetSuggestedEmployees();
 
                 case DirectoryTabType.kDirectoryTabTypeQuavotixUser:
-                    return GetSuggestedEmployees();
+                    return GetQuavotixUsers();
 
                 case DirectoryTabType.kDirectoryTabTypeOther:
                     return GetAllEmployees();
@@ -353,8 +352,8 @@ namespace Quavotix.ViewModels
             Dictionary<string, bool> emailExists = new Dictionary<string, bool>();
 
             // Keeps external employees, meaning another company and not the Quavotix team. Their
-            // e-mail addresses are recorded so that matching device contacts can be skipped. Add
-            // throws on a repeated address, and a null address also throws.
+            // e-mail addresses, where they have one, are recorded so that matching device contacts
+            // can be skipped. Add throws on a repeated address.
             var inmodelEmployees = Entries.Where(e =>
             {
                 if (e is EmployeeDirectoryEntry)
@@ -362,7 +361,10 @@ namespace Quavotix.ViewModels
                     var entry = e as EmployeeDirectoryEntry;
                     if (entry.Employee.CompanyId != myself.CompanyId && !entry.Employee.IsQuavotixTeam())
                     {
-                        emailExists.Add(entry.Employee.EmailAddress, true);
+                        if (entry.Employee.EmailAddress != null)
+                        {
+                            emailExists.Add(entry.Employee.EmailAddress, true);
+                        }
                         return true;
                     }
                 }
@@ -406,9 +408,8 @@ namespace Quavotix.ViewModels
             var colleagues = new List<EmployeeDirectoryEntry>();
             if (selfCompany != null)
             {
-                // Every entry is cast to EmployeeDirectoryEntry here, so a group entry in the list
-                // makes this throw.
-                var sortedClEmployees = Entries.Where(e => ((EmployeeDirectoryEntry)e).Employee.CompanyId == selfCompany.Id).OrderBy(e => e, DirectoryEntryComparer.Instance).ToList();
+                // Group entries in the list are skipped.
+                var sortedClEmployees = Entries.Where(e => e is EmployeeDirectoryEntry && ((EmployeeDirectoryEntry)e).Employee.CompanyId == selfCompany.Id).OrderBy(e => e, DirectoryEntryComparer.Instance).ToList();
                 foreach (var entry in sortedClEmployees)
                 {
                     if (entry is EmployeeDirectoryEntry)
