@@ -98,10 +98,10 @@ namespace Quavotix.ViewModels
 				return;
 			}
 
-			// A faulted search leaves the current Sections unchanged; only a successful search
-			// replaces them with a single "Matches" section.
+			// A faulted or cancelled (overtaken) search leaves the current Sections unchanged; only
+			// a successful search replaces them with a single "Matches" section.
 			await StartSearch (text, true).ContinueWith ((t) => {
-				if(t.IsFaulted) {
+				if(t.IsFaulted || t.IsCanceled) {
 					return;
 				}
 				var section = new SearchResultSection ("Matches", t.Result);
@@ -621,11 +621,11 @@ namespace Quavotix.ViewModels
 			var searchResults = new List<DirectoryEntry> ();
 			var selfDomain = GetSelf().EmailAddress.GetEmailDomain ();
 			var domains = new List<string> () { selfDomain };
-			// Each selected entry adds its e-mail domain once, except for SMS-only users, so
-			// suggestions also cover domains of people already picked.
-			foreach (var entry in SelectedSection.Entries) {
-				var empEntry = ((EmployeeDirectoryEntry)entry).Employee;
-				var domain = empEntry.EmailAddress.GetEmailDomain ();
+			// Each selected person adds their e-mail domain once, except for SMS-only users, so
+			// suggestions also cover domains of people already picked; selected rooms add none.
+			foreach (var entry in SelectedSection.Entries.OfType<EmployeeDirectoryEntry> ()) {
+				var empEntry = entry.Employee;
+				var domain = empEntry.EmailAddress?.GetEmailDomain ();
 				if (!domains.Contains (domain) && !empEntry.IsSmsOnlyUser()) {
 					domains.Add (domain);
 				}
@@ -637,6 +637,9 @@ namespace Quavotix.ViewModels
 					// Keep only the domains that start with the partially typed domain; if none
 					// match, the fallback below still offers one suggestion.
 					domains = domains.Where (domain => domain.IndexOf (partialDomain) == 0).ToList ();
+					foreach (var domain in domains) {
+						searchResults.Add (SearchPrefixEntry (searchTerm, domain));
+					}
 				} 
 			} else if (PhoneNumbers.PhoneNumberUtil.GetInstance().IsLocalNumber(searchTerm)) {
 				searchResults.Add (SearchPrefixEntry (searchTerm.GetCleanPhoneNumber ()));
