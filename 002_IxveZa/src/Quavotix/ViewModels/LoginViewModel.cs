@@ -48,14 +48,15 @@ namespace Quavotix.ViewModels
 		public Task LoginAsync(CancellationToken cancellationToken)
 		{
 			// IsBusy is set on the calling thread before the work starts, and the continuation
-			// always clears it, whether the login succeeded or failed.
+			// always clears it, whether the login succeeded, failed or was cancelled before it
+			// started.
 			IsBusy = true;
 			var theTask = Task.Run (() => {
 				// Cleared first, so a login that throws leaves User null rather than holding the
 				// previous account.
 				User = null;
 				User = service.Login (new IxveZa.ClCredentials(Username, Password));
-			})
+			}, cancellationToken)
 			.ContinueWith((t) => {
 				IsBusy = false;
 				if(t.IsFaulted)
@@ -64,7 +65,10 @@ namespace Quavotix.ViewModels
 					// login failure.
 					throw new AggregateException(t.Exception);
 				}
-			}, cancellationToken, TaskContinuationOptions.None, TaskScheduler.FromCurrentSynchronizationContext ());
+				// A login cancelled before it started ends the returned task with the cancellation.
+				if(t.IsCanceled)
+					throw new OperationCanceledException(cancellationToken);
+			}, CancellationToken.None, TaskContinuationOptions.None, TaskScheduler.FromCurrentSynchronizationContext ());
 
 			return theTask;
 		}
