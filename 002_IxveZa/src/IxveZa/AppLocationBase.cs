@@ -54,7 +54,7 @@ namespace IxveZa
 
         public override bool Equals (object obj)
         {
-            return Equals ((AppLocationBase)obj);
+            return Equals (obj as AppLocationBase);
         }
 
         public bool Equals (AppLocationBase other)

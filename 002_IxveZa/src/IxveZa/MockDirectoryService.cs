@@ -192,9 +192,8 @@ namespace IxveZa {
 
 		public ClEmployee GetEmployeeByEmail(string email) {
 			var employees = GetEmployees ();
-			// Only the argument is lower-cased and the comparison is ordinal, so stored addresses
-			// with capitals never match.
-			return employees.FirstOrDefault (e => e.EmailAddress.Equals (email.ToLower ()));
+			// Addresses match whatever their case.
+			return employees.FirstOrDefault (e => string.Equals (e.EmailAddress, email, StringComparison.OrdinalIgnoreCase));
 		}
 
 		public ClEmployee GetEmployeeOrUnknownEmployeeById (int id, System.Action<ClEmployee> modifyIfUnknown = null) {

@@ -15,9 +15,9 @@ namespace IxveZa
     {
         public static bool IsValidPin(string pinCode)
         {
-            // The pattern is anchored only at the start, so any string that begins with four
-            // digits matches, such as "12345" or "1234ab". A null pin makes Regex.IsMatch throw.
-            return Regex.IsMatch(pinCode, "^\\d{4}");
+            // Four or more digits and nothing else (the e-mailed login code has six), so "1234ab"
+            // fails. A null pin makes Regex.IsMatch throw.
+            return Regex.IsMatch(pinCode, "^\\d{4,}$");
         }
 
         /// <summary>
