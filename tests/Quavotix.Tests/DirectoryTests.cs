@@ -25,7 +25,7 @@ namespace Quavotix.Tests
 			return dir;
 		}
 
-		static T Populated<T> (T model) where T : DirectoryViewModelBase
+		internal static T Populated<T> (T model) where T : DirectoryViewModelBase
 		{
 			var done = new ManualResetEventSlim ();
 			model.ModelPopulated += (s, e) => done.Set ();
@@ -66,6 +66,7 @@ namespace Quavotix.Tests
 			Assert.Equal (("Bob Baker", "Sales Manager"), (bob.GetDisplayName (), bob.Title));
 			Assert.Contains ("15550100001", bob.GetPhoneNumbers ().Select (p => p.PhoneNumber));
 			Assert.Contains (model.Entries.OfType<GroupDirectoryEntry> (), e => e.Group.Name == "Sales");
+			Assert.Contains (model.GetEmployeesForTabType (DirectoryTabType.kDirectoryTabTypeCompany), e => e.Employee.Id == bob.Id);
 			Assert.DoesNotContain (dir.GetAllEmployees (), e => e.EmailAddress == "gina@globex.example");
 			Assert.Equal ("henry@acme.example", dir.GetSelf ().EmailAddress);
 
@@ -85,10 +86,18 @@ namespace Quavotix.Tests
 			var picker = Picker (dir);
 			var full = picker.Sections;
 
+			// A search overtaken by the next keystroke ends without error.
+			var overtaken = picker.FilterBy ("cl");
 			picker.FilterBy ("cla").Wait ();
+			overtaken.Wait ();
 			Assert.Equal (new[] { "Carol Clark" }, picker.Sections.Single ().Entries.Select (e => ((ClEntity) e.Object).GetDisplayName ()));
 			picker.FilterBy ("ale").Wait ();
-			Assert.Equal ("Sales", ((GroupDirectoryEntry) picker.Sections.Single ().Entries.Single ()).Group.Name);
+			var sales = (GroupDirectoryEntry) picker.Sections.Single ().Entries.Single ();
+			Assert.Equal ("Sales", sales.Group.Name);
+			// With a room picked, a term matching no one still offers the typed address.
+			picker.AddSelected (sales);
+			picker.FilterBy ("xavier").Wait ();
+			Assert.Equal ("xavier@acme.example", ((InviteDirectoryEntry) picker.Sections.Single ().Entries.Single ()).Employee.EmailAddress);
 
 			picker.FilterBy ("").Wait ();
 			Assert.Same (full, picker.Sections);
@@ -122,6 +131,7 @@ namespace Quavotix.Tests
 			var first = Populated (model).Sections[0];
 			Assert.IsType<FavoritesSection> (first);
 			Assert.Equal (dave.Id, ((EmployeeDirectoryEntry) first.Entries.Single ()).Employee.Id);
+			Assert.IsType<FavoritesSection> (Populated (new DirectoryViewModel (dir, AppServices.PresenceService, false, false)).Sections.Single ());
 
 			Saved (dir, () => model.SetFavorite (dave, false));
 			Assert.DoesNotContain (Populated (model).Sections, x => x is FavoritesSection);
@@ -194,6 +204,9 @@ namespace Quavotix.Tests
 			lunch.JoinAsync ().Wait ();
 			Assert.Contains (dir.GetGroups (self.Id), g => g.Name == "Lunch");
 			lunch.Refresh ();
+			// A plain member may add members but not owners.
+			lunch.Owners.Add (alice);
+			Assert.Throws<InvalidOperationException> (() => lunch.SaveGroupMembersAsync ().Wait ());
 			lunch.LeaveAsync ().Wait ();
 			Assert.DoesNotContain (dir.GetGroups (self.Id), g => g.Name == "Lunch");
 
@@ -204,19 +217,32 @@ namespace Quavotix.Tests
 			var sales = dir.GetAllGroups ().Single (g => g.Name == "Sales").Copy ();
 			sales.Name = "Sails";
 			Assert.Equal (GroupExceptionReason.MustBeOwner, Inner<GroupException> (Assert.ThrowsAny<Exception> (() => dir.SaveGroupAttributesAsync (sales).Wait ())).Reason);
+
+			// The server refusing a members save fails the save.
+			var adhoc = new GroupManager (new ClGroup (ClGroupType.AdHoc, false));
+			adhoc.Owners.Add (self);
+			adhoc.Members.Add (carol);
+			adhoc.CreateGroupAsync ().Wait ();
+			adhoc.Members.Add (bob);
+			Assert.Equal (GroupExceptionReason.CantChangeAdhoc, Inner<GroupException> (Assert.ThrowsAny<Exception> (() => adhoc.SaveGroupMembersAsync ().Wait ())).Reason);
 		}
 
 		[Fact]
 		public void ACoworkerAndDeviceContactsAreInvited ()
 		{
 			var dir = SignIn ("rita@acme.example");
-			var typed = Picker (dir).StartSearch ("zoe", true).Result.OfType<InviteDirectoryEntry> ().Single ().Employee;
+			var picker = Picker (dir);
+			var typed = picker.StartSearch ("zoe", true).Result.OfType<InviteDirectoryEntry> ().Single ().Employee;
 			Assert.Equal ("zoe@acme.example", typed.EmailAddress);
 			// As MainActivity starts the device's address book (App gave it Sam and Tess).
 			AppServices.DeviceContactService.Init (global::Android.App.Application.Context.ContentResolver);
 			var contacts = AppServices.DeviceContactService.GetDeviceContacts ().ToList ();
 			var contact = contacts.Single (c => c.FirstName == "Sam");
 			var phoneOnly = contacts.Single (c => c.FirstName == "Tess");
+			// A picked contact's domain completes a typed partial one; a picked phone-only contact has none.
+			picker.AddSelected (new InviteDirectoryEntry (contact));
+			picker.AddSelected (new InviteDirectoryEntry (phoneOnly));
+			Assert.Equal ("ann@initech.example", picker.StartSearch ("ann@ini", true).Result.OfType<InviteDirectoryEntry> ().Single ().Employee.EmailAddress);
 			dir.InviteAsync (new List<ClEmployee> { typed, contact, phoneOnly }, "Join us").Wait ();
 
 			lock (App.Backend.Store)
@@ -225,6 +251,8 @@ namespace Quavotix.Tests
 			// The invited are in the inviter's directory at once, with no sync notice of one's own change.
 			Assert.False (Person (dir, "zoe@acme.example").IsConfirmed);
 			Assert.Equal ("Sam", Person (dir, "sam@initech.example").FirstName);
+			// Outside contacts are listed, the phone-only invitee (no address) among them.
+			Assert.Contains (Populated (new DirectoryViewModel (dir, null)).GetEmployeesForTabType (DirectoryTabType.kDirectoryTabTypeOther), e => e.Employee.EmailAddress == "sam@initech.example");
 		}
 
 		[Fact]

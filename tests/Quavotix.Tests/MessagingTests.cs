@@ -81,6 +81,9 @@ namespace Quavotix.Tests
 				Assert.Equal (conv.Id, bob.Do ("chatwith alice@acme.example"));
 				var sent = inbox.SendMessage (conv, "Hi Bob");
 				Until (() => { lock (got) return got.Any (m => m.Id == sent.Id && m.ReceptionState == ConversationMessageReceptionState.Delivered); }, () => "delivered");
+				// Bob, now a suggestion, is no outside app user.
+				var people = DirectoryTests.Populated (new DirectoryViewModel (AppServices.DirectoryService, null));
+				Assert.DoesNotContain (people.GetEmployeesForTabType (DirectoryTabType.kDirectoryTabTypeQuavotixUser), e => e.Employee.Id == conv.PeerId);
 				Assert.Equal ("live alice@acme.example stored", bob.Do ($"received {conv.Id} Hi Bob"));
 
 				Assert.Equal ("unread 0", bob.Do ("read " + conv.Id));
@@ -127,6 +130,13 @@ namespace Quavotix.Tests
 				Assert.Equal (texts, chat.ImmutableMessages.Select (m => m.GetText ()));
 				Assert.True (chat.WeHaveAllMessagesLocally ());
 				chat.DeInit ();
+				// Full pages from the server are kept too: the latest twenty, then twenty before the last.
+				var recent = new ChatViewModel (chat.Conversation);
+				recent.LoadMostRecentMessagesFromServerAndStoreInLocalCache ().Wait ();
+				Assert.Equal (texts.Skip (5), recent.ImmutableMessages.Select (m => m.GetText ()));
+				recent.LoadMessagesAsyncFromServerMostRecentFromGivenDate (20, recent.GetLastMessage ().DateSent).Wait ();
+				Assert.Contains ("m5", recent.ImmutableMessages.Select (m => m.GetText ()));
+				recent.DeInit ();
 
 				// The restart, with a message sent meanwhile: what the new services show from the
 				// cache before the server has answered, then the server's inbox.
@@ -251,13 +261,16 @@ namespace Quavotix.Tests
 
 				// Opened again: the server hands the same receipt back, which is no news.
 				first.DeInit ();
-				open ().LoadMostRecentMessagesFromServerAndStoreInLocalCache ().Wait ();
+				var second = open ();
+				second.LoadMostRecentMessagesFromServerAndStoreInLocalCache ().Wait ();
+				var before = second.GetCurrentReadReceiptsSafely ();
 				var two = inbox.SendMessage (conv, "two");
 				bob.Do ($"received {conv.Id} two");
 				bob.Do ("read " + conv.Id);
 				Until (() => { lock (reads) return reads.Count == 2; }, () => "receipt two");
 				Assert.Equal (two.Id, reads [1].NewReadReceipt.MessageId);
 				Assert.Equal (one.Id, reads [1].PreviousReadReceipt.MessageId);
+				Assert.Equal (one.Id, before [bobId.ToString ()].MessageId);
 			}
 		}
 

@@ -29,8 +29,9 @@ namespace Quavotix.Tests
 
 			var code = Backend ("ivy@acme.example");
 			var login = Phones.Run (data, "",
-				"type pinEditText 000000", "tap okButton", "wait 1000", "screen", "dialog positive",
+				"type pinEditText 0000ab", "type pinEditText 000000", "tap okButton", "wait 1000", "screen", "dialog positive",
 				"type pinEditText " + code, "tap okButton", "wait 1500", "screen");
+			Assert.Contains ("pinEditText EditText \"0000ab\"\nokButton Button \"OK\" [disabled]", login);
 			Assert.Contains ("dialog: \"Invalid code\"", login);
 			Assert.StartsWith ("== NuxActivity", Phones.LastScreen (login));
 
