@@ -225,6 +225,8 @@ namespace Quavotix.Tests
 			// The invited are in the inviter's directory at once, with no sync notice of one's own change.
 			Assert.False (Person (dir, "zoe@acme.example").IsConfirmed);
 			Assert.Equal ("Sam", Person (dir, "sam@initech.example").FirstName);
+			// The contacts of Sam's domain go up; Tess, who has only a phone number, is passed over.
+			Saved (dir, () => AppServices.DeviceContactService.UploadDomainContacts (contact));
 		}
 
 		[Fact]

@@ -83,10 +83,10 @@ namespace IxveZa
 		{
 			ClTask.Run(() => {
 				var domain = selfEmployee.EmailAddress.GetEmailDomain();
-				// Runs on a background task and reads the cached list, so GetDeviceContacts must
-				// have filled it first. Only contacts in the user's own e-mail domain are kept,
-				// and the domain match ignores case.
-				var filteredContacts = mDeviceContacts.Where(c => c.EmailAddress.GetEmailDomain().Equals(domain, StringComparison.OrdinalIgnoreCase)).ToList();
+				// Runs on a background task and reads the contacts, reading them first if nobody has
+				// yet. Only contacts with an e-mail address in the user's own domain are kept, and
+				// the domain match ignores case.
+				var filteredContacts = (GetDeviceContacts() ?? new List<ClDeviceContact>()).Where(c => c.EmailAddress != null && c.EmailAddress.GetEmailDomain().Equals(domain, StringComparison.OrdinalIgnoreCase)).ToList();
 				if (filteredContacts.Count == 0) {
 					return;
 				}
