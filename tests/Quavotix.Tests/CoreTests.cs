@@ -58,6 +58,14 @@ namespace Quavotix.Tests
 		}
 
 		[Fact]
+		public void CallStatsMadeBeforeIdentifyCarryTheDefaultsWithNoEmployee ()
+		{
+			App.SignIn ("frank@acme.example");
+			var stats = new ClTrack ().AddDefaultProperties (new Segment.Model.Properties { { "OfferId", "1" } });
+			Assert.Equal (("1", Platform.DeviceId, null), (stats ["OfferId"], stats ["_deviceId"], stats ["_employeeId"]));
+		}
+
+		[Fact]
 		public void RunModesRankAndARestrictionLetsOnlyEssentialWorkRun ()
 		{
 			var appState = new AppStateService ();

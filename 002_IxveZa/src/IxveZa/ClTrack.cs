@@ -149,9 +149,10 @@ namespace IxveZa
                 all[entry.Key] = entry.Value;
             }
             all["_userId"] = mUserId;
-            // Throws if Identify has not run yet, because "employeeId" is only set there and the
-            // traits start empty.
-            all["_employeeId"] = (string)mTraits["employeeId"];
+            // "employeeId" is only set by Identify; before it has run the value is null.
+            object employeeId;
+            mTraits.TryGetValue("employeeId", out employeeId);
+            all["_employeeId"] = (string)employeeId;
             all["_os"] = Platform.Os;
             all["_device"] = Platform.DeviceModel;
             all["_version"] = Platform.AppVersion;
