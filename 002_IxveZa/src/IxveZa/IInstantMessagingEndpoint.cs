@@ -37,11 +37,11 @@ namespace IxveZa {
             if (Topic.IndexOfAny(new char[] { '+', '#' }) >= 0)
             {
                 // Each '+' level matches one word segment and '#' matches one or more segments
-                // including '/'. E.g. "a/+/c" becomes "a\/\w+\/c". The pattern is unanchored, so
-                // it also matches within longer topics.
+                // including '/'; other levels match literally. E.g. "a/+/c" becomes "^a\/\w+\/c$".
+                // The pattern is anchored, so it matches whole topics only.
                 var str = string.Join("\\/", Topic.Split('/')
-                    .Select(l => l == "+" ? "\\w+" : (l == "#" ? "[\\w/]+" : l)));
-                regex = new Regex(str);
+                    .Select(l => l == "+" ? "\\w+" : (l == "#" ? "[\\w/]+" : Regex.Escape(l))));
+                regex = new Regex("^" + str + "$");
             }
         }
 
