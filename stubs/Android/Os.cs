@@ -115,6 +115,7 @@ namespace Android.Net
 		internal NetworkInfo () { }
 		public ConnectivityType Type => ConnectivityType.Wifi;
 		public bool IsAvailable => true;
+		public bool IsConnected => true;
 	}
 }
 

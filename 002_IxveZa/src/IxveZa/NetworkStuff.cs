@@ -87,7 +87,7 @@ namespace IxveZa
                 {
                     foreach (var netInfo in networks)
                     {
-                        if (netInfo.IsAvailable)
+                        if (netInfo.IsConnected)
                             return true;
                     }
                 }
