@@ -253,6 +253,8 @@ namespace Quavotix.Tests
 			Assert.Equal ("Sam", Person (dir, "sam@initech.example").FirstName);
 			// Outside contacts are listed, the phone-only invitee (no address) among them.
 			Assert.Contains (Populated (new DirectoryViewModel (dir, null)).GetEmployeesForTabType (DirectoryTabType.kDirectoryTabTypeOther), e => e.Employee.EmailAddress == "sam@initech.example");
+			// The contacts of Sam's domain go up; Tess, who has only a phone number, is passed over.
+			Saved (dir, () => AppServices.DeviceContactService.UploadDomainContacts (contact));
 		}
 
 		[Fact]
