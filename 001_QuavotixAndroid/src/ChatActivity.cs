@@ -101,8 +101,13 @@ namespace Quavotix.Android
 					if (mParticipants == null) {
 						throw new Exception ("Invalid args for ChatActivity. No Conversation nor Participants were passed in.");
 					}
-					// loadChat runs only after the group and its conversation exist.
-					CreateAdhocGroup(()=>loadChat());
+					// loadChat runs only after the group and its conversation exist, and the
+					// location is set from that conversation first, as for a single peer.
+					CreateAdhocGroup(()=>{
+						mLocation = new ConversationLocation(mConversation);
+						AppServices.PresenceService.SetLocation(mLocation);
+						loadChat();
+					});
 				}
 				else {
 					Log.Verbose ("QUAVOTIX", "ChatActivity::OnCreate() mPeer is NOT null");
@@ -276,14 +281,19 @@ namespace Quavotix.Android
 					UpdateConferenceInfo(conf);
 				}
 				
-				// Subscribed each time the group header is set up and never removed in OnDestroy.
-				AppServices.InboxService.ConferenceUpdate+= (sender, e) => {
-					if (e.ConferenceEvent.Conference.GroupId==mGroup.Id) {
-						RunOnUiThread (new Action (() => {
-							UpdateConferenceInfo(e.ConferenceEvent.Conference);
-						}));
-					}
-				};
+				// Removed before it is added, so each header setup leaves one subscription, and
+				// removed again in OnDestroy.
+				AppServices.InboxService.ConferenceUpdate-=HandleConferenceUpdate;
+				AppServices.InboxService.ConferenceUpdate+=HandleConferenceUpdate;
+			}
+		}
+		
+		void HandleConferenceUpdate (object sender, VoipConferenceChangeEventArgs e)
+		{
+			if (e.ConferenceEvent.Conference.GroupId==mGroup.Id) {
+				RunOnUiThread (new Action (() => {
+					UpdateConferenceInfo(e.ConferenceEvent.Conference);
+				}));
 			}
 		}
 		
@@ -425,6 +435,7 @@ namespace Quavotix.Android
 			// dispose GUI handlers
 			AppServices.InboxService.Refresh -= HandleConversationListRefresh;	
 			AppServices.InboxService.NewMessages -= HandleNewMessages;	
+			AppServices.InboxService.ConferenceUpdate -= HandleConferenceUpdate;
 			
 			base.OnDestroy ();
 		}

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using IxveZa;
+using MQTTnet;
 using MQTTnet.Protocol;
 using MQTTnet.Server;
 using Quavotix.ViewModels;
@@ -164,6 +165,27 @@ namespace Quavotix.Tests
 				Until (() => bobs () == PresenceState.Away, () => "away: " + bobs ());
 			}
 			Until (() => bobs () == PresenceState.Offline, () => "offline: " + bobs ());
+		}
+
+		[Fact]
+		public void AChatStartedWithSeveralPeopleSignalsTypingInItsRoom ()
+		{
+			var published = new List<string> ();
+			Func<InterceptingPublishEventArgs, Task> watch = e => {
+				lock (published)
+					published.Add (e.ApplicationMessage.Topic + " " + e.ApplicationMessage.ConvertPayloadToString ());
+				return Task.CompletedTask;
+			};
+			Phones.Backend.Mqtt.InterceptingPublishAsync += watch;
+			try {
+				Phones.Run (Phones.NewDataFolder (), "--account wade@acme.example", "tap googleAccountsList 0", "wait 2500", "tap Nux_Welcome_Button",
+					"tap Nux_Invite_Skip_Button", "tap inbox_action_chat", "tap list 0", "tap list 1", "tap contact_search_list_done_btn", "wait 1500",
+					"type new_chat_text Hi both", "wait 500");
+				lock (published)
+					Assert.Contains (published, p => p.StartsWith ("/clem/pres/conv/") && p.Contains ("\"s\":34"));
+			} finally {
+				Phones.Backend.Mqtt.InterceptingPublishAsync -= watch;
+			}
 		}
 
 		[Fact]
