@@ -87,7 +87,7 @@ namespace Quavotix.Android
 
             // The handler subscribes before the current state is read, so a change that happens
             // right after this check is still seen. It removes itself on SessionExpired or
-            // LoggedIn, and stays attached on BuildExpired.
+            // LoggedIn, stays attached on BuildExpired, and is removed in OnDestroy.
             AppServices.AuthService.StateChange += HandleAuthStateChange;
 
             // This return also skips the fragment, menu, button and search setup, so those fields
@@ -331,6 +331,12 @@ namespace Quavotix.Android
         protected override void OnPause()
         {
             base.OnPause();
+        }
+
+        protected override void OnDestroy()
+        {
+            AppServices.AuthService.StateChange -= HandleAuthStateChange;
+            base.OnDestroy();
         }
 
         private void startPushService()

@@ -20,6 +20,7 @@ namespace Quavotix.Android
 		}
 
 		private ClEmployee mEmployee;
+		private EventHandler<EmployeeUpdateEventArgs> mPresenceUpdateHandler;
 
 		public UserProfileActivity ()
 		{
@@ -49,9 +50,9 @@ namespace Quavotix.Android
 
 			var presenceDot = FindViewById<View> (Resource.Id.employee_presenceDotView);
 			ViewHelper.UpdateWithPresence (presenceDot, mEmployee, false);
-			// This handler stays attached to the shared presence service and is never removed
-			// here, so it holds this activity and its dot view for as long as the service lives.
-			AppServices.PresenceService.EmployeeUpdate += (sender, e) => 
+			// The handler is kept so OnDestroy can take it off the shared presence service, which
+			// would otherwise hold this activity and its dot view for as long as it lives.
+			mPresenceUpdateHandler = (sender, e) => 
 			{
 				// The event can arrive on a background thread; views may only be touched on the UI
 				// thread.
@@ -63,6 +64,7 @@ namespace Quavotix.Android
 					});
 				}
 			};
+			AppServices.PresenceService.EmployeeUpdate += mPresenceUpdateHandler;
 
 			var profileImageView = FindViewById<ProfileImageView> (Resource.Id.employee_profileImage);
 			profileImageView.ShowPresence = false;
@@ -120,6 +122,12 @@ namespace Quavotix.Android
 			}
 
 			AppServices.TrackingService.View("profile");
+		}
+
+		protected override void OnDestroy ()
+		{
+			AppServices.PresenceService.EmployeeUpdate -= mPresenceUpdateHandler;
+			base.OnDestroy ();
 		}
 	}
 }
