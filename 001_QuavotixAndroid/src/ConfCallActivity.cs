@@ -175,7 +175,7 @@ namespace Quavotix.Android
 				else
 				{
 					var employeeEntry = selectedEntry as EmployeeDirectoryEntry;
-					if(!employeeEntry.Employee.IsSelf())
+					if(employeeEntry != null && !employeeEntry.Employee.IsSelf())
 					{
 						if(!(selectedEntry is EmployeeDirectoryEntry))
 							return;
@@ -814,7 +814,7 @@ namespace Quavotix.Android
 			var state = mViewModel.GetConferenceState ();
 
 			// don't allow going back to the conv chat window
-			if(ShowRinging && state == VoipConferenceViewModel.State.ConferenceInvited) {
+			if(IsRinging && state == VoipConferenceViewModel.State.ConferenceInvited) {
 				return;
 			}
 			base.OnBackPressed ();

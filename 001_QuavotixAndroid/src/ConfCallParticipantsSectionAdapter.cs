@@ -69,7 +69,7 @@ namespace Quavotix.Android
 					DirectoryEntry selectedEntry = section.Entries [e.Position];
 
 					EntrySelected (this, new ConfCallParticipantSelectedEventArgs { SelectedEntry = selectedEntry });
-				} catch {
+				} catch (ArgumentOutOfRangeException) {
 				}
 			}
 		}
