@@ -289,8 +289,11 @@ namespace Quavotix.Android
 				mSearchListAdapter.loadData (new List<PickerDirectoryEntry>());
 				ClearSearch ();
 			} else {
-				// Results are applied on the main-thread scheduler because they change views.
+				// Results are applied on the main-thread scheduler because they change views, and
+				// only while the text is still the one searched for.
 				ViewModel.StartSearch (newQuery, true).ContinueWith (t => {
+					if (!newQuery.Equals (mSearchCurrentQuery))
+						return;
 					var results =t.Result;
 					mSearchDimmingView.Visibility = ViewStates.Visible;
 					mSearchList.Visibility = ViewStates.Visible;
@@ -304,11 +307,9 @@ namespace Quavotix.Android
 
 		public bool OnQueryTextSubmit (string newQuery)
 		{
-			// Submitting picks the first search result, if there is any. That result is read as an
-			// employee entry.
+			// Submitting picks the first search result, if there is any, as a tap on its row would.
 			if (mSearchListAdapter.items.Count > 0) {
-				var entry = mSearchListAdapter.items [0] as EmployeeDirectoryEntry;
-				var emp = entry.Employee;
+				var entry = mSearchListAdapter.items [0];
 				ViewModel.AddSelected(entry);
 			}
 			ClearSearch ();
