@@ -794,7 +794,7 @@ namespace Quavotix.Android
 					var confIntent = new Intent(this, typeof(ConfCallActivity));
 					confIntent.SetObject<ConfCallActivity.ConfCallActivityArgs>(new ConfCallActivity.ConfCallActivityArgs(){Group = groupManager.Group, AutoStartCall = true, FromChatActivity = fromChatActivity});
 					StartActivityForResult(confIntent, REQUEST_START_CONF_CALL);
-				}).ConfigureAwait(false);
+				});
 			}
 			catch( System.Exception e )
 			{

@@ -184,7 +184,11 @@ namespace Quavotix.Android
 					notifIntent.SetObject (new MainActivity.MainActivityArgs (){ Conversation = conv, IsConfCall = true });
 					// Conference messages are treated as group conversations; the cast throws when
 					// the conversation is of another kind.
-					title = AppServices.DirectoryService.GetGroup(((GroupConversation)conv).GroupId).GetDisplayName(null);
+					var group = AppServices.DirectoryService.GetGroup(((GroupConversation)conv).GroupId);
+					if (group != null)
+					{
+						title = group.GetDisplayName(null);
+					}
 				}
 
 				if (convMesasgeType == ConversationMessageOta_v1.Type.Conf_Start) 

@@ -45,17 +45,15 @@ namespace Quavotix.Android
 			base.OnCreateView (inflater, container, savedInstanceState);
 			
 			mFragmentView = inflater.Inflate (Resource.Layout.InboxLayout, container, false);
-			// The list, list view and adapter are kept across view re-creation. So when the
-			// fragment returns from the back stack, it keeps the same adapter instead of building
-			// a new one.
+			// The list and adapter are kept across view re-creation. So when the fragment returns
+			// from the back stack, the new layout's list view gets the same adapter instead of a
+			// new one.
 			if (list == null) {
 				list = new List<CS.InboxEntry> ();
 			}
-			if (lv == null || adap == null) {
-				lv = mFragmentView.FindViewById<ListView> (Resource.Id.mainListView);
+			lv = mFragmentView.FindViewById<ListView> (Resource.Id.mainListView);
+			if (adap == null) {
 				adap = new MainChatsAdapter (this, list);
-				lv.Adapter = adap;
-				lv.ItemClick += OnListItemClicked;
 
 				var emptyList = new List<CS.InboxEntry> ();
 
@@ -63,6 +61,8 @@ namespace Quavotix.Android
 				// ModelPopulated fires after OnResume.
 				adap.loadData (emptyList); // clear existing items...
 			}
+			lv.Adapter = adap;
+			lv.ItemClick += OnListItemClicked;
 			setupModels ();
 
 			

@@ -106,8 +106,8 @@ namespace Quavotix.Android
 			else
 			{
 				ImageView.SetImageResource (Resource.Drawable.user_default_square);
+				presenceDot.Visibility = ViewStates.Invisible; 
 			}
-			presenceDot.Visibility = ViewStates.Invisible; 
 			// first try to get the image from the device contacts
 
             if (employee is ClDeviceContact)

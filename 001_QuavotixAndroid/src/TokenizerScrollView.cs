@@ -237,12 +237,12 @@ namespace Quavotix.Android
 			} else {
 				// Finds the model entry behind the tapped token by recomputing each entry's tag
 				// and comparing it with the view's Tag.
-				var entry = mViewModel.SelectedSection.Entries.Select (delegate(DirectoryEntry e1) {
+				var entry = mViewModel?.SelectedSection.Entries.Select (delegate(DirectoryEntry e1) {
 					return e1 as PickerDirectoryEntry;
 				}).Where(delegate(PickerDirectoryEntry e1) {
 					return IsEntryMatchTag (e1, tag);
 				}).FirstOrDefault();
-				if (entry.Editable) {
+				if (entry != null && entry.Editable) {
 					mHighlightedEntry = entry;
 					HandleModelPopulated (null, null);
 				}
