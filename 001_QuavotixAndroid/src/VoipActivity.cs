@@ -211,6 +211,9 @@ namespace Quavotix.Android
 
 		void HandleMuteButtonClick (object sender, System.EventArgs e)
 		{
+			// In start-call mode no call is attached, so there is nothing to mute.
+			if (mViewModel == null)
+				return;
 			mViewModel.Voip.MuteSound(!mViewModel.Voip.IsMuted);
 			UpdateStatus ();
 		}
@@ -252,7 +255,7 @@ namespace Quavotix.Android
 
 		void HandleHangupClick (object sender, System.EventArgs e)
 		{
-			if (mViewModel.Voip != null)
+			if (mViewModel != null && mViewModel.Voip != null)
 				mViewModel.Voip.Hangup ();
 		}
 
@@ -289,14 +292,20 @@ namespace Quavotix.Android
 			// Keep the screen on.
 			PowerManager pm = (PowerManager)GetSystemService(PowerService);
 			// The full wake lock keeps the screen on, and AcquireCausesWakeup turns it on for an
-			// incoming call. It is released in OnDestroy.
-			mWakeLock = pm.NewWakeLock(WakeLockFlags.Full | WakeLockFlags.AcquireCausesWakeup, "Quavotix");
-			mWakeLock.Acquire();
+			// incoming call. It is taken once per screen, for its first call, and released in
+			// OnDestroy.
+			if (mWakeLock == null) {
+				mWakeLock = pm.NewWakeLock(WakeLockFlags.Full | WakeLockFlags.AcquireCausesWakeup, "Quavotix");
+				mWakeLock.Acquire();
+			}
 
 			KeyguardManager km = (KeyguardManager) GetSystemService(KeyguardService);
-			myLock = km.NewKeyguardLock("Quavotix");
-			// The keyguard is disabled for the length of the call and re-enabled in OnDestroy.
-			myLock.DisableKeyguard();
+			// The keyguard is disabled from the first call on this screen and re-enabled in
+			// OnDestroy.
+			if (myLock == null) {
+				myLock = km.NewKeyguardLock("Quavotix");
+				myLock.DisableKeyguard();
+			}
 
 			UnlockMe ();
 		}

@@ -91,6 +91,22 @@ namespace Quavotix.Tests
 		}
 
 		[Fact]
+		public void AnIncomingCallRingsOnTheCallScreenWhoseButtonsStillWorkOnceItHasEnded ()
+		{
+			Voip ();
+			using var alice = Callee ("alice@acme.example");
+			var phone = new Device.Phone ();
+			Assert.Equal ("Ringing", alice.Do ("call bob@acme.example"));
+			Assert.StartsWith ("== VoipActivity", phone.Run ("screen"));
+			Assert.Equal ("EndedLocal", alice.Do ("hangup"));
+			// The ended call leaves the screen in start-call mode, with the action row still shown.
+			Until (() => phone.Run ("screen").Contains ("start_free_call_button Button"), () => phone.Run ("screen"));
+			var output = phone.Run ("tap mute_button") + phone.Run ("tap voip_hangup_button_new");
+			phone.Run ("back");
+			Assert.DoesNotContain ("crash:", output);
+		}
+
+		[Fact]
 		public void ASecondCallWhileInACallGetsBusy ()
 		{
 			var voip = Voip ();
