@@ -37,8 +37,9 @@ namespace Quavotix.Android
 
 		const int PROFILE_DIM = 320;
 		/// <summary>
-		/// Static so the paths survive while the camera or crop app runs in front. OnActivityResult
-		/// for 15 and 16 reads these back, so they must be set before StartActivityForResult.
+		/// Static so the paths survive while the camera or crop app runs in front, and kept in the
+		/// saved state for when the process is killed meanwhile. OnActivityResult for 15 and 16
+		/// reads these back, so they must be set before StartActivityForResult.
 		/// </summary>
 		static Java.IO.File _newPhotoFile;
 		static Java.IO.File _croppedPhotoFile;
@@ -47,6 +48,12 @@ namespace Quavotix.Android
 		protected override void OnCreate(Bundle bundle)
 		{
 			base.OnCreate(bundle);
+			// After the process was killed while the camera or crop app ran, the paths come back
+			// from the saved state.
+			if (bundle != null && _newPhotoFile == null && bundle.GetString ("newPhotoFile") != null)
+				_newPhotoFile = new Java.IO.File (bundle.GetString ("newPhotoFile"));
+			if (bundle != null && _croppedPhotoFile == null && bundle.GetString ("croppedPhotoFile") != null)
+				_croppedPhotoFile = new Java.IO.File (bundle.GetString ("croppedPhotoFile"));
 
 			// Remove the title bar
 			RequestWindowFeature(WindowFeatures.NoTitle);
@@ -117,8 +124,8 @@ namespace Quavotix.Android
 			saveButton.TextSize = 18;
 			saveButton.SetTextColor (Resources.GetColor (Resource.Color.green));
 			// The list returns to read-only before the save finishes. The continuation runs on
-			// MainThreadScheduler because it touches the dialog and shows a toast. It runs even
-			// when the save task faults, so "Profile Saved" is shown either way.
+			// MainThreadScheduler because it touches the dialog and shows a toast, which tells a
+			// failed save from a saved one.
 			saveButton.Click += (a, e) => {
 				FindViewById<View>(Resource.Id.header_btn_edit).Visibility = ViewStates.Visible;
 				FindViewById<View>(Resource.Id.edit_button).Visibility = ViewStates.Gone;
@@ -132,7 +139,7 @@ namespace Quavotix.Android
 				AppServices.DirectoryService.SaveAsync (employees)
 					.ContinueWith (t => {
 						DismissDialogPrompt ();
-						var toast = Toast.MakeText (this, "Profile Saved", ToastLength.Short);
+						var toast = Toast.MakeText (this, t.IsFaulted ? "Unable to save profile" : "Profile Saved", ToastLength.Short);
 						toast.SetGravity (GravityFlags.Center, 0, 0);
 						toast.Show ();
 					}, AppServices.MainThreadScheduler);
@@ -160,6 +167,13 @@ namespace Quavotix.Android
 					Adapter.loadData ();
 				}
 			};
+		}
+
+		protected override void OnSaveInstanceState (Bundle outState)
+		{
+			base.OnSaveInstanceState (outState);
+			outState.PutString ("newPhotoFile", _newPhotoFile?.Path);
+			outState.PutString ("croppedPhotoFile", _croppedPhotoFile?.Path);
 		}
 
 		void SelectPhotoActivity()
@@ -370,6 +384,13 @@ namespace Quavotix.Android
                     mediaScanIntent.SetData(contentUri);
                     SendBroadcast(mediaScanIntent);
                     var bm = ImageUtils.decodeSampledBitmapFromFile(_croppedPhotoFile.Path, PROFILE_DIM, PROFILE_DIM);
+                    // A crop app that wrote no picture ends the flow with a toast, as in
+                    // CropPhotoActivity.
+                    if (bm == null)
+                    {
+                        Toast.MakeText(this, "Unable to process photo", ToastLength.Short).Show();
+                        return;
+                    }
                     UploadProfilePhoto(bm);
                 }
             }

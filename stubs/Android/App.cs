@@ -94,7 +94,7 @@ namespace Android.App
 		internal virtual bool ContextItemSelected (IMenuItem item) => OnContextItemSelected (item);
 
 		internal void HostStart () { OnStart (); started = true; }
-		internal void HostStop () { OnStop (); started = false; }
+		internal void HostStop () { if (!finishing) OnSaveInstanceState (new Bundle ()); OnStop (); started = false; }
 
 		protected internal virtual void OnCreate (Bundle savedInstanceState) { }
 		protected internal virtual void OnStart () { }
@@ -102,6 +102,8 @@ namespace Android.App
 		protected internal virtual void OnPostResume () { }
 		protected internal virtual void OnPause () { }
 		protected internal virtual void OnStop () { }
+		/// <summary>Called when a screen that is not finishing stops, as on Android; the stand-in never kills the process, so the state is not handed back.</summary>
+		protected internal virtual void OnSaveInstanceState (Bundle outState) { }
 		protected internal virtual void OnDestroy () { }
 		protected internal virtual void OnNewIntent (Intent intent) { }
 		protected internal virtual void OnUserLeaveHint () { }

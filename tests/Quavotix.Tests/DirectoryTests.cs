@@ -313,9 +313,15 @@ namespace Quavotix.Tests
 			using (var bitmap = new SKBitmap (1000, 750))
 			using (var file = System.IO.File.Create (photo))
 				bitmap.Encode (file, SKEncodedImageFormat.Png, 100);
+			var notes = System.IO.Path.Combine (data, "notes.txt");
+			System.IO.File.WriteAllText (notes, "no picture");
 			var output = Phones.Run (data, "--account uma@acme.example", "tap googleAccountsList 0", "wait 1500",
-				"tap Nux_Welcome_Button", "tap Nux_Invite_Skip_Button", "tap toggle_side_menu", "tap SideMenuProfile", "tap profile_img_take_photo", "dialog 0", "answer " + photo, "dialog neutral", "wait 1500");
+				"tap Nux_Welcome_Button", "tap Nux_Invite_Skip_Button", "tap toggle_side_menu", "tap SideMenuProfile", "tap profile_img_take_photo", "dialog 0", "answer " + photo, "dialog neutral", "wait 1500",
+				"tap profile_img_take_photo", "dialog 1", "answer " + photo, "dialog positive", "answer " + notes);
 			Assert.Contains ("toast: Profile Image Saved", output);
+			// A crop that gave back no picture is told, not uploaded.
+			Assert.Contains ("toast: Unable to process photo", output);
+			Assert.DoesNotContain ("crash:", output);
 			var store = Phones.Backend.Store;
 			lock (store) {
 				var uma = store.Employees.Single (e => e.Email == "uma@acme.example");
