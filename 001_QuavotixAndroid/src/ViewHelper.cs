@@ -16,6 +16,7 @@ namespace Quavotix.Android
     public static class ViewHelper
     {
 		private const string IMAGE_TAG_PREFIX = "img_";
+		static int sInboxBinds;
         #region common
 
         #region inbox views
@@ -30,10 +31,10 @@ namespace Quavotix.Android
 			ImageView statusImageView = (ImageView)view.FindViewById (Resource.Id.InboxStatusImage);
 			TextView statusTextView = (TextView)view.FindViewById (Resource.Id.StatusTextView);
 			TextView subtitleView = (TextView)view.FindViewById (Resource.Id.InboxStatusText);
-            // The tag ties this row to this entry; the conference timer below compares against it
-            // and stops once the recycled row carries a different tag.
+            // The tag ties this row to this bind; the conference timer below compares against it
+            // and stops once the row is bound again, even to the same entry.
             string tag = "inbox" + 
-				"_" + (entry).GetHashCode();
+				"_" + (entry).GetHashCode() + "_" + (++sInboxBinds);
             view.Tag = tag;
             int statusBarIconId = Resource.Drawable.arrowincoming;
 			int statusBackgroundColor = Resource.Color.light_gray_text;
@@ -120,18 +121,18 @@ namespace Quavotix.Android
 					// Fill the timestamp immediately so the row doesn't show the recent-time text
 					// for the first second.
 					updateTimeStamp ();
-					// The timer stops itself when the row was rebound to another entry (tag
-					// changed or cleared) or the conference got an end time; otherwise it keeps
-					// running for the life of the row.
+					// The timer disposes itself when the row was bound again (tag changed or
+					// cleared) or the conference got an end time; otherwise it keeps running for
+					// the life of the row.
 					timer.Elapsed += delegate(object sender, ElapsedEventArgs e) {
 						if (view.Tag!=null && view.Tag.Equals(tag)) {
 							if (!conf.EndTime.HasValue) {
 								view.Post (updateTimeStamp);
 							} else {
-								timer.Stop();
+								timer.Dispose();
 							}
 						} else {
-							timer.Stop();
+							timer.Dispose();
 						}
 					};
 					timer.Start ();
@@ -162,7 +163,7 @@ namespace Quavotix.Android
 			// with the chat text instead of the conference detail.
 			if (lastMessage != null) {
 				subtitleView.Text = ChatViewModel.StringForChat (lastMessage);
-			} else {
+			} else if (conf == null) {
 				subtitleView.Text = string.Empty;
 			}
 
@@ -268,8 +269,8 @@ namespace Quavotix.Android
                 }
                 else if (employee.IsSmsOnlyUser())
                 {
-                    // SMS-only users keep the call button visible, since its visibility is not
-                    // changed here.
+                    // SMS-only users can be called but not chatted with.
+                    callButton.Visibility = ViewStates.Visible;
                     chatButton.Visibility = ViewStates.Invisible;
                 }
                 else
@@ -535,15 +536,17 @@ namespace Quavotix.Android
 					// Any failure opening or decoding the contact thumbnail is swallowed, leaving
 					// the default picture.
 					try{
-						Bitmap bitmap = BitmapFactory.DecodeStream(view.Context.ContentResolver.OpenInputStream(phoneContact.Thumb));
-						bitmap = ImageUtils.GetSquareBitmap(bitmap);
-						if(bitmap!=null)
-						{
-							if (rounded)
+						using (var stream = view.Context.ContentResolver.OpenInputStream(phoneContact.Thumb)) {
+							Bitmap bitmap = BitmapFactory.DecodeStream(stream);
+							bitmap = ImageUtils.GetSquareBitmap(bitmap);
+							if(bitmap!=null)
 							{
-								bitmap = ImageUtils.GetRoundedBitmap(bitmap);
+								if (rounded)
+								{
+									bitmap = ImageUtils.GetRoundedBitmap(bitmap);
+								}
+								view.SetImageBitmap(bitmap);
 							}
-							view.SetImageBitmap(bitmap);
 						}
 					}
 					catch{}
@@ -588,8 +591,7 @@ namespace Quavotix.Android
 				editText.SetTextColor (searchView.Context.Resources.GetColor (Resource.Color.quavotix_white));
 			} else {
 				searchPlateFrame.SetBackgroundDrawable (searchView.Context.Resources.GetDrawable (Resource.Drawable.EditTextWhiteBackground));
-				// Both branches set the same white text color; only the plate background differs.
-				editText.SetTextColor (searchView.Context.Resources.GetColor (Resource.Color.quavotix_white));
+				editText.SetTextColor (searchView.Context.Resources.GetColor (Resource.Color.text_black));
 			}
 
 			int iconMagId = searchView.Context.Resources.GetIdentifier ("android:id/search_mag_icon", null, null);
