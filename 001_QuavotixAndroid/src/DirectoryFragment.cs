@@ -47,25 +47,35 @@ namespace Quavotix.Android
 			mDirectoryModel = new DirectoryViewModel (AppServices.DirectoryService, AppServices.PresenceService, true, true, false, true);
 			me = mDirectoryModel.GetSelf ();
 
-			// These lambdas are anonymous, so they are never unsubscribed. They keep repopulating
-			// this model for as long as the services raise events.
-			AppServices.DirectoryService.DataRefresh += (object sender, EventArgs e) => {
-				mDirectoryModel.StartPopulateModel();
-			};
+			// Unsubscribed in OnDestroy, so a destroyed fragment stops repopulating its model.
+			AppServices.DirectoryService.DataRefresh += HandleDirectoryChanged;
 
-			AppServices.DirectoryService.AfterEmployeeUpdate += (object sender, EmployeeUpdateEventArgs e) => {
-				mDirectoryModel.StartPopulateModel();
-			};
-			AppServices.DirectoryService.AfterGroupUpdate += (object sender, GroupUpdateEventArgs e) => {
-				mDirectoryModel.StartPopulateModel();
-			};
+			AppServices.DirectoryService.AfterEmployeeUpdate += HandleDirectoryChanged;
+			AppServices.DirectoryService.AfterGroupUpdate += HandleDirectoryChanged;
 
-			AppServices.PresenceService.EmployeeUpdate += (object sender, EmployeeUpdateEventArgs e) => {
-				// Presence changes are ignored until the list view exists.
-				if (lv != null) {
-					mDirectoryModel.StartPopulateModel();
-				}
-			};
+			AppServices.PresenceService.EmployeeUpdate += HandlePresenceUpdate;
+		}
+
+		void HandleDirectoryChanged (object sender, EventArgs e)
+		{
+			mDirectoryModel.StartPopulateModel();
+		}
+
+		void HandlePresenceUpdate (object sender, EmployeeUpdateEventArgs e)
+		{
+			// Presence changes are ignored until the list view exists.
+			if (lv != null) {
+				mDirectoryModel.StartPopulateModel();
+			}
+		}
+
+		public override void OnDestroy ()
+		{
+			AppServices.DirectoryService.DataRefresh -= HandleDirectoryChanged;
+			AppServices.DirectoryService.AfterEmployeeUpdate -= HandleDirectoryChanged;
+			AppServices.DirectoryService.AfterGroupUpdate -= HandleDirectoryChanged;
+			AppServices.PresenceService.EmployeeUpdate -= HandlePresenceUpdate;
+			base.OnDestroy ();
 		}
 
 		void UpdateRowInList (ClEmployee employee)

@@ -12,7 +12,7 @@ namespace Android.Support.V4.App
 {
 	using View = Android.Views.View;
 
-	/// <summary>Passes its own pause, stop and post-resume on to its fragments.</summary>
+	/// <summary>Passes its own pause, stop, destroy and post-resume on to its fragments.</summary>
 	public class FragmentActivity : Android.App.Activity
 	{
 		FragmentManager fragments;
@@ -35,6 +35,12 @@ namespace Android.Support.V4.App
 		{
 			base.OnStop ();
 			fragments?.Each (f => f.OnStop ());
+		}
+
+		protected internal override void OnDestroy ()
+		{
+			base.OnDestroy ();
+			fragments?.Each (f => f.OnDestroy ());
 		}
 
 		/// <summary>When the activity does not take the pick, its fragments are asked in turn.</summary>
@@ -68,6 +74,7 @@ namespace Android.Support.V4.App
 		public virtual void OnResume () { }
 		public virtual void OnPause () { }
 		public virtual void OnStop () { }
+		public virtual void OnDestroy () { }
 		public virtual void OnCreateContextMenu (IContextMenu menu, View v, IContextMenuContextMenuInfo menuInfo) { }
 		public virtual bool OnContextItemSelected (IMenuItem item) => false;
 
@@ -152,6 +159,7 @@ namespace Android.Support.V4.App
 			}
 			if (activity.started)
 				f.OnStop ();
+			f.OnDestroy ();
 			f.view?.parent?.children.Remove (f.view);
 			if (f.view != null)
 				f.view.parent = null;
