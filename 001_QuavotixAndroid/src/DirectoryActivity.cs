@@ -125,11 +125,11 @@ namespace Quavotix.Android
 				mSearchList.Visibility = ViewStates.Visible;
 
 				// Results are applied on the main thread because they update the adapter. A
-				// faulted search leaves the previous results on screen, and a slower earlier
-				// search can overwrite newer results.
+				// faulted search leaves the previous results on screen, and results for a query
+				// that is no longer the current one are dropped.
 				mSearchViewModel.StartSearch (mSearchCurrentQuery, false).ContinueWith (t => 
 				{
-					if (!t.IsFaulted)
+					if (!t.IsFaulted && newQuery == mSearchCurrentQuery)
 					{
 						List<DirectoryEntry> results = t.Result;
 						mSearchResultAdapter.loadData (results);

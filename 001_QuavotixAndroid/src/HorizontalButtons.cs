@@ -16,7 +16,7 @@ namespace Quavotix.Android
 	/// </summary>
 	public class HorizontalButtons : RelativeLayout
 	{
-		private HorizontalButton[] Buttons;
+		private HorizontalButton[] Buttons = new HorizontalButton[0];
 
 		public HorizontalButtons(Context context, HorizontalButton[] buttons) : base (context)
 		{
@@ -25,8 +25,8 @@ namespace Quavotix.Android
 		}
 
 		/// <summary>
-		/// These constructors leave Buttons null, so the adapter's Count will throw when the grid
-		/// asks for it.
+		/// These constructors, used when the view is inflated from a layout, start with no
+		/// buttons.
 		/// </summary>
 		public HorizontalButtons (Context context, IAttributeSet attrs) : base (context, attrs) {
 			Initialize ();
@@ -77,15 +77,14 @@ namespace Quavotix.Android
 		{	
 			var view = convertView;					
 
-			// Title and icon are only set on freshly inflated views. A recycled convertView keeps
-			// whatever it showed before, which only matches while rows are not reused.
+			// A recycled convertView is reused, so title and icon are set on every call.
 			if (view == null) {
 				var inflater = (LayoutInflater) context.GetSystemService (Context.LayoutInflaterService);
 				view = inflater.Inflate(Resource.Layout.horizontal_button, parent, false);					
-				((TextView) view.FindViewById (Resource.Id.btn_title)).Text = buttons [position].Text;
-				var imgView = (ImageView) view.FindViewById (Resource.Id.btn_icon);				
-				imgView.SetImageBitmap (GetBitmapForButtonType (buttons [position]));
 			}						
+			((TextView) view.FindViewById (Resource.Id.btn_title)).Text = buttons [position].Text;
+			var imgView = (ImageView) view.FindViewById (Resource.Id.btn_icon);				
+			imgView.SetImageBitmap (GetBitmapForButtonType (buttons [position]));
 
 			return view;
 		}

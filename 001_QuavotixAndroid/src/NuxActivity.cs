@@ -136,7 +136,7 @@ namespace Quavotix.Android
                     Fragment fragment = null;
                     fragment = new NuxInviteFragment ();
                     
-                    GoTo (FragmentId.welcome, fragment);
+                    GoTo (FragmentId.invite, fragment);
                 }
                 
                 public enum FragmentId

@@ -95,7 +95,7 @@ namespace Quavotix.Android
 
 				if (entry.KeyboardType == KeyboardType.Email)
 				{
-					valueEditTextView.InputType = InputTypes.TextVariationEmailAddress;
+					valueEditTextView.InputType = InputTypes.ClassText | InputTypes.TextVariationEmailAddress;
 				}
 				else if(entry.KeyboardType == KeyboardType.Number)
 				{

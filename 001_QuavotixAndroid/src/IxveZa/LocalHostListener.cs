@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Net.Sockets;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Linq;
@@ -50,8 +51,9 @@ namespace IxveZa
 				Listener.Stop ();
 				Listener.Start ();
 				Listener.BeginGetContext (HandleRequest, Listener);
-			} catch {
+			} catch (HttpListenerException e) when (e.ErrorCode == new SocketException ((int)SocketError.AddressAlreadyInUse).ErrorCode) {
 				//Sometimes the app can bind to a port but HttpListener can't start on the same port.
+				//Only then is the next port tried; any other failure is thrown to the caller.
 				Listener = null;
 				LocalHostPort++;
 				return Init ();
