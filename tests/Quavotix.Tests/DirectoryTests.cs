@@ -76,6 +76,19 @@ namespace Quavotix.Tests
 			SignIn ("henry@acme.example");
 			dir.StateChange -= record;
 			Assert.Equal (new[] { DirectoryServiceState.Uninitialized, DirectoryServiceState.LoadedFromCache, DirectoryServiceState.Loaded }, states);
+
+			// A patch whose file can't be written (a folder is in its way) is dropped; the next still loads.
+			Func<VersionedFileCache> cache = () => CacheManager.CreateVersionedFileCache (AppServices.AuthService.User, "patches");
+			Func<VersionedFileCache, string> load = c => { var s = ""; c.Load ((m, url, r) => { s += r.ReadToEnd (); return true; }); return s; };
+			var store = System.IO.IsolatedStorage.IsolatedStorageFile.GetUserStoreForApplication ();
+			var patches = cache ();
+			load (patches);
+			patches.StoreBaseline (CacheIndex.Entry.HttpMethod.GET, "/a", "A");
+			store.CreateDirectory ("Prod/patches_1_1");
+			patches.StorePatch (CacheIndex.Entry.HttpMethod.GET, "/b", "B");
+			store.DeleteDirectory ("Prod/patches_1_1");
+			patches.StorePatch (CacheIndex.Entry.HttpMethod.GET, "/c", "C");
+			Assert.Equal ("AC", load (cache ()));
 		}
 	
 		[Fact]
@@ -160,6 +173,45 @@ namespace Quavotix.Tests
 			dir.UploadPhotoAsync (dir.GetSelf (), new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3, 4 }).Wait ();
 
 			Assert.True (dir.GetSelf ().HasImage ());
+		}
+
+		[Fact]
+		public void PhotosThatDoNotDecodeOrFailTheirHandlerGiveBackTheirDownloadSlots ()
+		{
+			SignIn ("paul@acme.example");
+			AppServices.AppStateService.SetRunMode (AppRunMode.Foreground);
+			var folder = Phones.NewDataFolder ();
+			Func<string, Uri> photo = name => { var p = System.IO.Path.Combine (folder, name); System.IO.File.WriteAllText (p, name); return new Uri (p); };
+			int running = 0, most = 0, bad = 0;
+			var images = new ImageRequestManager<string> (s => {
+				var text = new System.IO.StreamReader (s).ReadToEnd ();
+				if (text == "broken")
+					return null;
+				if (text.StartsWith ("bad")) {
+					Interlocked.Increment (ref bad);
+					throw new System.IO.InvalidDataException ();
+				}
+				lock (folder) most = Math.Max (most, ++running);
+				Thread.Sleep (300);
+				lock (folder) running--;
+				return text;
+			}, t => t.Length);
+			// The manager makes its folder in the background first.
+			App.Until (() => System.IO.IsolatedStorage.IsolatedStorageFile.GetUserStoreForApplication ().DirectoryExists ("images"), () => "images folder");
+			Func<Uri, Task<string>> get = uri => { var got = new TaskCompletionSource<string> (); images.RequestImage (uri, 0, (u, t) => got.TrySetResult (t)); return got.Task; };
+			// Each request of a photo that does not decode reads it from the file cache again (once
+			// the last reading is done with).
+			var broken = photo ("broken");
+			for (int i = 0; i < 3; i++) {
+				Assert.True (get (broken).Wait (5000));
+				Thread.Sleep (200);
+			}
+			for (int i = 0; i < 3; i++)
+				get (photo ("bad" + i));
+			App.Until (() => bad == 3, () => "bad: " + bad);
+			// Three at a time, as many as the manager's slots.
+			Assert.True (Task.WaitAll (Enumerable.Range (0, 6).Select (i => get (photo ("photo" + i))).ToArray (), 10000));
+			Assert.Equal (3, most);
 		}
 
 		[Fact]

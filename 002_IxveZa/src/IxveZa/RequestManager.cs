@@ -100,6 +100,7 @@ namespace IxveZa {
 							var tmp = node.Next;
 							if (mCached.Contains(uri)) {
 								mWaiting.Remove(node);
+								Interlocked.Decrement(ref mSlotsAvailable);
 								var task = ClTask.Run(delegate { NotifyCompleted(uri); });
 							}
 							node = tmp;
@@ -125,10 +126,12 @@ namespace IxveZa {
 
 		protected void RequestFile(Uri uri) {
 			lock(this) {
-				// A cached address is entered into mDownloading here so NotifyCompleted can remove
-				// it and release a slot the same way as a finished download.
+				// A cached address is entered into mDownloading and takes a slot here, so
+				// NotifyCompleted can remove it and release the slot the same way as a finished
+				// download.
 				if (mCached.Contains(uri) && !mDownloading.Contains(uri)) {
 					mDownloading.Add(uri);
+					Interlocked.Decrement(ref mSlotsAvailable);
 					var task = ClTask.Run(delegate { NotifyCompleted(uri); });
 					return;
 				}
@@ -207,6 +210,7 @@ namespace IxveZa {
 				}
 			} catch (Exception e) {
 				Clog.Error("RequestManager failed to complete request for {0}: {1}", uri, e.ToString());
+				NotifyFailed(uri);
 				return;
 			}
 

@@ -211,8 +211,9 @@ namespace IxveZa {
             );
           }
         } catch (Exception e) {
-          // We don't even have to remove the file, as it won't end up being
-          // associated with the old cache entry index.
+          // Drop the entry, so the next index write does not save it. We don't even have to
+          // remove the file, as it won't end up being associated with the cache entry index.
+          mIndex.Entries.RemoveAt(mIndex.Entries.Count - 1);
         }
       } finally {}
     }
