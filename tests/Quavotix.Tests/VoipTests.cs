@@ -121,6 +121,8 @@ namespace Quavotix.Tests
 			Assert.Equal ("Incall", alice.Do ("confanswer"));
 			// A room without an organizer is dialled into on the bridge of who started its conference.
 			Assert.Equal (Person ("bob@acme.example").DinPin.ToString (), model.GetDinPin ().ToString ());
+			// Someone with the PIN but no dial-in number is not on this bridge.
+			Assert.False (model.GetDinPin ().IsMatch (new DinPin { PIN = model.GetDinPin ().PIN }));
 			Assert.Equal ("EndedLocal", carol.Do ("confleave"));
 			Func<string> names = () => string.Join (",", model.ActiveCall.Conference?.CurrentParticipants?.Select (p => p.EmployeeId) ?? new int[0]);
 			var both = $"{Person ("bob@acme.example").Id},{Person ("alice@acme.example").Id}";
@@ -139,6 +141,8 @@ namespace Quavotix.Tests
 			// The room's inbox row shows the ended conference, with its log line as the last message.
 			var row = new InboxEntry (AppServices.InboxService.GetConversation (conv.Id), AppServices.InboxService, DateTime.MinValue);
 			Assert.Equal ((uid, "Conference Call Ended"), (row.GetVoipConference ().UniqueId, row.GetVoipConference ().StateToString ()));
+			// A conference sent without invitees lists none.
+			Assert.Equal ("", Newtonsoft.Json.JsonConvert.DeserializeObject<VoipConference> ("{\"id\":\"1\"}").InviteesToString ());
 			Assert.StartsWith ("Conference Call, ", row.GetConversationLastMessage ().GetText ());
 			// Once finished the conference no longer looks running: the room offers a new call.
 			var next = new VoipConferenceViewModel (group, false);

@@ -46,8 +46,8 @@ namespace IxveZa
                 return dinPin.DIN == DIN;
             }
 
-            // Here both PINs are non-null; a null DIN on the caller's argument would throw.
-            return dinPin.DIN.Equals(DIN) && dinPin.PIN.Equals(PIN);
+            // Here both PINs are non-null; either DIN may still be null.
+            return dinPin.DIN == DIN && dinPin.PIN == PIN;
         }
 
         public string GetDisplayNumber()

@@ -94,6 +94,10 @@ namespace IxveZa
 
 		public string InviteesToString()
 		{
+			if (Invitees == null) {
+				return "";
+			}
+
 			// Unknown IDs still resolve to a placeholder employee, so every invitee gets a list
 			// entry.
 			var inviteeParticipantList = (from e in Invitees let employee = AppServices.DirectoryService.GetEmployeeOrUnknownEmployeeById(e) 
