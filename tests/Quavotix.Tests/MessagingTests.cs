@@ -64,6 +64,8 @@ namespace Quavotix.Tests
 					Assert.InRange (entry.RecentTime, DateTime.UtcNow.AddMinutes (-1), DateTime.UtcNow);
 				}
 			}
+			// Day labels count calendar days: a minute before midnight was yesterday.
+			Assert.Equal ("Yesterday", DateTime.Today.AddMinutes (-1).DateFormattedRelativeToToday ());
 		}
 
 		[Fact]

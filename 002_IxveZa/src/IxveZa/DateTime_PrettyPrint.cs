@@ -7,9 +7,9 @@ namespace IxveZa
         public static string DateFormattedRelativeToToday(this DateTime otherDay)
         {
             var loc = AppServices.LocalizationService;
-            // Days come from the whole elapsed time, truncated, not calendar dates: a message 23
-            // hours old counts as 0 and shows "Today" even when sent the day before.
-            var days = DaysBetweenDates(otherDay, DateTime.Now);
+            // Days count calendar dates, so a message sent late yesterday shows "Yesterday" even
+            // when less than 24 hours old.
+            var days = DaysBetweenDates(otherDay.Date, DateTime.Today);
             string msgDate;
             switch (days)
             {
