@@ -405,18 +405,18 @@ namespace IxveZa
 
 			if (isComplete) mIceCompleted = true;
 
-			if (mVanillaIce)
+			if (mVanillaIce && mStateMachine.CurrentState <= State.SendOffer)
 			{
 				if (mIceCompleted)
 				{
 					mStateMachine.MoveNext(Command.Continue, State.AwaitVanillaIce);
 				}
-				else
+				else if (mTimer != null)
 				{
-					// Trickle mode is ruled out in this branch; each new local candidate before
-					// completion pushes the vanilla ICE wait back to a full 5 seconds, so
-					// gathering ends 5 seconds after the last candidate or on completion,
-					// whichever is first.
+					// Until the offer is sent, each new local candidate before completion pushes
+					// the vanilla ICE wait back to a full 5 seconds, so gathering ends 5 seconds
+					// after the last candidate or on completion, whichever is first; before
+					// AwaitVanillaIce there is no timer to push yet.
 					mTimer.Interval = 5000;
 				}
 			}

@@ -345,7 +345,7 @@ namespace IxveZa {
                 this.mIceCompleted = true;
             }
 
-            if (this.mVanillaIce) {
+            if (this.mVanillaIce && this.mStateMachine.CurrentState <= State.SendOffer) {
                 if (this.mIceCompleted) {
                     // The expected state is AwaitVanillaIce, so this only advances the machine
                     // while it is waiting there. Completion reported in any other state only sets
