@@ -169,14 +169,14 @@ namespace IxveZa
                 if (endMode == AudioEndMode.Abnormal)
                 {
                     if (mAbnormalPlayer == null)
-                        mAbnormalPlayer = new NotificationPlayer(mContext, Resource.Raw.dropped, mFocusWrapper.CurrentStream.Value);
+                        mAbnormalPlayer = new NotificationPlayer(mContext, Resource.Raw.dropped, mFocusWrapper.CurrentStream ?? Stream.VoiceCall);
 
                     mAbnormalPlayer.Play();
                 }
                 else if (endMode == AudioEndMode.Normal)
                 {
                     if (mNormalPlayer == null)
-                        mNormalPlayer = new NotificationPlayer(mContext, Resource.Raw.disconnected, mFocusWrapper.CurrentStream.Value);
+                        mNormalPlayer = new NotificationPlayer(mContext, Resource.Raw.disconnected, mFocusWrapper.CurrentStream ?? Stream.VoiceCall);
 
                     mNormalPlayer.Play();
                 }
