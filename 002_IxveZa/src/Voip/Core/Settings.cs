@@ -380,7 +380,8 @@ namespace Voip.Core
             }
             else
             {
-                mRecvBuffer.Add(msg.SequenceNumber, msg);
+                // A resent copy of a message still waiting in the buffer takes its place.
+                mRecvBuffer[msg.SequenceNumber] = msg;
                 // expected grows with each element TakeWhile tests, so only the run directly after
                 // the last delivered number is taken. With 4 delivered and {5, 6, 8} buffered, 5
                 // and 6 are delivered and 8 waits for 7.
