@@ -537,7 +537,9 @@ namespace IxveZa
 				}
 
 				// Re-armed on every candidate, TCP ones included, so batching waits for the burst
-				// to settle.
+				// to settle; a running timer is stopped first, as enabling it again does not
+				// restart it.
+				mIceTimer.Enabled = false;
 				mIceTimer.Enabled = true;
 			});
 		}
