@@ -332,6 +332,25 @@ namespace Quavotix.Tests
 			Assert.InRange (gaps [0], 0.9, 2.4);
 			Assert.InRange (gaps [1], 1.9, 3.4);
 			Assert.InRange (gaps [2], 3.9, 5.4);
+
+			// A retry pending at sign-out dies with that service: it does not come back to knock
+			// the next sign-in's service (same client ID) off the broker.
+			(refuse, attempts) = (true, new List<DateTime> ());
+			broker.ValidatingConnectionAsync += gate;
+			try {
+				foreach (var client in broker.GetClientsAsync ().Result.Where (c => c.Id.StartsWith (prefix)))
+					client.DisconnectAsync (new MqttServerClientDisconnectOptions ()).Wait ();
+				Until (() => { lock (attempts) return attempts.Count == 3; }, () => "three refused", 6000);
+				refuse = false;
+				AppServices.Logout ();
+				Inbox ();
+				int online = attempts.Count;
+				Thread.Sleep (5000);
+				lock (attempts)
+					Assert.Equal (online, attempts.Count);
+			} finally {
+				broker.ValidatingConnectionAsync -= gate;
+			}
 		}
 
 		[Fact]

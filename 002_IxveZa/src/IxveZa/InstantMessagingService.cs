@@ -91,6 +91,12 @@ namespace IxveZa
 			PlatformStuff.Network.StateChange -= HandleNetworkStateChange;
 			mAuthService.StateChange -= HandleAuthServiceStateChange;
 			mDirService.StateChange -= HandleDirServiceStateChange;
+			// A pending retry would connect this signed-out service again, under the same client
+			// ID as the next sign-in's service.
+			if (mConnectRetryTimer != null) {
+				mConnectRetryTimer.Dispose();
+				mConnectRetryTimer = null;
+			}
 		}
 
 		private bool CheckDependencies()
