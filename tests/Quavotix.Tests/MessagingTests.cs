@@ -316,32 +316,28 @@ namespace Quavotix.Tests
 				}
 				return Task.CompletedTask;
 			};
-			broker.ValidatingConnectionAsync += gate;
-			try {
+			// Drops the link and waits for three refused attempts; the fourth is let in.
+			Action dropAndRefuseThrice = () => {
 				foreach (var client in broker.GetClientsAsync ().Result.Where (c => c.Id.StartsWith (prefix)))
 					client.DisconnectAsync (new MqttServerClientDisconnectOptions ()).Wait ();
 				Until (() => { lock (attempts) return attempts.Count == 3; }, () => "three refused", 6000);
 				refuse = false;
+			};
+			broker.ValidatingConnectionAsync += gate;
+			try {
+				dropAndRefuseThrice ();
 				Until (() => AppServices.InstantMessagingService.CurrentState == InstantMessagingServiceState.Online, () => "back", 8000);
-			} finally {
-				broker.ValidatingConnectionAsync -= gate;
-			}
-			var gaps = attempts.Zip (attempts.Skip (1), (a, b) => (b - a).TotalSeconds).ToList ();
-			Assert.Equal (3, gaps.Count);
-			// Never early; a loaded machine may add up to a second and a half to each attempt.
-			Assert.InRange (gaps [0], 0.9, 2.4);
-			Assert.InRange (gaps [1], 1.9, 3.4);
-			Assert.InRange (gaps [2], 3.9, 5.4);
+				var gaps = attempts.Zip (attempts.Skip (1), (a, b) => (b - a).TotalSeconds).ToList ();
+				Assert.Equal (3, gaps.Count);
+				// Never early; a loaded machine may add up to a second and a half to each attempt.
+				Assert.InRange (gaps [0], 0.9, 2.4);
+				Assert.InRange (gaps [1], 1.9, 3.4);
+				Assert.InRange (gaps [2], 3.9, 5.4);
 
-			// A retry pending at sign-out dies with that service: it does not come back to knock
-			// the next sign-in's service (same client ID) off the broker.
-			(refuse, attempts) = (true, new List<DateTime> ());
-			broker.ValidatingConnectionAsync += gate;
-			try {
-				foreach (var client in broker.GetClientsAsync ().Result.Where (c => c.Id.StartsWith (prefix)))
-					client.DisconnectAsync (new MqttServerClientDisconnectOptions ()).Wait ();
-				Until (() => { lock (attempts) return attempts.Count == 3; }, () => "three refused", 6000);
-				refuse = false;
+				// A retry pending at sign-out dies with that service: it does not come back to knock
+				// the next sign-in's service (same client ID) off the broker.
+				(refuse, attempts) = (true, new List<DateTime> ());
+				dropAndRefuseThrice ();
 				AppServices.Logout ();
 				Inbox ();
 				int online = attempts.Count;
