@@ -193,7 +193,7 @@ namespace Quavotix.Tests
 			var folder = Phones.NewDataFolder ();
 			Func<string, Uri> photo = name => { var p = System.IO.Path.Combine (folder, name); System.IO.File.WriteAllText (p, name); return new Uri (p); };
 			int running = 0, most = 0, bad = 0;
-			var images = new ImageRequestManager<string> (s => {
+			ImageRequestManager<string>.ImageConverterDelegate decode = s => {
 				var text = new System.IO.StreamReader (s).ReadToEnd ();
 				if (text == "broken")
 					return null;
@@ -205,10 +205,11 @@ namespace Quavotix.Tests
 				Thread.Sleep (300);
 				lock (folder) running--;
 				return text;
-			}, t => t.Length);
+			};
+			var images = new ImageRequestManager<string> (decode, t => t.Length);
 			// The manager makes its folder in the background first.
 			App.Until (() => System.IO.IsolatedStorage.IsolatedStorageFile.GetUserStoreForApplication ().DirectoryExists ("images"), () => "images folder");
-			Func<Uri, Task<string>> get = uri => { var got = new TaskCompletionSource<string> (); images.RequestImage (uri, 0, (u, t) => got.TrySetResult (t)); return got.Task; };
+			Func<Uri, Task<string>> get = uri => Get (images, uri);
 			// Each request of a photo that does not decode reads it from the file cache again (once
 			// the last reading is done with).
 			var broken = photo ("broken");
@@ -222,6 +223,25 @@ namespace Quavotix.Tests
 			// Three at a time, as many as the manager's slots.
 			Assert.True (Task.WaitAll (Enumerable.Range (0, 6).Select (i => get (photo ("photo" + i))).ToArray (), 10000));
 			Assert.Equal (3, most);
+
+			// A manager made in the background (the app restarted there) serves every cached photo
+			// asked for before its folder scan from the cache once the app is in front, even when
+			// the photos can no longer be fetched.
+			AppServices.AppStateService.SetRunMode (AppRunMode.Background);
+			var again = new ImageRequestManager<string> (decode, t => t.Length);
+			var cached = Enumerable.Range (0, 2).Select (i => photo ("photo" + i)).ToList ();
+			cached.ForEach (uri => System.IO.File.Delete (uri.LocalPath));
+			var served = cached.Select (uri => Get (again, uri)).ToArray ();
+			AppServices.AppStateService.SetRunMode (AppRunMode.Foreground);
+			Assert.True (Task.WaitAll (served, 5000));
+			Assert.Equal (new[] { "photo0", "photo1" }, served.Select (t => t.Result));
+		}
+
+		static Task<string> Get (ImageRequestManager<string> images, Uri uri)
+		{
+			var got = new TaskCompletionSource<string> ();
+			images.RequestImage (uri, 0, (u, t) => got.TrySetResult (t));
+			return got.Task;
 		}
 
 		[Fact]

@@ -139,6 +139,8 @@ namespace Quavotix.Tests
 			Assert.Equal (Person ("bob@acme.example").DinPin.ToString (), model.GetDinPin ().ToString ());
 			// Someone with the PIN but no dial-in number is not on this bridge.
 			Assert.False (model.GetDinPin ().IsMatch (new DinPin { PIN = model.GetDinPin ().PIN }));
+			// Ringing for employee 55 does not ring employee 5.
+			Assert.False (VoipConferenceRingingEndpoint.CreateForSubscribe (5).MatchesTopic ("/clem/ring/g/3/e/55"));
 			Assert.Equal ("EndedLocal", carol.Do ("confleave"));
 			Func<string> names = () => string.Join (",", model.ActiveCall.Conference?.CurrentParticipants?.Select (p => p.EmployeeId) ?? new int[0]);
 			var both = $"{Person ("bob@acme.example").Id},{Person ("alice@acme.example").Id}";
