@@ -445,14 +445,14 @@ namespace Quavotix.Android
 			mGroupManager=new GroupManager(mGroup);
 			var activity = new Intent(this, typeof(GroupActivity));
 			activity.SetObject(new GroupActivity.GroupActivityArgs() { GroupManager= mGroupManager, Mode=mode});
-			// Request code 12 is matched in OnActivityResult to tell group edits from the call
-			// screen's result, code 7.
-			StartActivityForResult (activity, 12);
+			// The request code is matched in OnActivityResult to tell group edits from the call
+			// screen's result.
+			StartActivityForResult (activity, REQUEST_GROUP_EDIT);
 		}
 		
 		protected override void OnActivityResult (int requestCode, Result resultCode, Intent data)
 		{
-			if (requestCode==12) {
+			if (requestCode==REQUEST_GROUP_EDIT) {
 				// done editing group
 				if (resultCode==Result.Ok) {
 					var result = data.GetObject<GroupActivity.GroupActivityResult>();
@@ -470,7 +470,7 @@ namespace Quavotix.Android
 					loadParticipants();
 				}
 			}
-			else if (requestCode==7) {// VoipActivity result
+			else if (requestCode==REQUEST_INCOMING_VOIP_ACTIVITY) {// VoipActivity result
 				if (resultCode == Result.Ok) {
 					var result = data.GetObject<VoipActivity.VoipActivityResult>();
 					if (result.GotoChat) {

@@ -461,8 +461,8 @@ namespace Quavotix.Android
 					PickerTitle = "Invite to Conference",
 					DoneButtonText = "Invite",
 				});
-			// The request code 10 must match the check in OnActivityResult.
-			StartActivityForResult(intent, 10);
+			// The request code must match the check in OnActivityResult.
+			StartActivityForResult(intent, REQUEST_INVITE_TO_CONF);
 		}
 
 		void HandleLeaveAndGotoChatClick(object sender, EventArgs e)
@@ -760,7 +760,7 @@ namespace Quavotix.Android
 		protected override void OnActivityResult (int requestCode, Result resultCode, Intent data)
 		{
 			// Only the invite picker's request is handled here. Other codes go to the base class.
-			if (requestCode == 10) {
+			if (requestCode == REQUEST_INVITE_TO_CONF) {
 				if (resultCode == Result.Ok) {
 					var result = data.GetObject<ContactPickerActivity.ContactPickerActivityResult> ();
 					var invitees = new List<ClEmployee> ();

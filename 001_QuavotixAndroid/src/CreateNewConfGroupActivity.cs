@@ -77,9 +77,9 @@ namespace Quavotix.Android
 				};
 				var intent = new Intent(this, typeof(ContactPickerActivity)); 
 				intent.SetObject (contactPickerActivityArgs);
-				// Request code 9 must match the check in OnActivityResult, or the picked
+				// The request code must match the check in OnActivityResult, or the picked
 				// participants are never applied.
-				StartActivityForResult(intent, 9);
+				StartActivityForResult(intent, REQUEST_PICKER_CONF_CALL);
 			};
 
 			SetupHeader ("Create Conference Call");
@@ -152,11 +152,11 @@ namespace Quavotix.Android
 		}
 		
 		/// <summary>
-		/// Codes other than 9 go to the base class, which may handle its own requests.
+		/// Codes other than REQUEST_PICKER_CONF_CALL go to the base class, which may handle its own requests.
 		/// </summary>
 		protected override void OnActivityResult (int requestCode, Result resultCode, Intent data)
 		{
-			if (requestCode == 9) {
+			if (requestCode == REQUEST_PICKER_CONF_CALL) {
 				if (resultCode == Result.Ok) {
 					var result = data.GetObject<ContactPickerActivity.ContactPickerActivityResult>();
 					

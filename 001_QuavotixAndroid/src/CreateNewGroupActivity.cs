@@ -75,9 +75,9 @@ namespace Quavotix.Android
 							DoneButtonText = "Create",
 							TrackingViewName = "group_picker"
 						});
-						// Request code 8 must match the check in OnActivityResult, or the picker's
+						// The request code must match the check in OnActivityResult, or the picker's
 						// selection is ignored.
-						this.StartActivityForResult (contactPickerIntent, 8);
+						this.StartActivityForResult (contactPickerIntent, REQUEST_PICKER_CREATE_ROOM);
 					}
 					else
 					{
@@ -147,7 +147,7 @@ namespace Quavotix.Android
 		protected override void OnActivityResult (int requestCode, Result resultCode, Intent data)
 		{
 			// Check if the return is from the contact picker activity
-			if (requestCode == 8)
+			if (requestCode == REQUEST_PICKER_CREATE_ROOM)
 			{
 				// Check for OK Response 
 				if (resultCode == Result.Ok)

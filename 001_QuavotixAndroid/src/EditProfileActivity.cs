@@ -38,8 +38,8 @@ namespace Quavotix.Android
 		const int PROFILE_DIM = 320;
 		/// <summary>
 		/// Static so the paths survive while the camera or crop app runs in front, and kept in the
-		/// saved state for when the process is killed meanwhile. OnActivityResult for 15 and 16
-		/// reads these back, so they must be set before StartActivityForResult.
+		/// saved state for when the process is killed meanwhile. OnActivityResult for
+		/// REQUEST_TAKE_PHOTO and REQUEST_CROP_PHOTO reads these back, so they must be set before StartActivityForResult.
 		/// </summary>
 		static Java.IO.File _newPhotoFile;
 		static Java.IO.File _croppedPhotoFile;
@@ -181,7 +181,7 @@ namespace Quavotix.Android
 			var intent = new Intent();
 			intent.SetType("image/*");
 			intent.SetAction(Intent.ActionGetContent);
-			StartActivityForResult(Intent.CreateChooser(intent, "Select photo"), 14);
+			StartActivityForResult(Intent.CreateChooser(intent, "Select photo"), REQUEST_GET_PHOTO);
 		}
 
 		void TakePhotoActivity()
@@ -190,10 +190,10 @@ namespace Quavotix.Android
 			// This extra asks for the camera with index 1; camera apps are free to ignore it.
 			intent.PutExtra("android.intent.extras.CAMERA_FACING", 1);
 			// The camera writes its full image to this file through ExtraOutput; the result intent
-			// is not read for request 15, only this path.
+			// is not read for REQUEST_TAKE_PHOTO, only this path.
 			_newPhotoFile = GenerateRandomPhotoFile();
 			intent.PutExtra(MediaStore.ExtraOutput, global::Android.Net.Uri.FromFile(_newPhotoFile));
-			StartActivityForResult(intent, 15);
+			StartActivityForResult(intent, REQUEST_TAKE_PHOTO);
 		}
 
         /// <summary>
@@ -245,7 +245,7 @@ namespace Quavotix.Android
 				// be its source.
 				_croppedPhotoFile = GenerateRandomPhotoFile();
 				intent.PutExtra (MediaStore.ExtraOutput, global::Android.Net.Uri.FromFile(_croppedPhotoFile));
-				StartActivityForResult (Intent.CreateChooser (intent, "Crop photo"), 16);
+				StartActivityForResult (Intent.CreateChooser (intent, "Crop photo"), REQUEST_CROP_PHOTO);
 			});
             cropDialog.SetNeutralButton("Use as is", delegate(object s, DialogClickEventArgs e)
             {
@@ -323,8 +323,8 @@ namespace Quavotix.Android
         }
 		
 		/// <summary>
-		/// Photo flow: 14 = picked from gallery, 15 = taken with camera, 16 = returned from the
-		/// crop activity. Anything other than Result.Ok, such as a cancelled picker, camera or
+		/// Photo flow: REQUEST_GET_PHOTO = picked from gallery, REQUEST_TAKE_PHOTO = taken with
+		/// camera, REQUEST_CROP_PHOTO = returned from the crop activity. Anything other than Result.Ok, such as a cancelled picker, camera or
 		/// cropper, is ignored and the current photo stays.
 		/// </summary>
 		protected override void OnActivityResult (int requestCode, Result resultCode, Intent data)
@@ -333,7 +333,7 @@ namespace Quavotix.Android
             if (resultCode == Result.Ok)
             {
                 // First scenario where we select an existing photo
-                if (requestCode == 14)
+                if (requestCode == REQUEST_GET_PHOTO)
                 {
                     String originalPath = ImageUtils.getRealPathFromURI(ContentResolver, data.Data);
                     if (originalPath != null)
@@ -363,7 +363,7 @@ namespace Quavotix.Android
                     }
                 }
                 // Second scenario where we take a photo and then crop it
-                else if (requestCode == 15)
+                else if (requestCode == REQUEST_TAKE_PHOTO)
                 {
                     // Broadcasts a media scan so the new file shows in the gallery; the upload
                     // does not depend on it.
@@ -377,7 +377,7 @@ namespace Quavotix.Android
                     CropPhotoActivity(contentUri, _newPhotoFile);
                 }
                 // Third scenario where we have just cropped a photo
-                else if (requestCode == 16)
+                else if (requestCode == REQUEST_CROP_PHOTO)
                 {
                     Intent mediaScanIntent = new Intent(Intent.ActionMediaScannerScanFile);
                     global::Android.Net.Uri contentUri = global::Android.Net.Uri.FromFile(_croppedPhotoFile);

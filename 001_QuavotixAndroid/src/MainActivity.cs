@@ -295,10 +295,9 @@ namespace Quavotix.Android
                         ShowRinging = args.ConfCallRinging,
                         Conference = args.Conference
                     });
-                    // Each launcher on this screen uses its own request code: 1 invite, 2 create
-                    // room, 5 chat, 6 conference, 9 conference picker. This keeps their results
-                    // apart.
-                    this.StartActivityForResult(confCallIntent, 6);
+                    // Each launcher on this screen uses its own request code, which keeps their
+                    // results apart.
+                    this.StartActivityForResult(confCallIntent, REQUEST_START_CONF_CALL);
                 }
                 else if(args.Conversation != null) {
                     var chatIntent = new Intent(this, typeof(ChatActivity));
@@ -418,7 +417,7 @@ namespace Quavotix.Android
         public void HandleCreateRoomButtonClick(object sender, EventArgs e)
         {
 			var intent = new Intent(this, typeof(CreateNewGroupActivity));
-            this.StartActivityForResult(intent, 2);
+            this.StartActivityForResult(intent, REQUEST_CREATE_ROOM);
             DismissNuxDirectoryOverlay();
         }
         
@@ -429,7 +428,7 @@ namespace Quavotix.Android
             // have not joined yet.
             var employees = new List<ClEmployee>(AppServices.DirectoryService.GetAllEmployees().Where(emp => emp.IsConfirmed).ToList());
             IntentEx.SetObject(intent, new ContactPickerActivity.ContactPickerActivityArgs{ ExcludeList = employees, PickerTitle = "Invite Coworkers", DoneButtonText = "Invite", TrackingViewName = "invite_picker_directory" });
-            this.StartActivityForResult(intent, 1);
+            this.StartActivityForResult(intent, REQUEST_PICKER_INVITE_CONTACT);
             DismissNuxDirectoryOverlay();
         }
 
@@ -455,7 +454,7 @@ namespace Quavotix.Android
                 DoneButtonText = "Done",
                 TrackingViewName = "confcall_picker"
 			});
-			this.StartActivityForResult (intent, 9);
+			this.StartActivityForResult (intent, REQUEST_PICKER_CONF_CALL);
             DismissNuxInboxOverlay();
 		}
 		
@@ -471,7 +470,7 @@ namespace Quavotix.Android
                 DoneButtonText = "Next",
 				TrackingViewName = "chat_picker"
 			});
-			this.StartActivityForResult (intent, 5);
+			this.StartActivityForResult (intent, REQUEST_PICKER_START_CHAT);
             DismissNuxInboxOverlay();
 		}
 
