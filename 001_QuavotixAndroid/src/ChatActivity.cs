@@ -570,7 +570,7 @@ namespace Quavotix.Android
 			
 			// alway spawn a thread to get the latest
 			
-			AppServices.InboxService.GetMessagesAsync(mConversation,30).ContinueWith(t => {
+			AppServices.InboxService.GetMessagesAsync(mConversation,Consts.NUM_IN_CHAT).ContinueWith(t => {
 				if (t.IsFaulted)
 					return;
 				var msgs = t.Result;
@@ -659,9 +659,9 @@ namespace Quavotix.Android
 
 			loadingMoreChats = true;
 		
-			// Pages 30 messages older than the oldest one shown; the busy flag is cleared on both
+			// Pages NUM_IN_CHAT messages older than the oldest one shown; the busy flag is cleared on both
 			// success and fault so paging can resume.
-			AppServices.InboxService.GetMessagesAsync(mConversation, 30, adap.items[0].DateSent, null).ContinueWith(t=>{
+			AppServices.InboxService.GetMessagesAsync(mConversation, Consts.NUM_IN_CHAT, adap.items[0].DateSent, null).ContinueWith(t=>{
 						if (t.IsFaulted) {
 							loadingMoreChats = false;
 							Log.Debug("QUAVOTIX", "get message failed : " + t.Exception);

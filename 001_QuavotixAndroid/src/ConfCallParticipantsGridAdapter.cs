@@ -43,7 +43,7 @@ namespace Quavotix.Android
 			View rowView = convertView;
 			if (rowView == null)
 			{
-				var inflater     = (LayoutInflater)context.GetSystemService("layout_inflater");
+				var inflater     = (LayoutInflater)context.GetSystemService(Context.LayoutInflaterService);
 				rowView          = inflater.Inflate(Resource.Layout.ConfCallParticipantGridItem, parent, false);
 			}
 

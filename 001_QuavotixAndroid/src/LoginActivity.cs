@@ -135,15 +135,15 @@ namespace Quavotix.Android
 			{
 				if (mCurrentId <= 0)
 					return false;
-				// Stepping back from Pin (2) lands on Email (1); from Email (1) on Google (0).
+				// Stepping back from Pin lands on Email; from Email on Google.
 				mCurrentId--;
 
 				switch(mCurrentId)
 				{
-				case 0:
+				case (int)FragmentId.Google:
 					GoToGoogleFragment (true);
 					break;
-				case 1:
+				case (int)FragmentId.Email:
 					GoToEmailFragment (true);
 					break;
 				default:

@@ -24,8 +24,9 @@ namespace Quavotix.Android
     /// New intents sent to an already running instance arrive through OnNewIntent rather than
     /// OnCreate, so both paths parse the intent arguments.
     /// </summary>
-    [global::Android.App.ActivityAttribute(LaunchMode=(global::Android.Content.PM.LaunchMode)2, AlwaysRetainTaskState=true, MainLauncher=true, WindowSoftInputMode=(global::Android.Views.SoftInput)3, ScreenOrientation=(global::Android.Content.PM.ScreenOrientation)1)][global::Android.App.IntentFilterAttribute(new string[] {
-                "android.intent.action.SEARCH"})][global::Android.App.MetaDataAttribute("android.app.searchable", Resource="@xml/searchable")]
+    [Activity (LaunchMode = LaunchMode.SingleTask, AlwaysRetainTaskState = true, MainLauncher = true, WindowSoftInputMode = SoftInput.StateAlwaysHidden, ScreenOrientation = ScreenOrientation.Portrait)]
+    [IntentFilter (new [] { Intent.ActionSearch })]
+    [MetaData ("android.app.searchable", Resource = "@xml/searchable")]
     public class MainActivity : BaseActivity, SearchView.IOnQueryTextListener
     {
         public class MainActivityArgs

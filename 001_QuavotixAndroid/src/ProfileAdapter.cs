@@ -23,13 +23,13 @@ namespace Quavotix.Android
 
 		private Activity   context;
 		/// <summary>
-		/// These values must match the case labels in GetView and stay below ViewTypeCount, because
+		/// These values are the case labels in GetView and must stay below ViewTypeCount, because
 		/// ListView uses them to pick recycled rows.
 		/// </summary>
-		private static int TYPE_PROFILE_ENTRY  = 0;
-		private static int TYPE_LOGOUT         = 1;
-		private static int TYPE_SECTION_HEADER = 2;
-		private static int TYPE_ADD = 3;
+		private const int TYPE_PROFILE_ENTRY  = 0;
+		private const int TYPE_LOGOUT         = 1;
+		private const int TYPE_SECTION_HEADER = 2;
+		private const int TYPE_ADD = 3;
 
 		private ProfilePageViewModel mViewModel;
 
@@ -93,24 +93,24 @@ namespace Quavotix.Android
 			if (rowView == null)
 			{
 				switch (entryViewType) {
-				case 0: rowView = new ProfileEntryView (context); break;
-				case 1: rowView = context.LayoutInflater.Inflate (Resource.Layout.ProfilePageLogoutEntryLayout, null); break;
-				case 2: rowView = context.LayoutInflater.Inflate (Resource.Layout.ProfilePageSectionHeaderLayout, null); break;
-				case 3: rowView = context.LayoutInflater.Inflate (Resource.Layout.ProfilePageAddEntryLayout, null); break;
+				case TYPE_PROFILE_ENTRY: rowView = new ProfileEntryView (context); break;
+				case TYPE_LOGOUT: rowView = context.LayoutInflater.Inflate (Resource.Layout.ProfilePageLogoutEntryLayout, null); break;
+				case TYPE_SECTION_HEADER: rowView = context.LayoutInflater.Inflate (Resource.Layout.ProfilePageSectionHeaderLayout, null); break;
+				case TYPE_ADD: rowView = context.LayoutInflater.Inflate (Resource.Layout.ProfilePageAddEntryLayout, null); break;
 				}
 			}
 
 			switch (entryViewType) {
 			// Unsubscribing before subscribing stops a recycled row from raising removal more than
 			// once per click.
-			case 0: 
+			case TYPE_PROFILE_ENTRY: 
 				((ProfileEntryView)rowView).RenderEntry (entry); 
 				((ProfileEntryView) rowView).RemoveEntry -= HandleRemoveEntry; 
 				((ProfileEntryView) rowView).RemoveEntry += HandleRemoveEntry; 
 				break;
-			case 1: ViewHelper.UpdateProfilePageSectionLogoutEntry (rowView, entry as ProfilePageSectionLogoutEntry); break;
-			case 2: ViewHelper.UpdateProfilePageSectionHeaderEntry (rowView, entry as ProfilePageSectionHeaderEntry); break;
-			case 3: ViewHelper.UpdateProfilePageSectionAddEntry (rowView, entry as ProfilePageSectionAddEntry); break;
+			case TYPE_LOGOUT: ViewHelper.UpdateProfilePageSectionLogoutEntry (rowView, entry as ProfilePageSectionLogoutEntry); break;
+			case TYPE_SECTION_HEADER: ViewHelper.UpdateProfilePageSectionHeaderEntry (rowView, entry as ProfilePageSectionHeaderEntry); break;
+			case TYPE_ADD: ViewHelper.UpdateProfilePageSectionAddEntry (rowView, entry as ProfilePageSectionAddEntry); break;
 			default: throw new Exception ("Not supported entry in ProfileAdapter " + entry);
 			}
 
