@@ -358,16 +358,16 @@ namespace Quavotix.Android
 		
 		private void ProfileButtonPressed(object sender, EventArgs e=null)
 		{
-			var activity = new Intent(this, typeof(UserProfileActivity));
-			activity.SetObject(new UserProfileActivity.UserProfileActivityArgs() { Employee = mPeer});
-			StartActivity(activity);	
+			var intent = new Intent(this, typeof(UserProfileActivity));
+			intent.SetObject(new UserProfileActivity.UserProfileActivityArgs() { Employee = mPeer});
+			StartActivity(intent);	
 		}
 		
 		private void PstnButtonPressed(object sender, EventArgs e=null)
 		{
-			var activity=new Intent(Intent.ActionCall);			
-			activity.SetData(global::Android.Net.Uri.Parse (mPeer.PhoneNumber.GetDialPhoneUrl()));
-			StartActivity (activity);	
+			var intent=new Intent(Intent.ActionCall);			
+			intent.SetData(global::Android.Net.Uri.Parse (mPeer.PhoneNumber.GetDialPhoneUrl()));
+			StartActivity (intent);	
 		}
 		
 		private void ConfCallButtonPressed(object sender, EventArgs e=null)
@@ -377,9 +377,9 @@ namespace Quavotix.Android
 				return;
 			}
 			
-			var activity = new Intent(this, typeof(ConfCallActivity));
-			activity.SetObject(new ConfCallActivity.ConfCallActivityArgs() { Group = mGroup, FromChatActivity = true });
-			StartActivity (activity);
+			var intent = new Intent(this, typeof(ConfCallActivity));
+			intent.SetObject(new ConfCallActivity.ConfCallActivityArgs() { Group = mGroup, FromChatActivity = true });
+			StartActivity (intent);
 		}
 		
 		void MockVoipIncomingCallPressed (object sender, EventArgs e=null)
@@ -443,11 +443,11 @@ namespace Quavotix.Android
 
 		private void HandleEditGroupClick (GroupActivity.GroupActivityMode mode) {
 			mGroupManager=new GroupManager(mGroup);
-			var activity = new Intent(this, typeof(GroupActivity));
-			activity.SetObject(new GroupActivity.GroupActivityArgs() { GroupManager= mGroupManager, Mode=mode});
+			var intent = new Intent(this, typeof(GroupActivity));
+			intent.SetObject(new GroupActivity.GroupActivityArgs() { GroupManager= mGroupManager, Mode=mode});
 			// The request code is matched in OnActivityResult to tell group edits from the call
 			// screen's result.
-			StartActivityForResult (activity, REQUEST_GROUP_EDIT);
+			StartActivityForResult (intent, REQUEST_GROUP_EDIT);
 		}
 		
 		protected override void OnActivityResult (int requestCode, Result resultCode, Intent data)

@@ -121,12 +121,12 @@ namespace Quavotix.Android
 			if (mEmployeeForContextMenu != null)
 			{
 				var itemOffice = menu.FindItem (Resource.Id.itemCallOffice);
-				var number1 = mEmployeeForContextMenu.PhoneNumber.GetCleanPhoneNumber ().GetPrettyPhoneNumber ();
-				if (string.IsNullOrEmpty (number1)) {
+				var officeNumber = mEmployeeForContextMenu.PhoneNumber.GetCleanPhoneNumber ().GetPrettyPhoneNumber ();
+				if (string.IsNullOrEmpty (officeNumber)) {
 					itemOffice.SetVisible(false);
 				} else {
 					itemOffice.SetVisible(true);
-					itemOffice.SetTitle (number1);
+					itemOffice.SetTitle (officeNumber);
 				}
 
 				var itemMobile = menu.FindItem (Resource.Id.itemCallMobile);

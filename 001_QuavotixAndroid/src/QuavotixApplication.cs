@@ -24,7 +24,7 @@ namespace Quavotix.Android
 		static QuavotixApplication ()
 		{
 			buildStaticImageRequestManager();
-			ImageManager = new ImageRequestManager<Bitmap> (dh, dFunc);
+			ImageManager = new ImageRequestManager<Bitmap> (imageConverter, bitmapSize);
 		}
 
 		#region Application Overrides
@@ -96,15 +96,15 @@ namespace Quavotix.Android
 		#endregion
 
 		#region Private Methods
-		static ImageRequestManager<Bitmap>.ImageConverterDelegate dh;
+		static ImageRequestManager<Bitmap>.ImageConverterDelegate imageConverter;
 
-		static int dFunc (Bitmap img){
+		static int bitmapSize (Bitmap img){
 			return img.Height * img.RowBytes;
 		}
 
 		static void buildStaticImageRequestManager(){
-			if (dh == null) {
-				dh = ImageUtils.ConvertToBitmap;
+			if (imageConverter == null) {
+				imageConverter = ImageUtils.ConvertToBitmap;
 			}
 		}
 		#endregion

@@ -332,15 +332,15 @@ namespace Quavotix.Android
 				view.UpdateDirectoryEmployeeContent(employeeEntry, false);
 
 				if (entry.EntryType == DirectoryEntryType.Invite) {
-					TextView view2 = view.FindViewById<TextView > (Resource.Id.EmployeeTitle);
-					view2.Text = employeeEntry.Employee.GetInviteDeliverName ();
+					TextView titleView = view.FindViewById<TextView > (Resource.Id.EmployeeTitle);
+					titleView.Text = employeeEntry.Employee.GetInviteDeliverName ();
 
 					// With no first or last name, the email takes the name line while the title
 					// line shows the invite delivery name.
 					if (string.IsNullOrWhiteSpace (employeeEntry.Employee.FirstName) && string.IsNullOrWhiteSpace (employeeEntry.Employee.LastName)) {
 						//make email address the bigger and first label
-						TextView view3 = view.FindViewById<TextView > (Resource.Id.EmployeeName);
-						view3.Text = employeeEntry.Employee.EmailAddress;
+						TextView nameView = view.FindViewById<TextView > (Resource.Id.EmployeeName);
+						nameView.Text = employeeEntry.Employee.EmailAddress;
 					}
 				}
 			}

@@ -41,7 +41,7 @@ namespace Quavotix.Android
 		bool mWasInCall = false;
 
 		private PowerManager.WakeLock mWakeLock;
-		private KeyguardManager.KeyguardLock myLock;
+		private KeyguardManager.KeyguardLock mKeyguardLock;
 
 		/// <summary>
 		/// Returns null when there is no peer or when the shared voip view model belongs to a call
@@ -302,9 +302,9 @@ namespace Quavotix.Android
 			KeyguardManager km = (KeyguardManager) GetSystemService(KeyguardService);
 			// The keyguard is disabled from the first call on this screen and re-enabled in
 			// OnDestroy.
-			if (myLock == null) {
-				myLock = km.NewKeyguardLock("Quavotix");
-				myLock.DisableKeyguard();
+			if (mKeyguardLock == null) {
+				mKeyguardLock = km.NewKeyguardLock("Quavotix");
+				mKeyguardLock.DisableKeyguard();
 			}
 
 			UnlockMe ();
@@ -499,11 +499,11 @@ namespace Quavotix.Android
 
 		protected override void OnDestroy ()
 		{
-			if (myLock != null) {
+			if (mKeyguardLock != null) {
 				// Reeenable it, so that when the screen is unlocked, it won't launch
 				// our activity 
-				myLock.ReenableKeyguard ();
-				myLock = null;
+				mKeyguardLock.ReenableKeyguard ();
+				mKeyguardLock = null;
 			}
 
 			if(mWakeLock != null){
@@ -612,10 +612,10 @@ namespace Quavotix.Android
 			this.FindViewById<View> (Resource.Id.start_free_call_button_container).Visibility = ViewStates.Visible;
 
 			// If we don't override the page when a start-free-call occurs, then we should indicate as such when entering call setup mode.			
-			var currentState = AppServices.VoipService.GetCurrent ();
+			var currentCall = AppServices.VoipService.GetCurrent ();
 			// When another peer's call is current and this was not reached from a hangup, the
 			// start button hangs that call up instead of starting one, and its label says so.
-			if (!start && currentState != null && currentState.PeerId != Peer.Id) {
+			if (!start && currentCall != null && currentCall.PeerId != Peer.Id) {
 				FindViewById<Button> (Resource.Id.start_free_call_button).Text = "Hangup Current Call";
 			} else {
 				FindViewById<Button> (Resource.Id.start_free_call_button).Text = "Start Free Call";
