@@ -113,8 +113,7 @@ namespace Quavotix.Android
 					Log.Verbose ("QUAVOTIX", "ChatActivity::OnCreate() mPeer is NOT null");
 					// there is no known conversation for this user - create one
 					ClTask.Run<Conversation> (() => {
-						var conv = AppServices.InboxService.CreatePrivateConversation(mPeer);
-						return conv;
+						return AppServices.InboxService.CreatePrivateConversation(mPeer);
 					}).ContinueWith(t => {
 						if (t.IsFaulted) {
 							Log.Error("QUAVOTIX", "ChatActivity ERROR creating new account:" + t.Exception);
@@ -291,9 +290,9 @@ namespace Quavotix.Android
 		void HandleConferenceUpdate (object sender, VoipConferenceChangeEventArgs e)
 		{
 			if (e.ConferenceEvent.Conference.GroupId==mGroup.Id) {
-				RunOnUiThread (new Action (() => {
+				RunOnUiThread (() => {
 					UpdateConferenceInfo(e.ConferenceEvent.Conference);
-				}));
+				});
 			}
 		}
 		
@@ -659,8 +658,8 @@ namespace Quavotix.Android
 
 			loadingMoreChats = true;
 		
-			// Pages NUM_IN_CHAT messages older than the oldest one shown; the busy flag is cleared on both
-			// success and fault so paging can resume.
+			// Pages NUM_IN_CHAT messages older than the oldest one shown; the busy flag is cleared
+			// on both success and fault so paging can resume.
 			AppServices.InboxService.GetMessagesAsync(mConversation, Consts.NUM_IN_CHAT, adap.items[0].DateSent, null).ContinueWith(t=>{
 						if (t.IsFaulted) {
 							loadingMoreChats = false;
@@ -684,7 +683,7 @@ namespace Quavotix.Android
 				var typeString="unknown";
 				if (mConversation!=null)
 				{
-					typeString=(mConversation.ConversationType.ToString());
+					typeString=mConversation.ConversationType.ToString();
 				}
 				var unconfirmedString="false";
 				if (mPeer!=null)

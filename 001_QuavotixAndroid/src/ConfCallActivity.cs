@@ -293,8 +293,8 @@ namespace Quavotix.Android
 			inflater.Inflate(Resource.Menu.employee_participant_dialog, menu);
 
 			var item = menu.FindItem(Resource.Id.employee_participant_dialog_menu_send_message);
-			((IMenuItem)item).SetTitle("Send Message");
-			((IMenuItem)item).SetVisible(true);
+			item.SetTitle("Send Message");
+			item.SetVisible(true);
 
 			var callItem = menu.FindItem(Resource.Id.employee_participant_dialog_menu_call);
 			callItem.SetVisible(true);

@@ -131,8 +131,7 @@ namespace Quavotix.Android
 				{
 					if (!t.IsFaulted && newQuery == mSearchCurrentQuery)
 					{
-						List<DirectoryEntry> results = t.Result;
-						mSearchResultAdapter.loadData (results);
+						mSearchResultAdapter.loadData (t.Result);
 					}
 				}, AppServices.MainThreadScheduler);
 			}

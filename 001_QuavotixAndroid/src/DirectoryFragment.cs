@@ -90,7 +90,7 @@ namespace Quavotix.Android
 					var view = lv.GetChildAt (i - first);
 					var index = i;
 					Activity.RunOnUiThread (() => {
-						var v = adap.GetView (index, view, lv);
+						adap.GetView (index, view, lv);
 					});
 				}
 
@@ -212,7 +212,7 @@ namespace Quavotix.Android
 				adap = new DirectoryAdapter (Activity);
 				adap.CallButtonClicked += HandleCallEmployee;
 				adap.ChatButtonClicked += HandleChatWithEmployee;
-				lv.Adapter = (IListAdapter)adap;
+				lv.Adapter = adap;
 				lv.ItemClick += OnListItemClicked;
 			}
 

@@ -157,7 +157,7 @@ namespace Quavotix.Android
 			// Header rows are deliberately ignored. An add row appends a default entry to its own
 			// section and then redraws the list.
 			this.ProfileSectionList.ItemClick += delegate(object sender, AdapterView.ItemClickEventArgs e) {
-				var entry = ( Adapter[e.Position] );
+				var entry = Adapter[e.Position];
 				if(entry is ProfilePageSectionLogoutEntry ) {
 					Logout ();
 				} else if(entry is ProfilePageSectionHeaderEntry ) {
@@ -342,8 +342,6 @@ namespace Quavotix.Android
                         // Reads only the image bounds; no pixels are decoded here.
                         options.InJustDecodeBounds = true;
                         BitmapFactory.DecodeFile(originalPath, options);
-                        int originalHeight = options.OutHeight;
-                        int originalWidth = options.OutWidth;
                         // A gallery image that is exactly PROFILE_DIM by PROFILE_DIM (320 x 320)
                         // is uploaded as is. Any other size, or no file path, goes through the
                         // crop prompt.

@@ -55,11 +55,9 @@ namespace Quavotix.Android
 			if (adap == null) {
 				adap = new MainChatsAdapter (this, list);
 
-				var emptyList = new List<CS.InboxEntry> ();
-
 				// A fresh adapter starts from an empty list. The real entries only arrive when
 				// ModelPopulated fires after OnResume.
-				adap.loadData (emptyList); // clear existing items...
+				adap.loadData (new List<CS.InboxEntry> ()); // clear existing items...
 			}
 			lv.Adapter = adap;
 			lv.ItemClick += OnListItemClicked;
@@ -115,8 +113,7 @@ namespace Quavotix.Android
 		/// </summary>
 		private void inboxModelUpdated (object sender, EventArgs e)
 		{
-			var self = this;
-			self.Activity.RunOnUiThread (() => {
+			Activity.RunOnUiThread (() => {
 				if (mInboxModel != null && mInboxModel.AllEntries != null) {
 					adap.loadData (mInboxModel.AllEntries);
 				}

@@ -52,8 +52,7 @@ namespace Quavotix.Android
             int xKey = i.GetIntExtra(KEY_FOR_OBJECT_IN_INTENT, -1);
             Object val;
             exchange.TryGetValue(xKey, out val);
-            T ret = (T)val;
-            return ret;
+            return (T)val;
         }
 
         public static void ClearObject (this Intent i)

@@ -92,8 +92,7 @@ namespace Quavotix.Android
 					EmailAddress = emailAddress,
 					AccessToken = authtoken
 				};
-				var newEmployee = AppServices.AuthService.OAuthSignup (request);
-				return newEmployee;
+				return AppServices.AuthService.OAuthSignup (request);
 			}).ContinueWith (t => {
 				if (t.IsFaulted) {
 					mProgress.Dismiss();

@@ -513,8 +513,7 @@ namespace Quavotix.Android
                 // adapter. If the search faults, the list keeps its previous results.
                 mSearchViewModel.StartSearch(mSearchCurrentQuery, false).ContinueWith(t => {
                     if (!t.IsFaulted) {
-                        List<DirectoryEntry> results = t.Result;
-                        mSearchResultAdapter.loadData(results);
+                        mSearchResultAdapter.loadData(t.Result);
                     }
                 }, AppServices.MainThreadScheduler);
             }

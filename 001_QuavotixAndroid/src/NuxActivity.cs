@@ -125,18 +125,12 @@ namespace Quavotix.Android
                 
                 public void GoToWelcomeFragment ()
                 {
-                    Fragment fragment = null;
-                    fragment = new NuxWelcomeFragment ();
-                    
-                    GoTo (FragmentId.welcome, fragment);
+                    GoTo (FragmentId.welcome, new NuxWelcomeFragment ());
                 }
                 
                 public void GoToInviteFragment ()
                 {
-                    Fragment fragment = null;
-                    fragment = new NuxInviteFragment ();
-                    
-                    GoTo (FragmentId.invite, fragment);
+                    GoTo (FragmentId.invite, new NuxInviteFragment ());
                 }
                 
                 public enum FragmentId
@@ -309,7 +303,7 @@ namespace Quavotix.Android
 			// Not awaited, so the list is shown without waiting for the upload to finish.
 			AppServices.DirectoryService.UploadAsync (employees);
 
-			((Activity)Activity).RunOnUiThread (() => {
+			Activity.RunOnUiThread (() => {
 
 				((NuxActivity)Activity).DismissDialogPrompt ();
 
@@ -319,7 +313,7 @@ namespace Quavotix.Android
 
 		void HandlePopulationError (object sender, EventArgs e)
 		{
-			((Activity)Activity).RunOnUiThread (() => {
+			Activity.RunOnUiThread (() => {
 
 				((NuxActivity)Activity).DismissDialogPrompt ();
 

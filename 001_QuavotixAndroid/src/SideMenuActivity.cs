@@ -32,12 +32,11 @@ namespace Quavotix.Android
 		{
 			// Passing false for attach lets the fragment manager add the view to the container
 			// itself.
-			RelativeLayout View = (RelativeLayout)inflater.Inflate (Resource.Layout.SideMenuLayout, container, false); 
+			mView = (RelativeLayout)inflater.Inflate (Resource.Layout.SideMenuLayout, container, false); 
 
-			mView = View;
 			SetupMenuButtons ();
 			
-			return View;
+			return mView;
 		}
 
 		private void SetupMenuButtons ()

@@ -33,8 +33,7 @@ namespace Quavotix.Android
 			TextView subtitleView = (TextView)view.FindViewById (Resource.Id.InboxStatusText);
             // The tag ties this row to this bind; the conference timer below compares against it
             // and stops once the row is bound again, even to the same entry.
-            string tag = "inbox" + 
-				"_" + (entry).GetHashCode() + "_" + (++sInboxBinds);
+            string tag = "inbox_" + entry.GetHashCode() + "_" + (++sInboxBinds);
             view.Tag = tag;
             int statusBarIconId = Resource.Drawable.arrowincoming;
 			int statusBackgroundColor = Resource.Color.light_gray_text;

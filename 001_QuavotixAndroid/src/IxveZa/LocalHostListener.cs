@@ -89,8 +89,7 @@ namespace IxveZa
 
 		private void ReturnAjaxWith (HttpListenerContext context, string str)
 		{
-			string response = str;
-			byte[] buffer = Encoding.UTF8.GetBytes (response);
+			byte[] buffer = Encoding.UTF8.GetBytes (str);
 			context.Response.ContentType = "text/json";
 			context.Response.StatusCode = (int)HttpStatusCode.OK;
 			context.Response.ContentLength64 = buffer.Length;
