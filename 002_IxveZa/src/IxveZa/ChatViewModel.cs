@@ -91,11 +91,9 @@ namespace IxveZa
         {
             get
             {
-                ClGroup group;
                 if (Conversation != null && Conversation is GroupConversation)
                 {
-                    group = AppServices.DirectoryService.GetGroup(((Conversation as GroupConversation)).GroupId);
-                    return group;
+                    return AppServices.DirectoryService.GetGroup((Conversation as GroupConversation).GroupId);
                 }
                 return null;
             }
@@ -433,7 +431,7 @@ namespace IxveZa
                 }
                 else
                 {
-                    var message = mMessageCollection.OrderByDescending(message1 => message1.DateSent).First();
+                    var message = mMessageCollection.OrderByDescending(m => m.DateSent).First();
                     MarkLastReadTime(message);
                 }
             }
@@ -486,9 +484,7 @@ namespace IxveZa
 
         public int NumberOfMessages()
         {
-            var count = mMessageCollection.Count;
-
-            return count;
+            return mMessageCollection.Count;
         }
         #endregion
 
@@ -531,8 +527,7 @@ namespace IxveZa
             lock (mCacheTransactionLockForCurrentLastReadMessageCache)
             {
                 // Excludes our own receipt, so only other readers of this message are returned.
-                List<ReadReceipt> receipts = mReadReceipts.Where(p => p.Value.MessageId == message.Id && p.Value.EmployeeId != currentUserId).Select(p => p.Value).ToList();
-                return receipts;
+                return mReadReceipts.Where(p => p.Value.MessageId == message.Id && p.Value.EmployeeId != currentUserId).Select(p => p.Value).ToList();
             }
         }
 

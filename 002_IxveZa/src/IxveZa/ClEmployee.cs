@@ -409,8 +409,7 @@ namespace IxveZa
 		public bool IsSelf(IDirectoryService dirService = null)
 		{
 			var selfEmployee = (dirService ?? AppServices.DirectoryService).GetSelf();
-			bool retVal = selfEmployee.Id == this.Id;
-			return retVal;
+			return selfEmployee.Id == this.Id;
 		}
 
 		/// <summary>

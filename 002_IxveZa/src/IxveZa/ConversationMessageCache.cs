@@ -72,8 +72,7 @@ namespace IxveZa {
 			if (result == null) {
 				return null;
 			}
-			var msg = ConversationMessageBase.FromOta (result);
-			return msg;
+			return ConversationMessageBase.FromOta (result);
 		}
 
 		public ConversationMessageBase GetLastMessage(string cid) {

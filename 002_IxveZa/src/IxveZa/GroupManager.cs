@@ -329,11 +329,10 @@ namespace IxveZa
 
 		public string MembersToString()
 		{
-			var list = from ClEmployee e in this.Members
+			var list = from e in this.Members
 						select e.GetDisplayName(ClPersonNameFormat.First);
 			// Names are sorted alphabetically, not kept in join order.
-			string members = string.Join(", ", list.OrderBy(s => s));
-			return members;
+			return string.Join(", ", list.OrderBy(s => s));
 		}
 
 		public static string GetSuggestedConfCallSubject(ClEmployee owner, int callNumber = 0)

@@ -91,8 +91,7 @@ namespace IxveZa {
 		public event EventHandler<GroupUpdateEventArgs> AfterGroupUpdate;
 
 		public ClCompany GetCompany() {
-			var c = new ClCompany() { Name = user.UserName.GetEmailDomain () };
-			return c;
+			return new ClCompany() { Name = user.UserName.GetEmailDomain () };
 		}
 
 		public ClCompany GetCompany(int id) {
@@ -201,7 +200,7 @@ namespace IxveZa {
 			if (e == null) {
 				// Never returns null: a placeholder carrying the requested id stands in, and the
 				// callback may fill it in.
-				e = new ClUnknownEmployee () { Id = id } as ClEmployee;
+				e = new ClUnknownEmployee () { Id = id };
 				if (modifyIfUnknown != null) {
 					modifyIfUnknown (e);
 				}
@@ -216,7 +215,7 @@ namespace IxveZa {
 				return GetEmployeeOrUnknownEmployeeById( id, modifyIfUnknown);
 			else {
 				// Unparseable ids give a placeholder with id 0.
-				var e = new ClUnknownEmployee () { Id = 0 } as ClEmployee;
+				ClEmployee e = new ClUnknownEmployee () { Id = 0 };
 				if (modifyIfUnknown != null) {
 					modifyIfUnknown (e);
 				}

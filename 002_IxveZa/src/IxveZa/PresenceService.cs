@@ -187,18 +187,14 @@ namespace IxveZa
         {
             // Initialisation needs only background permission. Subscribing and caching require
             // foreground (CheckRunDependencies).
-            var can = AppServices.AppStateService.CanRun (AppRunMode.Background)
+            return AppServices.AppStateService.CanRun (AppRunMode.Background)
                 && (imService.CurrentState == InstantMessagingServiceState.Online);
-
-            return can;
         }
 
         private bool CheckRunDependencies ()
         {
-            var can = AppServices.AppStateService.CanRun (AppRunMode.Foreground)
+            return AppServices.AppStateService.CanRun (AppRunMode.Foreground)
                 && (imService.CurrentState == InstantMessagingServiceState.Online);
-
-            return can;
         }
 
         private List<IInstantMessagingEndpoint> DeriveEndpoints ()
@@ -366,7 +362,7 @@ namespace IxveZa
         {
             // An unknown employee is recorded as Offline at the main UI location and cached. Later
             // calls return the same instance.
-            var result = (PresenceDescriptor)null;
+            PresenceDescriptor result = null;
             lock (sync) {
                 if (!cache.TryGetValue (employeeId, out result)) {
                     result = new PresenceDescriptor {
@@ -428,7 +424,7 @@ namespace IxveZa
                 return;
             }
             lock (sync) {
-                var oldItem = (PresenceDescriptor)null;
+                PresenceDescriptor oldItem = null;
                 cache.TryGetValue (descriptor.EmployeeId, out oldItem);
                 cache [descriptor.EmployeeId] = descriptor;
                 // An unchanged remote state is neither queued nor reported. Immediate (local)
@@ -447,7 +443,7 @@ namespace IxveZa
 
         private void RaiseEvent ()
         {
-            var presences = (List<PresenceDescriptor>)null;
+            List<PresenceDescriptor> presences = null;
             lock (sync) {
                 // Stops the timer, because an immediate event also flushes the batched items that
                 // were waiting for it.
@@ -481,7 +477,7 @@ namespace IxveZa
 
         private ChainedAction CreateAutoResetStatus (PresenceState state, IAppLocation location, TimeSpan resetDelay)
         {
-            var chain = (Tuple<IAppLocation, ChainedAction>)null;
+            Tuple<IAppLocation, ChainedAction> chain = null;
             activityActions.TryGetValue (state, out chain);
             // A new location for the same activity ends the old chain first, which clears the flag
             // and broadcasts to the old location.
@@ -532,7 +528,7 @@ namespace IxveZa
 		/// <summary>
 		/// With no location given, presence is sent to the current location.
 		/// </summary>
-		System.Threading.Tasks.Task SetPresence(PresenceState presenceState, IAppLocation location = default(IAppLocation));
+		System.Threading.Tasks.Task SetPresence(PresenceState presenceState, IAppLocation location = null);
 		System.Threading.Tasks.Task SignalTyping(IAppLocation location, bool isTyping);
 		System.Threading.Tasks.Task SignalSpeaking(IAppLocation location, bool isSpeaking);
 		/// <summary>

@@ -43,8 +43,7 @@ namespace IxveZa
 		/// </summary>
 		public static SyncMessage FromMessage (IInstantMessage message)
 		{
-			var sm = Newtonsoft.Json.JsonConvert.DeserializeObject<SyncMessage> (message.Payload, Serializer.SerializerSettings);
-			return sm;
+			return Newtonsoft.Json.JsonConvert.DeserializeObject<SyncMessage> (message.Payload, Serializer.SerializerSettings);
 		}
 	}
 

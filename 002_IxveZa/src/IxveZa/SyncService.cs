@@ -136,18 +136,14 @@ namespace IxveZa
 
 		bool CheckInitDependencies()
 		{
-			bool initDependenciesOk = AppServices.AppStateService.CanRun (AppRunMode.Foreground, false) &&
+			return AppServices.AppStateService.CanRun (AppRunMode.Foreground, false) &&
 				imService.CurrentState == InstantMessagingServiceState.Online;
-
-			return initDependenciesOk;
 		}
 
 		bool CheckRunDependencies()
 		{
-			bool runDependenciesOk =  AppServices.AppStateService.CanRun (AppRunMode.Background, false) &&
+			return AppServices.AppStateService.CanRun (AppRunMode.Background, false) &&
 				imService.CurrentState == InstantMessagingServiceState.Online;
-
-			return runDependenciesOk;
 		}
 
 		void HandleAppServiceStateChange (object sender, ClServiceStateChangeEventArgs<AppState> e)
@@ -254,12 +250,10 @@ namespace IxveZa
 			{
 				// A list snapshot is taken inside the lock so callers can enumerate after it is
 				// released.
-				var toReturn = scopes
+				return scopes
 					.Select (r => (ISyncScope)r.Target)
 					.Where (o => o != null && o.MatchesSyncMessage (syncMessage))
 					.ToList ();
-
-				return toReturn;
 			}
 
 		}
@@ -268,12 +262,10 @@ namespace IxveZa
 		{
 			lock (lockSync)
 			{
-				var toReturn = scopes
+				return scopes
 					.Select (r => (ISyncScope)r.Target)
 					.Where (o => o != null && o.BelongsToScope(scopeName))
 					.ToList ();
-
-				return toReturn;
 			}
 		}
 	}

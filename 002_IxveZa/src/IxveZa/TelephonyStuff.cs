@@ -88,7 +88,7 @@ namespace IxveZa {
 
     private TelephonyState DetermineCurrentState() {
       // Any state other than Idle, ringing included, counts as in a call.
-      bool isInCall = mTelMgr.CallState == CallState.Idle ? false : true;
+      bool isInCall = mTelMgr.CallState != CallState.Idle;
       return isInCall ? TelephonyState.InCall : TelephonyState.Idle;
     }
   }

@@ -212,8 +212,7 @@ namespace IxveZa
 				string isoCountryCode = validator.GetIsoCountryCodeForNumber(s);
 
 				var theNumber = validator.Parse(s, isoCountryCode);
-				var isValidNumber = validator.IsValidNumber(theNumber);
-				return isValidNumber;
+				return validator.IsValidNumber(theNumber);
             }
 			catch (PhoneNumbers.NumberParseException) {
 				return false;

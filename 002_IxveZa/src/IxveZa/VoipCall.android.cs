@@ -142,9 +142,7 @@ namespace IxveZa
 			{
 				if (mConnection == null)
 				{
-					ClStringVector c = new ClStringVector();
-					string d = "";
-					mConnection = VoipStatics.PcFactory.CreatePeerConnection(GetIceServers(mIceUri), c, PeerConnectionObserverProxy, d);
+					mConnection = VoipStatics.PcFactory.CreatePeerConnection(GetIceServers(mIceUri), new ClStringVector(), PeerConnectionObserverProxy, "");
 				}
 				return mConnection;
 			}
@@ -298,7 +296,7 @@ namespace IxveZa
 			}
 
 			TrackStateChange(o, n);
-			ClTask.Run((Action) (() => mStateChanged(this, new VoipCallStateChangedEventArgs(n))));
+			ClTask.Run(() => mStateChanged(this, new VoipCallStateChangedEventArgs(n)));
 		}
 
 		protected List<IceCandidate> TakeLocalCandidates()

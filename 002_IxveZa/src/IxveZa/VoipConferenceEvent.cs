@@ -20,8 +20,7 @@ namespace IxveZa
         {
             // The payload is parsed with the shared serializer settings; Ringing has no JSON name,
             // so it keeps its default unless set after parsing.
-            var confEvent = JsonConvert.DeserializeObject<VoipConferenceEvent>(message.Payload, Serializer.SerializerSettings);
-            return confEvent;
+            return JsonConvert.DeserializeObject<VoipConferenceEvent>(message.Payload, Serializer.SerializerSettings);
         }
     }
 }

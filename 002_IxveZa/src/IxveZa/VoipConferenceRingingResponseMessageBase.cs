@@ -32,9 +32,8 @@ namespace IxveZa
         /// </summary>
         public VoipConferenceRingingEndpoint GetPublishEndpoint()
         {
-            VoipConferenceRingingEndpoint endpoint = VoipConferenceRingingEndpoint.CreateForPublish(
+            return VoipConferenceRingingEndpoint.CreateForPublish(
                 AppServices.DirectoryService.GetSelf().Id, Conference.GroupId);
-            return endpoint;
         }
     }
 }

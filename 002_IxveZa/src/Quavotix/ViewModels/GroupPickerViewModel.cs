@@ -604,16 +604,14 @@ namespace Quavotix.ViewModels
 			}
 
 			var contact = new ClDeviceContact{ EmailAddress = mailAddr } ;
-			var newEntry = new InviteDirectoryEntry (contact) { AutoCompleteEntry = true };
-			return newEntry;
+			return new InviteDirectoryEntry (contact) { AutoCompleteEntry = true };
 		}
 
 		protected InviteDirectoryEntry SearchPrefixEntry(string phoneNumber)
 		{
 			phoneNumber = phoneNumber.GetCleanPhoneNumber ();
 			var contact = new ClDeviceContact{ PhoneNumber = phoneNumber } ;
-			var newEntry = new InviteDirectoryEntry (contact) { AutoCompleteEntry = true };
-			return newEntry;
+			return new InviteDirectoryEntry (contact) { AutoCompleteEntry = true };
 		}
 
 		protected List<DirectoryEntry> GetSuggestions(string searchTerm)
@@ -670,7 +668,7 @@ namespace Quavotix.ViewModels
 				otherCt.Cancel ();
 			}
 
-			var task = ClTask.Run (() => {
+			return ClTask.Run (() => {
 
 				if (string.IsNullOrWhiteSpace(searchTerm)) {
 					return new List<DirectoryEntry> ();
@@ -705,8 +703,6 @@ namespace Quavotix.ViewModels
 
 				return t.Result;
 			}, myCt.Token);
-
-			return task;
 		}
 
 		public void SyncSelected(List<ClEmployee> Selected) {

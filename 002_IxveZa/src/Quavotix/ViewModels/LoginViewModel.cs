@@ -51,7 +51,7 @@ namespace Quavotix.ViewModels
 			// always clears it, whether the login succeeded, failed or was cancelled before it
 			// started.
 			IsBusy = true;
-			var theTask = Task.Run (() => {
+			return Task.Run (() => {
 				// Cleared first, so a login that throws leaves User null rather than holding the
 				// previous account.
 				User = null;
@@ -69,8 +69,6 @@ namespace Quavotix.ViewModels
 				if(t.IsCanceled)
 					throw new OperationCanceledException(cancellationToken);
 			}, CancellationToken.None, TaskContinuationOptions.None, TaskScheduler.FromCurrentSynchronizationContext ());
-
-			return theTask;
 		}
 
 		/// <summary>
