@@ -175,7 +175,7 @@ namespace IxveZa {
               if (cacheObj == null) { return false; }
               // Entries written for another user or another format version are treated as absent
               // rather than returned.
-              if (!cacheObj.IsCompatible(username, "1")) { return false; }
+              if (!cacheObj.IsCompatible(username, CacheUtils.CurrentFormatVersion)) { return false; }
             }
             return true;
           });
@@ -202,7 +202,7 @@ namespace IxveZa {
         // entry reads as missing.
         var cacheObj = new CacheContainer<T> {
           UserName = username,
-          Version = "1",
+          Version = CacheUtils.CurrentFormatVersion,
           Data = data
         };
 

@@ -159,10 +159,10 @@ namespace IxveZa
 
         protected override VoipCallState GetExternalState()
         {
-            // A null machine reads as state 0, which is Init.
-            var st = (State)(mStateMachine == null ? 0 : (int)mStateMachine.CurrentState);
+            // A null machine reads as Init.
+            var state = mStateMachine == null ? State.Init : mStateMachine.CurrentState;
         
-            switch (st)
+            switch (state)
             {
                 case State.Init:
                 case State.SendRinging:
@@ -216,7 +216,7 @@ namespace IxveZa
             {
                 // An unanswered call is dropped after 30 s with reason "ok", so it ends like a
                 // normal hang-up.
-                mTimer = new Timer { Interval = TimeSpan.FromSeconds(30).TotalMilliseconds, AutoReset = false, Enabled = true };
+                mTimer = new Timer { Interval = AnswerTimeout_ms, AutoReset = false, Enabled = true };
                 mTimer.Elapsed += (sender, e) => Disconnect("ok");
             }
         }
@@ -280,7 +280,7 @@ namespace IxveZa
             {
                 // ICE gets 25 s to connect; OnIceConnectionChange moves to Connected and that
                 // cancels this timer.
-                mTimer = new Timer { Interval = TimeSpan.FromSeconds(25).TotalMilliseconds, AutoReset = false, Enabled = true };
+                mTimer = new Timer { Interval = ConnectTimeout_ms, AutoReset = false, Enabled = true };
                 mTimer.Elapsed += (sender, e) => Disconnect("connection-error");
             }
         }
@@ -288,7 +288,7 @@ namespace IxveZa
         void ActionAwaitReconnect(State state)
         {
             // A dropped connection gets 5 s to recover before the call ends as bad quality.
-            mTimer = new Timer { Interval = TimeSpan.FromSeconds(5).TotalMilliseconds, AutoReset = false, Enabled = true };
+            mTimer = new Timer { Interval = ReconnectTimeout_ms, AutoReset = false, Enabled = true };
             mTimer.Elapsed += (sender, e) => Disconnect("bad-quality");
         }
 

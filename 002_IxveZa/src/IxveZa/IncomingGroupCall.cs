@@ -184,7 +184,7 @@ namespace IxveZa
 			}
 			else
 			{
-				mTimer = new Timer {Interval = 5000, AutoReset = false, Enabled = true};
+				mTimer = new Timer {Interval = IceTimeout_ms, AutoReset = false, Enabled = true};
 				// Timer callbacks run on a thread-pool thread, so the move is posted to the shared
 				// task factory to keep state changes on the same scheduler as every other event.
 				mTimer.Elapsed += (sender, e) => VoipStatics.TaskFactory.StartNew(() =>
@@ -216,7 +216,7 @@ namespace IxveZa
 			else
 			{
 				// The user has 30 seconds to accept; after that the call ends with reason "ok".
-				mTimer = new Timer { Interval = 30000, AutoReset = false, Enabled = true };
+				mTimer = new Timer { Interval = AnswerTimeout_ms, AutoReset = false, Enabled = true };
 				mTimer.Elapsed += (sender, e) => Disconnect("ok");
 			}
 		}
@@ -265,7 +265,7 @@ namespace IxveZa
 		private void ActionAwaitAnswer(State state)
 		{
 			// The answer must arrive within 30 seconds or the call ends with reason "ok".
-			mTimer = new Timer { Interval = 30000, AutoReset = false, Enabled = true };
+			mTimer = new Timer { Interval = AnswerTimeout_ms, AutoReset = false, Enabled = true };
 			mTimer.Elapsed += (sender, e) => Disconnect("ok");
 		}
 
@@ -295,7 +295,7 @@ namespace IxveZa
 			{
 				// ICE gets 25 seconds after the answer is applied to reach connected, else the
 				// call ends as a connection error.
-				mTimer = new Timer { Interval = 25000, AutoReset = false, Enabled = true };
+				mTimer = new Timer { Interval = ConnectTimeout_ms, AutoReset = false, Enabled = true };
 				mTimer.Elapsed += (sender, e) => Disconnect("connection-error");
 			}
 		}
@@ -303,7 +303,7 @@ namespace IxveZa
 		private void ActionAwaitReconnect(State state)
 		{
 			// A dropped connection gets 5 seconds to recover before the call ends as bad quality.
-			mTimer = new Timer { Interval = 5000, AutoReset = false, Enabled = true };
+			mTimer = new Timer { Interval = ReconnectTimeout_ms, AutoReset = false, Enabled = true };
 			mTimer.Elapsed += (sender, e) => Disconnect("bad-quality");
 		}
 
@@ -417,7 +417,7 @@ namespace IxveZa
 					// the vanilla ICE wait back to a full 5 seconds, so gathering ends 5 seconds
 					// after the last candidate or on completion, whichever is first; before
 					// AwaitVanillaIce there is no timer to push yet.
-					mTimer.Interval = 5000;
+					mTimer.Interval = IceTimeout_ms;
 				}
 			}
 			else if (mStateMachine.CurrentState > State.SendOffer)

@@ -175,9 +175,9 @@ namespace IxveZa {
             if (!this.mVanillaIce || this.mIceCompleted) {
                 this.mStateMachine.MoveNext(Command.Continue, state);
             } else {
-                // HandleLocalCandidates resets this interval to 5000 on each new candidate, so the
-                // wait ends 5 s after the last candidate, not 5 s after entering the state.
-                this.mTimer = new Timer {Interval = 5000, AutoReset = false, Enabled = true};
+                // HandleLocalCandidates resets this interval to IceTimeout_ms on each new candidate,
+                // so the wait ends 5 s after the last candidate, not 5 s after entering the state.
+                this.mTimer = new Timer {Interval = IceTimeout_ms, AutoReset = false, Enabled = true};
                 this.mTimer.Elapsed += delegate {
                     // The Elapsed handler runs on a thread-pool thread, so the move is posted to
                     // the shared TaskFactory like every other state change.
@@ -234,7 +234,7 @@ namespace IxveZa {
         private void ActionAwaitAnswer(State state) {
             // This timer replaces any earlier one. The vanilla ICE timer was already cleared in
             // CompleteVanillaIce.
-            this.mTimer = new Timer {Interval = 30000, AutoReset = false, Enabled = true};
+            this.mTimer = new Timer {Interval = AnswerTimeout_ms, AutoReset = false, Enabled = true};
             this.mTimer.Elapsed += delegate {
                 // No answer or bye within 30 s ends the call as a local hang-up with reason "ok".
                 // Ringing does not extend this wait.
@@ -265,7 +265,7 @@ namespace IxveZa {
             } else {
                 // 25 s to establish media after the answer, otherwise the call ends with
                 // connection-error.
-                this.mTimer = new Timer {Interval = 25000, AutoReset = false, Enabled = true};
+                this.mTimer = new Timer {Interval = ConnectTimeout_ms, AutoReset = false, Enabled = true};
                 this.mTimer.Elapsed += delegate {
                     this.Disconnect("connection-error");
                 };
@@ -275,7 +275,7 @@ namespace IxveZa {
         private void ActionAwaitReconnect(State state) {
             // A drop that lasts 5 s ends the call as bad-quality. Reconnecting in time cancels
             // this timer in ActionConnected.
-            this.mTimer = new Timer {Interval = 5000, AutoReset = false, Enabled = true};
+            this.mTimer = new Timer {Interval = ReconnectTimeout_ms, AutoReset = false, Enabled = true};
             this.mTimer.Elapsed += delegate {
                 this.Disconnect("bad-quality");
             };
@@ -354,7 +354,7 @@ namespace IxveZa {
                 } else if (this.mTimer != null) {
                     // As we're trickling now... Allow until Complete is received, or 5s
                     // has passed since the last ice candidate has been recvd
-                    this.mTimer.Interval = 5000;
+                    this.mTimer.Interval = IceTimeout_ms;
                 }
             } else if (this.mStateMachine.CurrentState > State.SendOffer) {
                 List<IceCandidate> candidates = TakeLocalCandidates();

@@ -79,7 +79,7 @@ namespace IxveZa {
         if (obj != null) {
           // An index belonging to another user or format version causes every file of this cache
           // to be deleted.
-          if (obj.IsCompatible(mUser.UserName, "1")) {
+          if (obj.IsCompatible(mUser.UserName, CacheUtils.CurrentFormatVersion)) {
             return obj.Data;
           }
           else {
@@ -100,7 +100,7 @@ namespace IxveZa {
 
         var obj = new CacheContainer<CacheIndex> {
           UserName = mUser.UserName,
-          Version = "1",
+          Version = CacheUtils.CurrentFormatVersion,
           Data = index
         };
 

@@ -14,7 +14,7 @@ namespace IxveZa
 		public string CallId { get { return Data.CallId; } }
 		public int PeerId { get { return Data.PeerId; } }
 		public CallType CallType { get { return Data.CallType; } }
-		public DateTime StartTime { get { return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(Data.StartTime); } }
+		public DateTime StartTime { get { return DateTime.UnixEpoch.AddSeconds(Data.StartTime); } }
 		public TimeSpan Duration { get { return TimeSpan.FromSeconds(Data.Duration); } }
 
 		/// <summary>
