@@ -22,8 +22,8 @@ namespace IxveZa {
       }
 
       public override void WriteJson(Newtonsoft.Json.JsonWriter writer, object value, Newtonsoft.Json.JsonSerializer serializer) {
-        var obj = value as CacheContainer<T>;
-        obj.ToJson(writer, serializer);
+        var container = value as CacheContainer<T>;
+        container.ToJson(writer, serializer);
       }
 
       public override object ReadJson(Newtonsoft.Json.JsonReader reader, Type objectType, object existingValue, Newtonsoft.Json.JsonSerializer serializer) {
@@ -72,31 +72,31 @@ namespace IxveZa {
         { return null; } 
       }
 
-      var obj = new CacheContainer<T>();
+      var container = new CacheContainer<T>();
       // Unknown property names are skipped; reaching the end of input without EndObject yields
       // null.
       while (reader.Read()) {
         switch (reader.TokenType) {
           case Newtonsoft.Json.JsonToken.EndObject:
-            return obj;
+            return container;
           case Newtonsoft.Json.JsonToken.PropertyName:
             switch (reader.Value.ToString()) {
               case "UserName": 
                  if (!reader.Read()) { return null; }
-                 if (reader.Value != null) { obj.UserName = reader.Value.ToString(); }
+                 if (reader.Value != null) { container.UserName = reader.Value.ToString(); }
                 break;
               case "Version":
                  if (!reader.Read()) { return null; }
                  // A missing Version makes the whole entry unusable, whereas a null UserName is
                  // allowed and stays null.
                  if (reader.Value == null) { return null; }
-                obj.Version = reader.Value.ToString();
+                container.Version = reader.Value.ToString();
                 break;
               case "Data":
                 if (!reader.Read()) { return null; }
                 // Data is deserialized with the outer serializer, so T follows the caller's
                 // settings.
-                obj.Data = serializer.Deserialize<T>(reader);
+                container.Data = serializer.Deserialize<T>(reader);
                 break;
             } 
             break; // switch
@@ -152,8 +152,8 @@ namespace IxveZa {
       var basedir = GetBaseDir();
       var storage = IsolatedStorageFile.GetUserStoreForApplication();
       // Only deletes files directly in the base directory; subdirectories are left untouched.
-      var paths = storage.GetFileNames(Path.Combine(basedir, "*"));
-      foreach (var filename in paths) {
+      var fileNames = storage.GetFileNames(Path.Combine(basedir, "*"));
+      foreach (var filename in fileNames) {
         var pathname = Path.Combine(basedir, filename);
         storage.DeleteFile(pathname);
       }

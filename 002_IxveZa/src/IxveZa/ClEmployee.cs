@@ -122,14 +122,14 @@ namespace IxveZa
 		public DinPin DinPin
 		{
 			get {
-				var dp = new DinPin ();
+				var dinPin = new DinPin ();
 				// When the company is not found, DIN keeps its default and only the PIN is set.
-				var comp = AppServices.DirectoryService.GetCompany (CompanyId);
-				if (comp != null) {
-					dp.DIN = comp.VoipConfPhoneNumber;
+				var company = AppServices.DirectoryService.GetCompany (CompanyId);
+				if (company != null) {
+					dinPin.DIN = company.VoipConfPhoneNumber;
 				}
-				dp.PIN = VoipConfPin;
-				return dp;
+				dinPin.PIN = VoipConfPin;
+				return dinPin;
 			}
 		}
 
@@ -346,11 +346,11 @@ namespace IxveZa
 		/// Gets the presence.
 		/// </summary>
 		/// <returns>The presence.</returns>
-		/// <param name="preService">Pre service.</param>
-		public PresenceDescriptor GetPresence(IPresenceService preService = null)
+		/// <param name="presenceService">Presence service.</param>
+		public PresenceDescriptor GetPresence(IPresenceService presenceService = null)
 		{
-			preService = preService ?? AppServices.PresenceService;
-			return preService.GetPresence (Id);
+			presenceService = presenceService ?? AppServices.PresenceService;
+			return presenceService.GetPresence (Id);
 		}
 
 		/// <summary>
@@ -857,12 +857,12 @@ namespace IxveZa
 				IEnumerable<ClDeviceContact> contacts = AppServices.DeviceContactService.GetDeviceContacts();
 				// The first device contact matching by email (ignoring case) or by cleaned phone
 				// number is used.
-				ClDeviceContact dContact = contacts.Where(e => (!string.IsNullOrEmpty(e.EmailAddress) && !string.IsNullOrEmpty(this.EmailAddress) && //
+				ClDeviceContact deviceContact = contacts.Where(e => (!string.IsNullOrEmpty(e.EmailAddress) && !string.IsNullOrEmpty(this.EmailAddress) && //
 				                                               string.Equals(e.EmailAddress.ToLower(), this.EmailAddress.ToLower())) || //
 						                                       (!string.IsNullOrEmpty(e.PhoneNumber) && !string.IsNullOrEmpty(this.PhoneNumber) && //
 				                                               string.Equals(e.PhoneNumber.GetCleanPhoneNumber(), this.PhoneNumber.GetCleanPhoneNumber()))).FirstOrDefault();
-				if (dContact != null && !string.IsNullOrWhiteSpace(dContact.PhoneNumber)) {
-					return dContact.PhoneNumber.GetCleanPhoneNumber ();
+				if (deviceContact != null && !string.IsNullOrWhiteSpace(deviceContact.PhoneNumber)) {
+					return deviceContact.PhoneNumber.GetCleanPhoneNumber ();
 				}
 			}
 			catch (Exception ) 
@@ -937,12 +937,12 @@ namespace IxveZa
 			//quavotix's "private phone system" number
 			string bridgeNumber = "";
 			 
-			var comp = AppServices.DirectoryService.GetCompany (CompanyId);
-			if (comp != null && (IsConfirmed)) 
+			var company = AppServices.DirectoryService.GetCompany (CompanyId);
+			if (company != null && (IsConfirmed)) 
 			{
 				// The bridge entry is "cleanedNumber;pin". It is added only for confirmed contacts
 				// whose company is known.
-				bridgeNumber = String.Format("{0};{1}", comp.VoipConfPhoneNumber.GetCleanPhoneNumber(), this.VoipConfPin);
+				bridgeNumber = String.Format("{0};{1}", company.VoipConfPhoneNumber.GetCleanPhoneNumber(), this.VoipConfPin);
 				parsedPhoneNumbers.Add (new ClPhoneNumber 
 					{
 						PhoneNumber = bridgeNumber,
@@ -1083,12 +1083,12 @@ namespace IxveZa
 
 			// match phone numbers
 			if (Validation.IsValidPhoneNumber (searchTerm, false)) {
-				PhoneNumberUtil pnu = PhoneNumberUtil.GetInstance ();
+				PhoneNumberUtil phoneNumberUtil = PhoneNumberUtil.GetInstance ();
 
-				if (pnu.IsMatchForSearchTerm (searchTerm, PhoneNumber)) {
+				if (phoneNumberUtil.IsMatchForSearchTerm (searchTerm, PhoneNumber)) {
 					return true;
 				}
-				if (pnu.IsMatchForSearchTerm (searchTerm, VoipConfPhoneNumber)) {
+				if (phoneNumberUtil.IsMatchForSearchTerm (searchTerm, VoipConfPhoneNumber)) {
 					return true;
 				}
 				if (PhoneNumberList != null) {
@@ -1097,7 +1097,7 @@ namespace IxveZa
 						var pn = this.PhoneNumberList [i];
 
 						var number = pn ["value"].GetCleanPhoneNumber();
-						if (pnu.IsMatchForSearchTerm (searchTerm, number)) {
+						if (phoneNumberUtil.IsMatchForSearchTerm (searchTerm, number)) {
 							return true;
 						}						
 					}

@@ -39,9 +39,9 @@ namespace IxveZa {
                 // Each '+' level matches one word segment and '#' matches one or more segments
                 // including '/'; other levels match literally. E.g. "a/+/c" becomes "^a\/\w+\/c$".
                 // The pattern is anchored, so it matches whole topics only.
-                var str = string.Join("\\/", Topic.Split('/')
+                var pattern = string.Join("\\/", Topic.Split('/')
                     .Select(l => l == "+" ? "\\w+" : (l == "#" ? "[\\w/]+" : Regex.Escape(l))));
-                regex = new Regex("^" + str + "$");
+                regex = new Regex("^" + pattern + "$");
             }
         }
 

@@ -629,8 +629,8 @@ namespace IxveZa {
 
 		private void HandleNewReadReceipt(object sender, InstantMessagingEventArgs e) {
 			JObject jsonObj = JObject.Parse(e.Message.Payload);
-			ReadReceipt rr = jsonObj.ToObject<ReadReceipt>(Serializer.DefaultSerializer);
-			ProcessNewReadReceipts(new List<ReadReceipt>{rr});
+			ReadReceipt receipt = jsonObj.ToObject<ReadReceipt>(Serializer.DefaultSerializer);
+			ProcessNewReadReceipts(new List<ReadReceipt>{receipt});
 		}
 
 		/// <summary>

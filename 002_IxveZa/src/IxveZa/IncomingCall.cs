@@ -130,18 +130,18 @@ namespace IxveZa
 
             var actions = new Dictionary<State, Action<State>>
             {
-                {State.SendRinging, the => ActionSendRinging(the)},
-                {State.AwaitUserAccept, the => ActionAwaitUserAccept(the)},
-                {State.SetOffer, the => ActionSetOffer(the)},
-                {State.CreateAnswer, the => ActionCreateAnswer(the)},
-                {State.SetAnswer, the => ActionSetAnswer(the)},
-                {State.SendAnswer, the => ActionSendAnswer(the)},
-                {State.SendLocalCandidates, the => ActionSendLocalCandidates(the)},
-                {State.ApplyRemoteCandidates, the => ActionApplyRemoteCandidates(the)},
-                {State.AwaitConnect, the => ActionAwaitConnect(the)},
-                {State.AwaitReconnect, the => ActionAwaitReconnect(the)},
-                {State.Connected, the => ActionConnected(the)},
-                {State.Terminated, the => ActionTerminate(the)},
+                {State.SendRinging, state => ActionSendRinging(state)},
+                {State.AwaitUserAccept, state => ActionAwaitUserAccept(state)},
+                {State.SetOffer, state => ActionSetOffer(state)},
+                {State.CreateAnswer, state => ActionCreateAnswer(state)},
+                {State.SetAnswer, state => ActionSetAnswer(state)},
+                {State.SendAnswer, state => ActionSendAnswer(state)},
+                {State.SendLocalCandidates, state => ActionSendLocalCandidates(state)},
+                {State.ApplyRemoteCandidates, state => ActionApplyRemoteCandidates(state)},
+                {State.AwaitConnect, state => ActionAwaitConnect(state)},
+                {State.AwaitReconnect, state => ActionAwaitReconnect(state)},
+                {State.Connected, state => ActionConnected(state)},
+                {State.Terminated, state => ActionTerminate(state)},
             };
             mStateMachine = new IncomingCallMachine(actions);
             mStateMachine.StateChanged += NotifyStateChanged;

@@ -19,10 +19,10 @@ namespace IxveZa
 		{
 			private EventHandler<InstantMessagingEventArgs> mCallback;
 
-			internal TopicHandler(IInstantMessagingEndpoint endpoint, EventHandler<InstantMessagingEventArgs> del)
+			internal TopicHandler(IInstantMessagingEndpoint endpoint, EventHandler<InstantMessagingEventArgs> callback)
 			{
 				Endpoint = endpoint;
-				Callback += del;
+				Callback += callback;
 			}
 
 			public event EventHandler<InstantMessagingEventArgs> Callback 
@@ -318,10 +318,10 @@ namespace IxveZa
 				return;
 			}
 
-			var waveMessage = new InstantMessage();
+			var message = new InstantMessage();
 
 			try {
-				waveMessage.LoadBytes(msg);
+				message.LoadBytes(msg);
 			}
 			catch (Exception) {
 				// Payloads that fail to parse are dropped without notice.
@@ -332,7 +332,7 @@ namespace IxveZa
 			{
 				Endpoint = topicHandler.Endpoint,
 				Topic = topic,
-				Message = waveMessage
+				Message = message
 			});
 		}
 

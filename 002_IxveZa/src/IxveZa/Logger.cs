@@ -45,18 +45,18 @@ namespace IxveZa
             {
                 // Skipping 2 frames passes WriteLine and the public caller such as Error, reaching
                 // the code that logged.
-                var stack = new StackFrame(2, true);
-                var path = stack.GetFileName();
+                var frame = new StackFrame(2, true);
+                var path = frame.GetFileName();
                 
                 if (path != null) {
-                    var m = sPathRegex.Match(path);
-                    if (m.Success) {
-                        path = m.Groups[1].ToString();
+                    var match = sPathRegex.Match(path);
+                    if (match.Success) {
+                        path = match.Groups[1].ToString();
                     }
                 
                     // File and line replace the category when symbols give a path; otherwise the
                     // category is shown.
-                    head = string.Format("{0}:{1}", path, stack.GetFileLineNumber());
+                    head = string.Format("{0}:{1}", path, frame.GetFileLineNumber());
                 }
             }
             

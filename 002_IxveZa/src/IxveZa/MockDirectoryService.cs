@@ -27,10 +27,10 @@ namespace IxveZa {
 		{
 			AuthService = authService;
 
-			var a = Assembly.GetExecutingAssembly();
+			var assembly = Assembly.GetExecutingAssembly();
 			// The resource name must match the embedded file exactly, otherwise the stream is null
 			// and the reader constructor throws.
-			using (var stream = a.GetManifestResourceStream("IxveZa.Mock.mock_employees.csv")) {
+			using (var stream = assembly.GetManifestResourceStream("IxveZa.Mock.mock_employees.csv")) {
 				using (var reader = new StreamReader(stream)) {
 					var content = reader.ReadToEnd ();
 

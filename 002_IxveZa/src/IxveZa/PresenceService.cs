@@ -34,11 +34,11 @@ namespace IxveZa
                 if (st != PresenceState.None) {
                     // A default UpdateTime makes this age huge, so both transient flags read as
                     // cleared.
-                    var t = DateTime.UtcNow - UpdateTime;
-                    if (st.HasFlag(PresenceState.Speaking) && t > SpeakingAge) {
+                    var age = DateTime.UtcNow - UpdateTime;
+                    if (st.HasFlag(PresenceState.Speaking) && age > SpeakingAge) {
                         st &= ~PresenceState.Speaking;
                     }
-                    if (st.HasFlag(PresenceState.Typing) && t > TypingAge) {
+                    if (st.HasFlag(PresenceState.Typing) && age > TypingAge) {
                         st &= ~PresenceState.Typing;
                     }
                 }

@@ -46,18 +46,18 @@ namespace IxveZa {
 		}
 
 		bool CheckInitDependencies() {
-			bool r = AppServices.AppStateService.CanInit(AppRunMode.Foreground, false);
-			if(!r) Clog.Debug("CheckInitDependencies FAILED!");
-			return r;
+			bool canInit = AppServices.AppStateService.CanInit(AppRunMode.Foreground, false);
+			if(!canInit) Clog.Debug("CheckInitDependencies FAILED!");
+			return canInit;
 		}
 
 		bool CheckForegroundDependencies() {
-			bool r = (
+			bool canRun = (
 					AppServices.AppStateService.CanRun(AppRunMode.Foreground, false) &&
 					PlatformStuff.Network.CurrentState == NetworkState.Available
 				);
-			if(!r) Clog.Debug("CheckForegroundDependencies FAILED!");
-			return r;
+			if(!canRun) Clog.Debug("CheckForegroundDependencies FAILED!");
+			return canRun;
 		}
 
 		
@@ -97,13 +97,13 @@ namespace IxveZa {
 						var node = mWaiting.First;
 						while (node != null) {
 							var uri = node.Value;
-							var tmp = node.Next;
+							var next = node.Next;
 							if (mCached.Contains(uri)) {
 								mWaiting.Remove(node);
 								Interlocked.Decrement(ref mSlotsAvailable);
 								var task = ClTask.Run(delegate { NotifyCompleted(uri); });
 							}
-							node = tmp;
+							node = next;
 						}
 						mIsInitialized = true;
 					}

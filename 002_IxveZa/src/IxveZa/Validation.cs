@@ -195,11 +195,11 @@ namespace IxveZa
             try
             {
 				// remove the suffix if any
-				String s = phoneNumber.GetCleanPhoneNumber();
+				String cleanNumber = phoneNumber.GetCleanPhoneNumber();
 
                 // only digits are accepted
-                Regex hasNonDigitsRegex = new Regex("^\\d+$");
-                if (!hasNonDigitsRegex.IsMatch(s))
+                Regex digitsOnlyRegex = new Regex("^\\d+$");
+                if (!digitsOnlyRegex.IsMatch(cleanNumber))
                 {
                     // return false if it has any non digit symbols
                     return false;
@@ -209,9 +209,9 @@ namespace IxveZa
 				// The region is found from the digits alone, with no default region, so the number
 				// must begin with its country calling code. For example, "14155550123" is read
 				// with the leading 1 as the country code.
-				string isoCountryCode = validator.GetIsoCountryCodeForNumber(s);
+				string isoCountryCode = validator.GetIsoCountryCodeForNumber(cleanNumber);
 
-				var theNumber = validator.Parse(s, isoCountryCode);
+				var theNumber = validator.Parse(cleanNumber, isoCountryCode);
 				return validator.IsValidNumber(theNumber);
             }
 			catch (PhoneNumbers.NumberParseException) {

@@ -40,12 +40,12 @@ namespace IxveZa {
     }
 
     private void Init() {
-      var idx = ReadIndex();
-      if (idx == null) {
-        idx = CacheIndex.Create(0);
+      var index = ReadIndex();
+      if (index == null) {
+        index = CacheIndex.Create(0);
       }
 
-      mIndex = idx;
+      mIndex = index;
       mIsInitialized = true;
     }
 
@@ -53,8 +53,8 @@ namespace IxveZa {
       try {
         // The glob also matches other caches whose names start with this base name.
         var glob = Path.Combine(mBaseDir, mBaseName + "*");
-        foreach (var f in mStorageFile.GetFileNames(glob)) {
-          mStorageFile.DeleteFile(Path.Combine(mBaseDir, f));
+        foreach (var fileName in mStorageFile.GetFileNames(glob)) {
+          mStorageFile.DeleteFile(Path.Combine(mBaseDir, fileName));
         }
       } catch (Exception e) {
       } finally {}
@@ -63,24 +63,24 @@ namespace IxveZa {
     private CacheIndex ReadIndex() {
       try {
         
-        CacheContainer<CacheIndex> obj = null;
+        CacheContainer<CacheIndex> container = null;
 
         if (mStorageFile.FileExists(mIndexPath)) {
           using (var stream = mStorageFile.OpenFile(mIndexPath, FileMode.Open)) {
             CacheUtils.ReadFromStream(stream, delegate(StreamReader sr) {
               using (var reader = new Newtonsoft.Json.JsonTextReader(sr)) {
-                obj = CacheContainer<CacheIndex>.ParseJson(reader, Serializer.DefaultSerializer);
+                container = CacheContainer<CacheIndex>.ParseJson(reader, Serializer.DefaultSerializer);
               }
               return true;
             });
           }
         }
       
-        if (obj != null) {
+        if (container != null) {
           // An index belonging to another user or format version causes every file of this cache
           // to be deleted.
-          if (obj.IsCompatible(mUser.UserName, CacheUtils.CurrentFormatVersion)) {
-            return obj.Data;
+          if (container.IsCompatible(mUser.UserName, CacheUtils.CurrentFormatVersion)) {
+            return container.Data;
           }
           else {
             Purge();
@@ -98,7 +98,7 @@ namespace IxveZa {
     private void WriteIndex(CacheIndex index) {
       try {
 
-        var obj = new CacheContainer<CacheIndex> {
+        var container = new CacheContainer<CacheIndex> {
           UserName = mUser.UserName,
           Version = CacheUtils.CurrentFormatVersion,
           Data = index
@@ -108,7 +108,7 @@ namespace IxveZa {
         using (var stream = mStorageFile.OpenFile(mIndexPath, FileMode.Create)) {
           CacheUtils.WriteToStream(stream, delegate(StreamWriter sw) {
             using (var writer = new Newtonsoft.Json.JsonTextWriter(sw)) {
-              obj.ToJson(writer, Serializer.DefaultSerializer);
+              container.ToJson(writer, Serializer.DefaultSerializer);
             }
           });
         } 
@@ -119,7 +119,7 @@ namespace IxveZa {
     // =========
     // PUBLIC INTERFACES
 
-    public void Load(Func<CacheIndex.Entry.HttpMethod, string, StreamReader, bool> f) {
+    public void Load(Func<CacheIndex.Entry.HttpMethod, string, StreamReader, bool> readEntry) {
 
       // Lazily loads the index; with no index file it starts at version 0 with no entries.
       if (!mIsInitialized) { Init(); }
@@ -133,7 +133,7 @@ namespace IxveZa {
 
           using (var stream = mStorageFile.OpenFile(path, FileMode.Open)) {
             var result = CacheUtils.ReadFromStream(stream, delegate(StreamReader s) {
-              return f(e.Method, e.Url, s);
+              return readEntry(e.Method, e.Url, s);
             });
 
             if (!result) { break; }

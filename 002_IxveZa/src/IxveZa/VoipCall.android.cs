@@ -182,13 +182,13 @@ namespace IxveZa
 
 		private static ClIceServerVector GetIceServers(string iceUri)
 		{
-			ClIceServerVector i = new ClIceServerVector();
+			ClIceServerVector servers = new ClIceServerVector();
 			// A null URI gives an empty server list, leaving only direct candidates.
 			if (iceUri != null)
 			{
-				i.Add(new ClIceServer() { uri = iceUri, username = "TURN_USERNAME", password = "TURN_PASSWORD" });
+				servers.Add(new ClIceServer() { uri = iceUri, username = "TURN_USERNAME", password = "TURN_PASSWORD" });
 			}
-			return i;
+			return servers;
 		}
 		#endregion
 
@@ -261,15 +261,15 @@ namespace IxveZa
 		/// </summary>
 		protected void NotifyStateChanged(object sender, EventArgs args)
 		{
-			VoipCallState o = CurrentState;
-			VoipCallState n = GetExternalState();
-			if (n == o)
+			VoipCallState oldState = CurrentState;
+			VoipCallState newState = GetExternalState();
+			if (newState == oldState)
 			{
 				return;
 			}
 
-			CurrentState = n;
-			switch (n)
+			CurrentState = newState;
+			switch (newState)
 			{
 				case VoipCallState.Connecting:
 					PlatformStuff.Audio.EnterCall();
@@ -288,15 +288,15 @@ namespace IxveZa
 					mStatsTimer.Enabled = false;
 					// Stats are flushed only for a call that actually reached in call before
 					// ending.
-					if (n.IsEnded() && o == VoipCallState.Incall)
+					if (newState.IsEnded() && oldState == VoipCallState.Incall)
 					{
 						Stats.Flush();
 					}
 					break;
 			}
 
-			TrackStateChange(o, n);
-			ClTask.Run(() => mStateChanged(this, new VoipCallStateChangedEventArgs(n)));
+			TrackStateChange(oldState, newState);
+			ClTask.Run(() => mStateChanged(this, new VoipCallStateChangedEventArgs(newState)));
 		}
 
 		protected List<IceCandidate> TakeLocalCandidates()
@@ -312,15 +312,15 @@ namespace IxveZa
 		/// <summary>
 		/// Drains everything queued at this moment; an empty queue gives an empty list.
 		/// </summary>
-		private List<IceCandidate> TakeCandidates(ConcurrentQueue<IceCandidate> q)
+		private List<IceCandidate> TakeCandidates(ConcurrentQueue<IceCandidate> queue)
 		{
-			List<IceCandidate> x = new List<IceCandidate>();
-			IceCandidate c;
-			while (q.TryDequeue(out c))
+			List<IceCandidate> candidates = new List<IceCandidate>();
+			IceCandidate candidate;
+			while (queue.TryDequeue(out candidate))
 			{
-				x.Add(c);
+				candidates.Add(candidate);
 			}
-			return x;
+			return candidates;
 		}
 
 		protected void SendSignal(SignalMessage msg)

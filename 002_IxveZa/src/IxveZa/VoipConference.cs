@@ -57,10 +57,10 @@ namespace IxveZa
 
 		public bool MatchesConfBridgeForEmployee (ClEmployee employee)
 		{
-			var employeeDinPin = new DinPin ();
-			employeeDinPin.DIN = VoipConfPhoneNumber;
-			employeeDinPin.PIN = VoipConfPin;
-			return employeeDinPin.IsMatch(employee.DinPin);
+			var conferenceDinPin = new DinPin ();
+			conferenceDinPin.DIN = VoipConfPhoneNumber;
+			conferenceDinPin.PIN = VoipConfPin;
+			return conferenceDinPin.IsMatch(employee.DinPin);
 		}
 
 		public bool MatchesQuavotixNumberForEmployee(ClEmployee employee)
@@ -148,9 +148,9 @@ namespace IxveZa
 
 	public class VoipConferenceChangeEventArgs : EventArgs
 	{
-		public VoipConferenceChangeEventArgs (VoipConferenceEvent ev)
+		public VoipConferenceChangeEventArgs (VoipConferenceEvent conferenceEvent)
 		{
-			ConferenceEvent = ev;
+			ConferenceEvent = conferenceEvent;
 		}
 
 		public VoipConferenceEvent ConferenceEvent {

@@ -51,11 +51,11 @@ namespace Quavotix.ViewModels
         void HandlePresenceUpdate(object sender, EmployeeUpdateEventArgs e)
         {
             // ToDictionary throws if the update holds the same employee id twice.
-            var edict = e.Employees.ToDictionary(employee => employee.Id);
+            var employeesById = e.Employees.ToDictionary(employee => employee.Id);
 
             // Only entries already in the list are forwarded. Presence changes for people not
             // shown are dropped.
-            var employeesToBeUpdated = Entries.Where(entry => entry.EntryType == DirectoryEntryType.Employee && edict.ContainsKey(((EmployeeDirectoryEntry)entry).Employee.Id)).ToList();
+            var employeesToBeUpdated = Entries.Where(entry => entry.EntryType == DirectoryEntryType.Employee && employeesById.ContainsKey(((EmployeeDirectoryEntry)entry).Employee.Id)).ToList();
             if (employeesToBeUpdated.Count == 0)
             {
                 // No employee dir entries were updated, no need to continue
@@ -263,8 +263,8 @@ namespace Quavotix.ViewModels
             if (this.mIncludeFavorites && this.favoriteManager != null && this.favoriteManager.Count > 0)
             {
                 var favoritesSection = new FavoritesSection("My Favorites", "\xE32F");
-                var fList = this.favoriteManager.Select((e) => new EmployeeDirectoryEntry(e)).ToList();
-                foreach (var favorite in fList)
+                var favoriteEntries = this.favoriteManager.Select((e) => new EmployeeDirectoryEntry(e)).ToList();
+                foreach (var favorite in favoriteEntries)
                 {
                     favoritesSection.Entries.Add(favorite);
                 }

@@ -385,15 +385,15 @@ namespace Quavotix.ViewModels
 
 		private DirectorySection CreateSuggestedSection(IList<DirectoryEntry> entries)
 		{
-			var ss = new SuggestedSection(entries, true, true, AppServices.LocalizationService.Localize ("inviteSuggestions_HeaderText", "Suggestions"));
-			AllSections[GroupPickerSectionType.Suggested] = ss;
-			return ss;
+			var suggestedSection = new SuggestedSection(entries, true, true, AppServices.LocalizationService.Localize ("inviteSuggestions_HeaderText", "Suggestions"));
+			AllSections[GroupPickerSectionType.Suggested] = suggestedSection;
+			return suggestedSection;
 		}
 
 		private DirectorySection CreateGroupSection()
 		{
 			var self = AppServices.DirectoryService.GetSelf ();
-			var gs = new DirectorySection (AppServices.LocalizationService.Localize ("tabBarGroups_Name", "Groups"), DirectorySortKey.kDirectorySortKeyGroups, null, "");
+			var groupSection = new DirectorySection (AppServices.LocalizationService.Localize ("tabBarGroups_Name", "Groups"), DirectorySortKey.kDirectorySortKeyGroups, null, "");
 			var groups = directoryService.GetAllGroups().Where (g => {
 					if(g.CalendarEvent != null) {
 					    return false;
@@ -411,32 +411,32 @@ namespace Quavotix.ViewModels
 					return false;
 				}).ToList ();
 
-			gs.Entries.AddRange (
+			groupSection.Entries.AddRange (
 				groups.Select(g => (DirectoryEntry)new GroupDirectoryEntry(g)).OrderBy(e => e, DirectoryEntryComparer.Instance).ToList());
-			AllSections [GroupPickerSectionType.Groups] = gs;
-			return gs;
+			AllSections [GroupPickerSectionType.Groups] = groupSection;
+			return groupSection;
 		}
 
 		/// <summary>
 		/// Builds the section for employees of the user's own company. As a side effect, it records
-		/// every non-team e-mail address in empIdIndex, even for employees outside the company.
+		/// every non-team e-mail address in employeeEmails, even for employees outside the company.
 		/// </summary>
-		private DirectorySection CreateCompanySection(List<DirectoryEntry> emp, Dictionary<string,bool> empIdIndex)
+		private DirectorySection CreateCompanySection(List<DirectoryEntry> employeeEntries, Dictionary<string,bool> employeeEmails)
 		{
 			var company = AppServices.DirectoryService.GetCompany ();
 			var companyName = company.Name;
 			var comSec = new DirectorySection (AppServices.LocalizationService.Localize ("inviteCompanyContacts_SectionHeaderText",
 				new string[]{ companyName }, companyName + " Contacts"), DirectorySortKey.kDirectorySortKeyCompany, null, "");
 
-			comSec.Entries.AddRange (emp.Where((e) => {
-				var emp1 = ((EmployeeDirectoryEntry)e).Employee;
+			comSec.Entries.AddRange (employeeEntries.Where((e) => {
+				var employee = ((EmployeeDirectoryEntry)e).Employee;
 
-				if (emp1 != null) {
-					if (emp1.IsQuavotixTeam ()) {
+				if (employee != null) {
+					if (employee.IsQuavotixTeam ()) {
 						return false;
 					}
-					if (!string.IsNullOrEmpty (emp1.EmailAddress)) {
-						empIdIndex [emp1.EmailAddress] = true;
+					if (!string.IsNullOrEmpty (employee.EmailAddress)) {
+						employeeEmails [employee.EmailAddress] = true;
 					}
 					return ((EmployeeDirectoryEntry)e).Employee.CompanyId == company.Id;
 				} else {
@@ -451,23 +451,23 @@ namespace Quavotix.ViewModels
 
 		/// <summary>
 		/// Like the company section, but keeps employees of other companies. It adds their
-		/// addresses to empIdIndex too.
+		/// addresses to employeeEmails too.
 		/// </summary>
-		private DirectorySection CreateExternalSection(List<DirectoryEntry> emp, Dictionary<string,bool> empIdIndex)
+		private DirectorySection CreateExternalSection(List<DirectoryEntry> employeeEntries, Dictionary<string,bool> employeeEmails)
 		{
 
 			var company = AppServices.DirectoryService.GetCompany ();
 
 			var extSec = new DirectorySection (AppServices.LocalizationService.Localize("inviteOtherContacts_SectionHeaderText", "Other Contacts"), DirectorySortKey.kDirectorySortKeyExternal, null, "");
-			extSec.Entries.AddRange(emp.Where((e) => {
-				var emp1 = ((EmployeeDirectoryEntry)e).Employee;
+			extSec.Entries.AddRange(employeeEntries.Where((e) => {
+				var employee = ((EmployeeDirectoryEntry)e).Employee;
 
-				if (emp1 != null) {
-					if (emp1.IsQuavotixTeam ()) {
+				if (employee != null) {
+					if (employee.IsQuavotixTeam ()) {
 						return false;
 					}
-					if (!string.IsNullOrEmpty (emp1.EmailAddress)) {
-						empIdIndex [emp1.EmailAddress] = true;
+					if (!string.IsNullOrEmpty (employee.EmailAddress)) {
+						employeeEmails [employee.EmailAddress] = true;
 					}
 					return ((EmployeeDirectoryEntry)e).Employee.CompanyId != company.Id;
 				} else {
@@ -480,17 +480,17 @@ namespace Quavotix.ViewModels
 			return extSec;
 		}
 
-		private DirectorySection CreateDeviceContactsSection(Dictionary<string, bool> empIdIndex)
+		private DirectorySection CreateDeviceContactsSection(Dictionary<string, bool> employeeEmails)
 		{
 			// Device contacts whose e-mail address already belongs to a directory employee are
-			// dropped. This depends on the company and external sections filling empIdIndex first,
+			// dropped. This depends on the company and external sections filling employeeEmails first,
 			// so this section must be built after them.
 			var deviceContacts = DeviceContactService.GetDeviceContacts ().Select(e => new InviteDirectoryEntry(e) as DirectoryEntry);
 
-			if (empIdIndex.Keys.Count > 0) {
+			if (employeeEmails.Keys.Count > 0) {
 				deviceContacts = deviceContacts.Where (e => {
 					var email = ((EmployeeDirectoryEntry)e).Employee.EmailAddress;
-					if (email != null && empIdIndex.ContainsKey (email)) {
+					if (email != null && employeeEmails.ContainsKey (email)) {
 						return false;
 					} else {
 						return true;
@@ -499,10 +499,10 @@ namespace Quavotix.ViewModels
 				).ToList ();
 			}
 
-			var extSec = new DirectorySection (AppServices.LocalizationService.Localize("inviteDeviceContacts_SectionHeaderText", "Device Contacts"), DirectorySortKey.kDirectorySortKeyExternal, null, "");
-			extSec.Entries.AddRange(deviceContacts);
-			AllSections[GroupPickerSectionType.DeviceContacts] = extSec;
-			return extSec;
+			var deviceSec = new DirectorySection (AppServices.LocalizationService.Localize("inviteDeviceContacts_SectionHeaderText", "Device Contacts"), DirectorySortKey.kDirectorySortKeyExternal, null, "");
+			deviceSec.Entries.AddRange(deviceContacts);
+			AllSections[GroupPickerSectionType.DeviceContacts] = deviceSec;
+			return deviceSec;
 		}
 
 		protected override IEnumerable<DirectoryEntry> LoadEntries (bool resetCache = false)
@@ -520,9 +520,9 @@ namespace Quavotix.ViewModels
 			var allEnts = new List<DirectoryEntry> ();
 
 			// The list leaves out the current user, disabled employees and team accounts.
-			var emp = directoryService.GetAllEmployees ().Where ((e) => e.Id != selfEmployee.Id).Where( e => {return (e.Flags & EmployeeFlags.Disabled) == 0; })
+			var employeeEntries = directoryService.GetAllEmployees ().Where ((e) => e.Id != selfEmployee.Id).Where( e => {return (e.Flags & EmployeeFlags.Disabled) == 0; })
 				.Where((e) => !e.IsQuavotixTeam()).Select ((e) => new EmployeeDirectoryEntry (e) as DirectoryEntry).ToList ();
-			var empIdIndex = new Dictionary<string, bool> ();
+			var employeeEmails = new Dictionary<string, bool> ();
 
 			var sectionList = new List<DirectorySection> ();
 
@@ -531,17 +531,17 @@ namespace Quavotix.ViewModels
 			}
 
 			if (mIncludeGroups) {
-				var gs = CreateGroupSection ();
-				sectionList.Add (gs);
+				var groupSection = CreateGroupSection ();
+				sectionList.Add (groupSection);
 			}
 
 			if (mIncludeAllCompany) {
-				var comSec = CreateCompanySection (emp, empIdIndex);
+				var comSec = CreateCompanySection (employeeEntries, employeeEmails);
 				sectionList.Add (comSec);
 			}
 
 			if (mIncludeExternal) {
-				var extSec = CreateExternalSection (emp, empIdIndex);
+				var extSec = CreateExternalSection (employeeEntries, employeeEmails);
 				sectionList.Add (extSec);
 			}
 
@@ -549,7 +549,7 @@ namespace Quavotix.ViewModels
 			// the picker still loads.
 			if (mIncludeDevice) {
 				try {
-					var deviceSec = CreateDeviceContactsSection (empIdIndex);	
+					var deviceSec = CreateDeviceContactsSection (employeeEmails);	
 					sectionList.Add (deviceSec);
 				} catch (Exception) {
 				}
@@ -571,7 +571,7 @@ namespace Quavotix.ViewModels
 			}
 			Sections = sectionList;
 
-			empIdIndex = null;
+			employeeEmails = null;
 			return Entries;
 			}
 		}
@@ -622,9 +622,9 @@ namespace Quavotix.ViewModels
 			// Each selected person adds their e-mail domain once, except for SMS-only users, so
 			// suggestions also cover domains of people already picked; selected rooms add none.
 			foreach (var entry in SelectedSection.Entries.OfType<EmployeeDirectoryEntry> ()) {
-				var empEntry = entry.Employee;
-				var domain = empEntry.EmailAddress?.GetEmailDomain ();
-				if (!domains.Contains (domain) && !empEntry.IsSmsOnlyUser()) {
+				var employee = entry.Employee;
+				var domain = employee.EmailAddress?.GetEmailDomain ();
+				if (!domains.Contains (domain) && !employee.IsSmsOnlyUser()) {
 					domains.Add (domain);
 				}
 			}

@@ -32,14 +32,14 @@ namespace Quavotix.ViewModels
             newSections.Add(MyGroups, new DirectorySection(MyGroupName, DirectorySortKey.kDirectorySortKeyGroups, null, "Rooms"));
             var self = AppServices.DirectoryService.GetSelf();
             // A set of the current user's group ids, so each entry is checked in constant time.
-            var myGroups = new HashSet<int>(AppServices.DirectoryService.GetGroups(self.Id).Select(g => g.Id));
-            foreach (GroupDirectoryEntry group in entries)
+            var myGroupIds = new HashSet<int>(AppServices.DirectoryService.GetGroups(self.Id).Select(g => g.Id));
+            foreach (GroupDirectoryEntry groupEntry in entries)
             {
-                if (myGroups.Contains(group.Group.Id))
+                if (myGroupIds.Contains(groupEntry.Group.Id))
                 {
                     // My groups are wrapped as conversation entries so they can be sorted by their
                     // latest message.
-                    newSections[MyGroups].Entries.Add(new ConversationGroupDirectoryEntry(inboxService.CreateGroupConversation(group.Group), group.Group));
+                    newSections[MyGroups].Entries.Add(new ConversationGroupDirectoryEntry(inboxService.CreateGroupConversation(groupEntry.Group), groupEntry.Group));
                 }
                 else
                 {
@@ -50,7 +50,7 @@ namespace Quavotix.ViewModels
                         // callers can't assume it exists.
                         newSections.Add(AllGroups, new DirectorySection(AllGroupsName, DirectorySortKey.kDirectorySortKeyGroups, null, "Rooms"));
                     }
-                    newSections[AllGroups].Entries.Add(group);
+                    newSections[AllGroups].Entries.Add(groupEntry);
                 }
             }
 

@@ -71,8 +71,8 @@ namespace Quavotix.ViewModels
 					state = "Connecting...";
 					break;
 				case VoipCallState.Incall:
-					var d = Voip.StartTime == DateTime.MinValue ? TimeSpan.Zero : DateTime.UtcNow - Voip.StartTime;
-					state = string.Format("{0}:{1:00}", (int)d.TotalMinutes, d.Seconds);
+					var elapsed = Voip.StartTime == DateTime.MinValue ? TimeSpan.Zero : DateTime.UtcNow - Voip.StartTime;
+					state = string.Format("{0}:{1:00}", (int)elapsed.TotalMinutes, elapsed.Seconds);
 					break;
 				default:
 					state = "Call ended";

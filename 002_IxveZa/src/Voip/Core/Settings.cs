@@ -549,8 +549,8 @@ namespace Voip.Core
                         return;
                     }
 
-                    var retryAtTime = mList.First.Value.RetryAt.Subtract(DateTime.UtcNow);
-                    if (retryAtTime.CompareTo(TimeSpan.Zero) <= 0)
+                    var timeUntilRetry = mList.First.Value.RetryAt.Subtract(DateTime.UtcNow);
+                    if (timeUntilRetry.CompareTo(TimeSpan.Zero) <= 0)
                     {
                         // System.Timers.Timer rejects intervals of zero or less, so an overdue
                         // head uses 1 ms.
@@ -558,7 +558,7 @@ namespace Voip.Core
                     }
                     else
                     {
-                        mTimer.Interval = retryAtTime.TotalMilliseconds;
+                        mTimer.Interval = timeUntilRetry.TotalMilliseconds;
                     }
 
                     mTimer.Enabled = true;
