@@ -152,7 +152,8 @@ namespace Quavotix.Android
 		}
 		
 		/// <summary>
-		/// Codes other than REQUEST_PICKER_CONF_CALL go to the base class, which may handle its own requests.
+		/// Codes other than REQUEST_PICKER_CONF_CALL go to the base class, which may handle its own
+		/// requests.
 		/// </summary>
 		protected override void OnActivityResult (int requestCode, Result resultCode, Intent data)
 		{

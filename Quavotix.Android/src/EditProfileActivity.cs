@@ -39,7 +39,8 @@ namespace Quavotix.Android
 		/// <summary>
 		/// Static so the paths survive while the camera or crop app runs in front, and kept in the
 		/// saved state for when the process is killed meanwhile. OnActivityResult for
-		/// REQUEST_TAKE_PHOTO and REQUEST_CROP_PHOTO reads these back, so they must be set before StartActivityForResult.
+		/// REQUEST_TAKE_PHOTO and REQUEST_CROP_PHOTO reads these back, so they must be set before
+		/// StartActivityForResult.
 		/// </summary>
 		static Java.IO.File _newPhotoFile;
 		static Java.IO.File _croppedPhotoFile;
@@ -324,8 +325,9 @@ namespace Quavotix.Android
 		
 		/// <summary>
 		/// Photo flow: REQUEST_GET_PHOTO = picked from gallery, REQUEST_TAKE_PHOTO = taken with
-		/// camera, REQUEST_CROP_PHOTO = returned from the crop activity. Anything other than Result.Ok, such as a cancelled picker, camera or
-		/// cropper, is ignored and the current photo stays.
+		/// camera, REQUEST_CROP_PHOTO = returned from the crop activity. Anything other than
+		/// Result.Ok, such as a cancelled picker, camera or cropper, is ignored and the current photo
+		/// stays.
 		/// </summary>
 		protected override void OnActivityResult (int requestCode, Result resultCode, Intent data)
 		{
